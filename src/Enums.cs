@@ -38,7 +38,8 @@ namespace BelveNex.SMC.Managers
         /// User is interacting with the web interface.
         /// </summary>
         Web,
-        WFD 
+        WFD,
+        AMA
     }
 
     /// <summary>

@@ -10,8 +10,6 @@ using BelveNex.Resources.SMC;
 using BelveNex.SMC.GUI;
 using BelveNex.Triggers;
 using BelveNex.Utilities.v11;
-using BelveNex.Importing.RPAImport.Record.Common;
-using BelveNex.Importing.RPAImport.Constants;
 using System.Diagnostics;
 using System.Windows;
 

@@ -10,7 +10,6 @@ using BelveNex.Messages.WCF;
 using BelveNex.SMC.GUI;
 using BelveNex.SMC.GUI.Constructs;
 using BelveNex.Utilities.v11;
-using MahApps.Metro;
 using BelveNex.WorkflowWizard;
 using OperationManagerResources = BelveNex.Resources.SMC.OperationManager;
 

@@ -10,8 +10,6 @@ using System.Windows.Controls;
 using System.Net;
 using BelveNex.Utilities.v11;
 using BelveNex.Utilities.v11.UI;
-using BelveNex.SMC.GUI.Properties;
-using BelveNex.Importing.v11;
 using BelveNex.Communications.Client;
 using BelveNex.Messages.WCF.Metrics;
 using System.ComponentModel;
@@ -255,15 +253,27 @@ namespace BelveNex.SMC.Managers
                 case UIInterfaceType.WFD:
                     // This branch shows the box directly, with no owner window and no dispatcher
                     // marshalling, so it is expected to run on a thread that can show UI.
-                    MessageBox.Show(messageInfo[1], messageInfo[0], MessageBoxButton.OK, MessageBoxImage.Error);
+                    ShowErrorBox(messageInfo);
                     break;
                 case UIInterfaceType.SMC:
                     // The console marshals synchronously to the application dispatcher and parents
                     // the box to the main window. The caller therefore blocks until the user
                     // dismisses the dialog.
-                    System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() => { MessageBox.Show(System.Windows.Application.Current.MainWindow, messageInfo[1], messageInfo[0], MessageBoxButton.OK, MessageBoxImage.Error); }));
+                    ShowErrorBoxOnDispatcher(messageInfo);
                     break;
             }
+        }
+
+        // The two WPF message boxes of OperationManager_ReportErrorMessage, kept out of it so that
+        // the command line never loads WPF.
+        private void ShowErrorBox(List<string> messageInfo)
+        {
+            MessageBox.Show(messageInfo[1], messageInfo[0], MessageBoxButton.OK, MessageBoxImage.Error);
+        }
+
+        private void ShowErrorBoxOnDispatcher(List<string> messageInfo)
+        {
+            System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() => { MessageBox.Show(System.Windows.Application.Current.MainWindow, messageInfo[1], messageInfo[0], MessageBoxButton.OK, MessageBoxImage.Error); }));
         }
 
         public event SystemReadyDelegate SystemReady;
@@ -284,7 +294,7 @@ namespace BelveNex.SMC.Managers
 
         public event ListContentsReloadedDelegate ListContentsReloaded;
         public delegate void ListContentsReloadedDelegate(string ConstructIDToSelect, bool RenameConstruct, ListType theListType);
-        protected void RaiseListContentsReloaded(string ConstructIDToSelect, bool RenameConstruct, ListType theListType)
+        protected void RaiseListContentsReloaded(string ConstructIDToSelect, bool RenameConstruct, ListType theListType = ListType.Any)
         {
             if (ListContentsReloaded != null)
                 ListContentsReloaded(ConstructIDToSelect, RenameConstruct, theListType);

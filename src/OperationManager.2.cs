@@ -12,21 +12,13 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Xml.Serialization;
-using BelveNex.BPAServer.Migration.v11.Shared;
 using BelveNex.Constructs.v11;
 using BelveNex.Constructs.v11.Licensing;
 using BelveNex.Communications.Client;
-using BelveNex.Communications.Client.Handlers;
 using BelveNex.Messages.WCF;
 using BelveNex.SMC.GUI;
 using BelveNex.Utilities.v11;
-using BelveNex.Utilities.UI.Bpa;
-using BelveNex.Importing.Library;
-using BelveNex.Users;
 using BelveNex.Resources.SMC;
-using BelveNex.Messages.Sharing;
-using BelveNex.AgentDeployWizard;
-
 
 #endregion
 

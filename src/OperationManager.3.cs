@@ -12,29 +12,11 @@ using System.Collections.Specialized;
 
 using BelveNex.SMC.GUI;
 
-using BelveNex.Client;
 using BelveNex.Constructs.v11;
-using BelveNex.Client.Reports;
-using BelveNex.CloudServices;
-using BelveNex.CloudServices.Metadata;
-using BelveNex.CloudServices.NotSupported;
-using BelveNex.Common.Installer;
-using BelveNex.Common.Licensing;
 using BelveNex.Communications.Client;
 using BelveNex.Messages.WCF;
 using BelveNex.Resources.SMC;
-using BelveNex.Triggers.Variables;
-using BelveNex.Triggers.FileSystem;
-using ExchangeTrigger.Constructs;
-using ExchangeTrigger.Reports;
-using ExchangeTrigger.Variables;
 
-using BelveNex.Rest.Client;
-using BelveNex.Rest.Client.Request;
-using BelveNex.Rest.Client.Response;
-using BelveNex.SMC.Managers.ConstructManagers;
-using BelveNex.Common.API;
-using BelveNex.Common.API.Instrumentation;
 using BelveNex.Utilities.v11;
 using Microsoft.Win32; // Used by file-dialogs
 

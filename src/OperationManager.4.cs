@@ -16,14 +16,10 @@ using System.Windows.Threading;
 using BelveNex.SMC.GUI;
 using BelveNex.Communications.Client;
 using BelveNex.Constructs.v11;
-using BelveNex.Constructs.v11.Stock;
 using BelveNex.Messages.WCF;
 using BelveNex.Resources.SMC;
 using BelveNex.Utilities.v11;
-using BelveNex.Utilities.v11.UI.Helpers;
-using BelveNex.Utilities.v11.UI.Controls;
 using BelveNex.Utilities.v11.UI.Structs;
-using BelveNex.WorkflowWizard.v11;
 using BelveNex.Importing;
 using R = BelveNex.Resources.SMC.OperationManager.R;
 

@@ -10,7 +10,6 @@ using System.Diagnostics;
 using System.Collections;
 using System.Reflection;
 using R = BelveNex.Resources.SMC.OperationManager.R;
-using System.Windows.Security;
 
 #endregion Imports
 

@@ -8,18 +8,12 @@ using BelveNex.SMC.GUI;
 
 using BelveNex.Constructs.v11;
 using BelveNex.Communications.Client;
-using BelveNex.Constructs.Import;
-using BelveNex.Constructs.Migration;
 
 using BelveNex.Messages.WCF;
 
 using BelveNex.Triggers.Email;
 
-using BelveNex.Import;
-using BelveNex.Import.Options;
-
 using BelveNex.Utilities.v11;
-using BelveNex.Agent.Deployment.Tools;
 using System.Windows;
 
 namespace BelveNex.SMC.Managers

@@ -5,7 +5,6 @@ using BelveNex.Constructs.v11;
 using BelveNex.Messages.WCF;
 using BelveNex.SMC.GUI;
 using BelveNex.Utilities.v11;
-using MahApps.Metro.Controls.Dialogs;
 using Microsoft.Win32.SafeHandles;
 using System;
 using System.Collections;
@@ -62,7 +61,7 @@ namespace BelveNex.SMC.Managers
                     // raised, so no listener ever sees a half-accepted session.
                     if (!IsSameVersionConnection(version))
                     {
-                        if (MessageBoxResult.Yes != MessageBox.Show(string.Format(Resources.SMC.OperationManager.R.VersionMismatchMessage, s_versionNumber), Resources.SMC.OperationManager.R.VersionMismatchTitle, MessageBoxButton.YesNo, MessageBoxImage.Question))
+                        if (!AcceptVersionMismatch(s_versionNumber))
                         {
                             CloseConnection(m_CurrentConnection);
                             return;
@@ -86,6 +85,15 @@ namespace BelveNex.SMC.Managers
             {
                 ExceptionManager.HandleException("Belvenex Management Console 2022", ex);
             }
+        }
+
+        /// <summary>
+        /// Asks whether to go on with a server of another version (WPF, kept out of the callback
+        /// so that the command line never loads it).
+        /// </summary>
+        private bool AcceptVersionMismatch(string s_versionNumber)
+        {
+            return MessageBoxResult.Yes == MessageBox.Show(string.Format(Resources.SMC.OperationManager.R.VersionMismatchMessage, s_versionNumber), Resources.SMC.OperationManager.R.VersionMismatchTitle, MessageBoxButton.YesNo, MessageBoxImage.Question);
         }
 
         /// <summary>

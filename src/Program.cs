@@ -1,16 +1,60 @@
 using System;
+using System.Collections;
+using System.Threading;
 
 namespace BelveNex.SMC.Managers
 {
     /// <summary>
-    /// The command-line start.
+    /// The command-line start: connects, logs in and runs one workflow by name.
+    /// Arguments: &lt;host[:port]&gt; &lt;username&gt; &lt;password&gt; &lt;workflow name&gt; [&lt;workflow path&gt;]
     /// </summary>
     public static class Program
     {
         public static int Main(string[] args)
         {
-            Console.Error.WriteLine("The command-line start is not joined yet.");
-            return 1;
+            if (args.Length < 4)
+            {
+                Console.Error.WriteLine("Usage: BelveNex.SMC <host[:port]> <username> <password> <workflow name> [<workflow path>]");
+                return 2;
+            }
+            string workflowName = args[3];
+            OperationManager theManager = new OperationManager(UIInterfaceType.CommandLine);
+            theManager.Init();
+
+            ManualResetEvent ready = new ManualResetEvent(false);
+            ManualResetEvent finished = new ManualResetEvent(false);
+            theManager.ConnectionFailed += ConnectionID => ready.Set();
+            theManager.SystemReady += ConnectionID => ready.Set();
+            theManager.CommandLineFinished += () => finished.Set();
+            theManager.CommandLineNeedPathSelection += paths =>
+            {
+                Console.WriteLine("The workflow name is not unique; enter one of these paths:");
+                foreach (string path in paths)
+                {
+                    Console.WriteLine(path);
+                }
+                string chosenPath = Console.ReadLine();
+                if (string.IsNullOrEmpty(chosenPath))
+                {
+                    finished.Set();
+                    return;
+                }
+                theManager.RunWorkflowsByNames(new ArrayList() { workflowName }, new ArrayList() { chosenPath.Trim() });
+            };
+
+            theManager.CreateAndOpenNewConnection(args[0], args[1], args[2]);
+            ready.WaitOne();
+            if (theManager.AuthState != AuthenticationState.Succeeded)
+            {
+                Console.Error.WriteLine("Could not connect to or log in at " + args[0] + ".");
+                theManager.PrepForClosing();
+                return 1;
+            }
+
+            theManager.RunWorkflowsByNames(new ArrayList() { workflowName }, new ArrayList() { args.Length > 4 ? args[4] : string.Empty });
+            finished.WaitOne();
+            theManager.PrepForClosing();
+            return 0;
         }
     }
 }
