@@ -1,10 +1,5 @@
 using System;
-using System.Diagnostics;
 using System.ServiceModel;
-using System.ServiceModel.Channels;
-using System.ServiceModel.Description;
-using System.ServiceModel.Dispatcher;
-using System.Threading;
 using BelveNex.Messages.WCF;
 
 namespace BelveNex.Communications.Client
@@ -66,8 +61,7 @@ namespace BelveNex.Communications.Client
             try
             {
                 EndpointAddress theAddress = new EndpointAddress(string.Format("net.tcp://{0}:{1}/BPAManagementServer", Host, Port));
-                theFactory = new DuplexChannelFactory<IBPAManagementServer>(new InstanceContext(Callback), CreateBinding(), theAddress);
-                theFactory.Endpoint.Behaviors.Add(new ConcurrentCallbackBehavior());
+                theFactory = new DuplexChannelFactory<IBPAManagementServer>(new InstanceContext(new CallbackForwarder(Callback)), CreateBinding(), theAddress);
                 IBPAManagementServer theChannel = theFactory.CreateChannel();
                 ((ICommunicationObject)theChannel).Open();
                 m_Factory = theFactory;
@@ -83,108 +77,28 @@ namespace BelveNex.Communications.Client
             }
         }
 
+        /// <summary>
+        /// Drops the channel and the factory. The session is ended by CloseSessionRequest beforehand; the
+        /// channel is aborted because a graceful close under Mono always waits for its full timeout.
+        /// </summary>
         public void Close()
         {
             ICommunicationObject theChannel = m_Channel as ICommunicationObject;
+            DuplexChannelFactory<IBPAManagementServer> theFactory = m_Factory;
             m_Channel = null;
-            CloseOrAbort(theChannel);
-            CloseOrAbort(m_Factory);
             m_Factory = null;
-        }
-
-        private static void CloseOrAbort(ICommunicationObject Item)
-        {
-            if (Item == null)
-                return;
-            try
+            if (theChannel != null)
+                theChannel.Abort();
+            if (theFactory != null)
             {
-                if (Item.State != CommunicationState.Opened)
-                    Item.Abort();
-                else
-                    Item.Close();
-            }
-            catch (Exception)
-            {
-                Item.Abort();
-            }
-        }
-        #endregion
-
-        #region Callback dispatch
-        /// <summary>
-        /// Hands every callback to a pool thread of its own and returns at once, so that callbacks run
-        /// concurrently, off any synchronization context, and a handler may wait for other replies
-        /// (Mono dispatches callbacks one at a time and does not implement CallbackBehaviorAttribute).
-        /// </summary>
-        private class ConcurrentCallbackBehavior : IEndpointBehavior
-        {
-            public void ApplyClientBehavior(ServiceEndpoint Endpoint, ClientRuntime Runtime)
-            {
-                DispatchRuntime theDispatch = Runtime.CallbackDispatchRuntime;
-                theDispatch.ConcurrencyMode = ConcurrencyMode.Multiple;
-                theDispatch.SynchronizationContext = null;
-                foreach (DispatchOperation theOperation in theDispatch.Operations)
-                    theOperation.Invoker = new QueuedInvoker(theOperation.Invoker);
-            }
-
-            public void AddBindingParameters(ServiceEndpoint Endpoint, BindingParameterCollection Parameters)
-            {
-            }
-
-            public void ApplyDispatchBehavior(ServiceEndpoint Endpoint, EndpointDispatcher Dispatcher)
-            {
-            }
-
-            public void Validate(ServiceEndpoint Endpoint)
-            {
-            }
-        }
-
-        private class QueuedInvoker : IOperationInvoker
-        {
-            private readonly IOperationInvoker m_Inner;
-
-            public QueuedInvoker(IOperationInvoker Inner)
-            {
-                m_Inner = Inner;
-            }
-
-            public bool IsSynchronous
-            {
-                get { return true; }
-            }
-
-            public object[] AllocateInputs()
-            {
-                return m_Inner.AllocateInputs();
-            }
-
-            public object Invoke(object Instance, object[] Inputs, out object[] Outputs)
-            {
-                ThreadPool.QueueUserWorkItem(delegate
+                try
                 {
-                    try
-                    {
-                        object[] theOutputs;
-                        m_Inner.Invoke(Instance, Inputs, out theOutputs);
-                    }
-                    catch (Exception ex)
-                    {
-                        Debug.WriteLine("Callback failed: " + ex);
-                    }
-                });
-                Outputs = new object[0];
-                return null;
-            }
-
-            public IAsyncResult InvokeBegin(object Instance, object[] Inputs, AsyncCallback Callback, object State)
-            {
-                throw new NotSupportedException();
-            }
-
-            public object InvokeEnd(object Instance, out object[] Outputs, IAsyncResult Result)
-            {
-                throw new NotSupportedException();
+                    theFactory.Close();
+                }
+                catch (Exception)
+                {
+                    theFactory.Abort();
+                }
             }
         }
         #endregion

@@ -40,10 +40,14 @@ namespace BelveNex.Messages.WCF
                 var known = new List<Type>();
                 foreach (Type type in types)
                 {
-                    if (type == null || !type.IsClass || type.IsAbstract || type.ContainsGenericParameters || type.GetConstructor(Type.EmptyTypes) == null)
+                    // Only public types of the message and construct namespaces are looked at:
+                    // under Mono, inspecting a type that touches WPF throws.
+                    if (type == null || !type.IsPublic || type.Namespace == null
+                        || !(type.Namespace.StartsWith("BelveNex.Messages.WCF") || type.Namespace.StartsWith("BelveNex.Constructs.v11")))
                         continue;
-                    if (typeof(MessageBase).IsAssignableFrom(type) || typeof(ObjectConstruct).IsAssignableFrom(type)
-                        || typeof(ProcessMetrics).IsAssignableFrom(type) || type == typeof(LicenseKeyInfo))
+                    if (type.IsClass && !type.IsAbstract && !type.ContainsGenericParameters && type.GetConstructor(Type.EmptyTypes) != null
+                        && (typeof(MessageBase).IsAssignableFrom(type) || typeof(ObjectConstruct).IsAssignableFrom(type)
+                        || typeof(ProcessMetrics).IsAssignableFrom(type) || type == typeof(LicenseKeyInfo)))
                         known.Add(type);
                 }
                 m_KnownTypes = known;
