@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using BelveNex.SMC.Managers;
+using BpaServer;
+using Xunit;
+
+namespace BelveNex.SMC.Tests
+{
+    /// <summary>The command-line start, run as Program runs it against the stand-in.</summary>
+    public class StartTests
+    {
+        private static int RunStart(string Password, string WorkflowName, string Input, out string Output)
+        {
+            int port = StandIn.FreePort();
+            var host = BpaHost.Start(port, StandIn.User, StandIn.Password);
+            TextWriter oldOut = Console.Out;
+            TextReader oldIn = Console.In;
+            StringWriter output = new StringWriter();
+            try
+            {
+                Console.SetOut(output);
+                Console.SetIn(new StringReader(Input));
+                int exitCode = StandIn.Within(() => Program.Main(new[] { "localhost:" + port, StandIn.User, Password, WorkflowName }));
+                Output = output.ToString();
+                return exitCode;
+            }
+            finally
+            {
+                Console.SetOut(oldOut);
+                Console.SetIn(oldIn);
+                host.Abort();
+            }
+        }
+
+        [Fact]
+        public void KnownWorkflowRunsAndFinishes()
+        {
+            string output;
+            Assert.Equal(0, RunStart(StandIn.Password, "Daily Report", "", out output));
+            Assert.DoesNotContain("Error", output);
+        }
+
+        [Fact]
+        public void UnknownWorkflowReportsTheStartError()
+        {
+            string output;
+            Assert.Equal(0, RunStart(StandIn.Password, "No Such Workflow", "", out output));
+            Assert.Contains("Workflow Start Error", output);
+        }
+
+        [Fact]
+        public void AmbiguousWorkflowAsksForThePathAndRunsTheChosenOne()
+        {
+            string output;
+            Assert.Equal(0, RunStart(StandIn.Password, "Nightly Backup", "\\Workflows\\Finance\\Nightly Backup\n", out output));
+            Assert.Contains("\\Workflows\\Operations\\Nightly Backup", output);
+            Assert.DoesNotContain("Workflow Start Error", output);
+        }
+
+        [Fact]
+        public void WrongPasswordEndsNotAuthenticated()
+        {
+            string output;
+            Assert.Equal(1, RunStart("wrong", "Daily Report", "", out output));
+        }
+    }
+}
