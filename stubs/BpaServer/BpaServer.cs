@@ -1,5 +1,4 @@
-// Stand-in for the management server process (the real one commands agents on other machines): hosts BpaService
-// on net.tcp://127.0.0.1:<port>/BPAManagementServer with an in-memory repository built from seed.xml.
+// Stand-in for the management server process (which commands agents on other machines): hosts BpaService on loopback.
 using System;
 using System.IO;
 using System.Linq;

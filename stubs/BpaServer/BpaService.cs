@@ -32,7 +32,6 @@ namespace BpaServer
         private class Session
         {
             public IBPAManagementClient Callback;
-            public string Username;
             public Dictionary<EventTypes, EventSubscriptionTypes> Subscriptions = new Dictionary<EventTypes, EventSubscriptionTypes>();
 
             public bool Wants(EventTypes Kind)
@@ -103,7 +102,7 @@ namespace BpaServer
             ThreadPool.QueueUserWorkItem(o => Deliver(Callback, Message));
         }
 
-        /// <summary>Calls the callback operation that takes this message; a client that cannot be reached loses its sessions.</summary>
+        /// <summary>Calls the callback operation that takes this message; a client whose channel is gone loses its sessions.</summary>
         private void Deliver(IBPAManagementClient Callback, MessageBase Message)
         {
             try
@@ -113,6 +112,8 @@ namespace BpaServer
             catch (Exception ex)
             {
                 Console.Error.WriteLine("BpaServer: {0} not delivered: {1}", Message.GetType().Name, (ex.InnerException ?? ex).Message);
+                if (((ICommunicationObject)Callback).State == CommunicationState.Opened)
+                    return;
                 lock (m_Store)
                     foreach (string gone in m_Sessions.Where(s => s.Value.Callback == Callback).Select(s => s.Key).ToList())
                         m_Sessions.Remove(gone);
@@ -160,7 +161,7 @@ namespace BpaServer
                     r.AuthenticationResultCode = AuthenticationResult.BadUsernameOrPassword;
                 else
                 {
-                    m_Sessions[Request.ConnectionID] = new Session { Callback = callback, Username = Request.Username };
+                    m_Sessions[Request.ConnectionID] = new Session { Callback = callback };
                     r.UsedAccessLicenses = m_Sessions.Count;
                     m_Store.Log("User '{0}' opened session {1}.", Request.Username, Request.ConnectionID);
                 }
@@ -672,16 +673,19 @@ namespace BpaServer
             return Type + "|" + Plain(ConnectionString);
         }
 
+        private static void Echo(MessageBase Request, ResponseMessageBase Reply)
+        {
+            foreach (string name in new[] { "CurrentConnectionString", "CurrentDataStoreType", "PreviousConnectionString", "PreviousDataStoreType" })
+                Set(Reply, name, Get(Request, name));
+        }
+
         public void TestConnectionToDataStoreRequestAsync(TestConnectionToDataStoreRequestMessage Request, string SessionID) =>
             Reply<TestConnectionToDataStoreResponseMessage>(Request, SessionID, r => r.Result = CanConnect(Request.ConnectionString));
 
         public void QueryDoTablesExistRequestAsync(QueryDoTablesExistRequestMessage Request, string SessionID) =>
             Reply<QueryDoTablesExistResponseMessage>(Request, SessionID, r =>
             {
-                r.CurrentConnectionString = Request.CurrentConnectionString;
-                r.CurrentDataStoreType = Request.CurrentDataStoreType;
-                r.PreviousConnectionString = Request.PreviousConnectionString;
-                r.PreviousDataStoreType = Request.PreviousDataStoreType;
+                Echo(Request, r);
                 r.CouldConnectToDatastore = CanConnect(Request.CurrentConnectionString);
                 r.Result = m_Store.DataStoresWithTables.Contains(StoreKey(Request.CurrentDataStoreType, Request.CurrentConnectionString));
             });
@@ -689,10 +693,7 @@ namespace BpaServer
         public void CreateDatabaseTablesRequestAsync(CreateDatabaseTablesRequestMessage Request, string SessionID) =>
             Reply<CreateDatabaseTablesResponseMessage>(Request, SessionID, r =>
             {
-                r.CurrentConnectionString = Request.CurrentConnectionString;
-                r.CurrentDataStoreType = Request.CurrentDataStoreType;
-                r.PreviousConnectionString = Request.PreviousConnectionString;
-                r.PreviousDataStoreType = Request.PreviousDataStoreType;
+                Echo(Request, r);
                 if (!CanConnect(Request.CurrentConnectionString))
                     throw new InvalidOperationException("The data store cannot be reached.");
                 m_Store.DataStoresWithTables.Add(StoreKey(Request.CurrentDataStoreType, Request.CurrentConnectionString));
