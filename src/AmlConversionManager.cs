@@ -943,25 +943,6 @@ namespace BelveNex.SMC.Managers
                                 AmlConversionManager.Aml.ProcessTASKElementFromATL(newtask, new PseudoXmlElement(Element.OuterXml), thePackage, FilePath);
                             
                             
-                            #region Check duplicate ID's
-
-                            // A task whose ID is already in the package gets a new ID before it is
-                            // added, so every task ID in the package stays unique.
-                            bool newID = false;
-                            foreach (aec.TaskConstruct item in thePackage.Tasks)
-                            {
-                                if (item.ID == newtask.ID)
-                                {
-                                    newID = true;
-                                    break;
-                                }
-                            }
-
-                            if (newID)
-                                newtask.NewID();
-
-                            #endregion
-
                             thePackage.Tasks.Add(newtask);
                             thePackage.TaskProperties.Add(newtask.TaskProperties);
 
@@ -1535,6 +1516,26 @@ namespace BelveNex.SMC.Managers
                 binder.Load(aml);
                 binder.Save(theTask);
 
+                #region Check duplicate ID's
+
+                // A task whose ID is already in the package gets a new ID before its workflow item
+                // is made, so every task ID in the package stays unique and the item points to
+                // this task.
+                bool newTaskID = false;
+                foreach (aec.TaskConstruct item in thePackage.Tasks)
+                {
+                    if (item.ID == theTask.ID)
+                    {
+                        newTaskID = true;
+                        break;
+                    }
+                }
+
+                if (newTaskID)
+                    theTask.NewID();
+
+                #endregion
+
                 string TaskFilename = binder.Filename;
                 if (!File.Exists(TaskFilename))
                     if (File.Exists(FilePath + au.StringManager.GetFilename(binder.Filename)))
@@ -1610,9 +1611,8 @@ namespace BelveNex.SMC.Managers
                         TriggerConstruct theTrigger = null;
                         GenericBinder theTaskProperties = null;
 
-                        // This switch has no SharePoint case, unlike the one in
-                        // ProcessBelvenexTask. A SharePoint trigger leaves theTrigger null, and
-                        // the Name assignment below then throws.
+                        // An unlisted tag leaves theTrigger null, and the Name assignment below
+                        // then throws.
                         switch (TriggersChildNode.LocalName.ToUpper())
                         {
                             case AMPROCESSTRIGGER_TAG:
@@ -1680,6 +1680,11 @@ namespace BelveNex.SMC.Managers
                             case AMDATABASETRIGGER_TAG:
                                 theTrigger = new DatabaseTriggerConstruct();
                                 theTaskProperties = new tstb.DatabaseBinder();
+                                break;
+
+                            case AMSHAREPOINTTRIGGER_TAG:
+                                theTrigger = new SharePointTriggerConstruct();
+                                theTaskProperties = new tstb.SharePointBinder();
                                 break;
 
                             case AMEMAILTRIGGER_TAG:
