@@ -528,10 +528,10 @@ namespace BelveNex.SMC.Managers
         {
             string tempPath = Path.Combine(InfoManager.GetUsersTempPath(), InstanceID);
             string[] lines = FileUtilities.ReadAllLines(Path.Combine(tempPath, "params.txt"));
-            // params.txt is read by position. Line 0 holds the task file name and line 9 holds the
-            // task ID, so the file needs at least ten lines or the index throws.
+            // Line 0 holds the task file name; the task ID is the line after its switch, because
+            // OpenTaskBuilderPart2 leaves out the switches of empty values.
             string taskFilename = lines[0];
-            string taskID = lines[9];
+            string taskID = lines[Array.IndexOf(lines, "/remotetaskguid") + 1];
 
             // Only one steps update runs at a time: an empty m_TaskFilename means the slot is
             // free, and StoreTaskSteps clears it. DoEvents keeps the UI pumping while this waits.
