@@ -715,7 +715,7 @@ namespace BelveNex.SMC.Managers
                         NumberOfLoops++;
                         if (NumberOfLoops == 2000)
                         {
-                            string theMessage = string.Format("Stuck waiting for the initial lists.\nWaiting For Users = {0}\nWaiting For Agents = {1}\nWaiting For Folders = {2}", m_WaitingForUsers, m_WaitingForAgent, m_WaitingForFolders);
+                            string theMessage = string.Format("Stuck waiting for the initial lists.\nWaiting For Users = {0}\nWaiting For Agents = {1}\nWaiting For Folders = {2}", m_WaitingForUsers, m_WaitingForAvailableAgents, m_WaitingForFolders);
                             Exception theEx = new ProtocolViolationException(theMessage);
                             // The false argument is passed here while the catch handlers pass
                             // none, so this report is handled differently from the caught

@@ -656,11 +656,11 @@ namespace BelveNex.SMC.Managers
 			string username = string.Empty;
 			string password = string.Empty;
 
-			//The following should be a cleaned up host:port pair. 
+			//The host name of the default connection.
 			string activeHostname = string.Empty;
 
 			//Setup the default connections...
-			if (DefaultConnections.Count > 0) activeHostname = (string)DefaultConnections[0];
+			if (DefaultConnections.Count > 0) activeHostname = ((MachineConnConstruct)DefaultConnections[0]).Hostname;
 
 			Connection choiceToLaunch = null;
 
@@ -700,9 +700,9 @@ namespace BelveNex.SMC.Managers
 
 			foreach (MachineConnConstruct theConnection in RememberedHosts)
 			{
-				// The match is on the full string passed in, against the stored Hostname. If
-				// nothing matches, the user name and password stay empty.
-				if (HostAndPort == theConnection.Hostname)
+				// The host part is matched against the stored Hostname as RememberConnection
+				// stores it. If nothing matches, the user name and password stay empty.
+				if (IPToLocalhost(treePathHostname.ToLower()) == theConnection.Hostname.ToLower())
 				{
 					defaultUserName = theConnection.Username;
 					defaultPasswordHash = theConnection.PasswordHash;
@@ -717,7 +717,7 @@ namespace BelveNex.SMC.Managers
 		{
 			foreach (MachineConnConstruct theMachineConn in RememberedHosts)
 			{
-				if (theMachineConn.Hostname == theConnection.Host)
+				if (theMachineConn.Hostname.ToLower() == IPToLocalhost(theConnection.Host.ToLower()))
 				{
 					// Only the first matching entry is removed. The break is also needed because
 					// removing inside foreach would otherwise throw on the next step.
@@ -728,7 +728,7 @@ namespace BelveNex.SMC.Managers
 
 			if (DefaultConnections.Count > 0)
 			{
-				string defaultConnection = (string)DefaultConnections[0];
+				string defaultConnection = ((MachineConnConstruct)DefaultConnections[0]).Hostname;
 				// The default entry is cleared when it matches this host, comparing
 				// case-insensitively after IPToLocalhost.
 				if (defaultConnection.ToLower() == IPToLocalhost(theConnection.Host).ToLower())

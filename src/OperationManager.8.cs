@@ -462,23 +462,23 @@ namespace BelveNex.SMC.Managers
                     // These are ordinal string comparisons, so the IDs must match exactly,
                     // including the braces and letter case.
                     if (obj.ID == "{589D12C2-1282-4466-B7E3-FE547509AF31}")
-                        return BelveNex.Constructs.v11.ConstructType.Agent;
+                        return BelveNex.Constructs.v11.ConstructType.WorkFlowConstruct;
                     if (obj.ID == "{A5B6AF52-5DAC-45a0-8B26-602E3E3BBC59}")
-                        return BelveNex.Constructs.v11.ConstructType.AgentPool;
+                        return BelveNex.Constructs.v11.ConstructType.MachineConstruct;
                     if (obj.ID == "{65B26C46-C286-45d8-88AE-2E16774F0DAB}")
-                        return BelveNex.Constructs.v11.ConstructType.Project;
+                        return BelveNex.Constructs.v11.ConstructType.AgentGroupConstruct;
                     if (obj.ID == "{5B00CA35-3EFB-41ea-95C0-D8B50B9BFA9F}")
-                        return BelveNex.Constructs.v11.ConstructType.Task;
+                        return BelveNex.Constructs.v11.ConstructType.TriggerConstruct;
                     if (obj.ID == "{E893A7FD-2758-4315-9181-93F8728332E5}")
-                        return BelveNex.Constructs.v11.ConstructType.Condition;
+                        return BelveNex.Constructs.v11.ConstructType.TaskConstruct;
                     if (obj.ID == "{8E19BEB0-9625-4810-AF6E-5EAD7069E83C}")
-                        return BelveNex.Constructs.v11.ConstructType.Script;
+                        return BelveNex.Constructs.v11.ConstructType.ProcessConstruct;
                     if (obj.ID == "{CF0A8EFD-08A7-47b1-9A2A-335B743D284A}")
-                        return BelveNex.Constructs.v11.ConstructType.Variable;
+                        return BelveNex.Constructs.v11.ConstructType.UserConstruct;
                     if (obj.ID == "{E6B6C664-3B87-43a1-AD19-4B60191B8F3C}")
-                        return BelveNex.Constructs.v11.ConstructType.Workflow;
+                        return BelveNex.Constructs.v11.ConstructType.UserGroupConstruct;
                     if (obj.ID == "{84334DCF-3643-4988-83CA-79019097AA7D}")
-                        return BelveNex.Constructs.v11.ConstructType.AgentPool;
+                        return BelveNex.Constructs.v11.ConstructType.MachineConstruct;
                     // Recursion ends at a root whose ParentID is empty, or at a parent that is not
                     // in TreeContents. A null ParentID is not equal to string.Empty, so it still
                     // recurses.

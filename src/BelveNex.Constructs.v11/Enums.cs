@@ -38,12 +38,7 @@ namespace BelveNex.Constructs.v11
         WorkflowTemplate = 17,
         Credential = 18,
         VaultConnection = 19,
-        GeneralEvent = 20,
-        AgentPool = 21,
-        Project = 22,
-        Condition = 23,
-        Script = 24,
-        Variable = 25
+        GeneralEvent = 20
     }
 
     /// <summary>
