@@ -768,6 +768,10 @@ namespace BelveNex.SMC.Managers
                 }
                 else
                 {
+                    // a failed reply ends a drop export's wait with no package
+                    m_ExportMessageXML = null;
+                    m_WaitingForExportedConstructs = false;
+
                     // clean up status bar
                     RaiseDefaultStatusRequested();
 

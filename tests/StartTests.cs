@@ -9,6 +9,7 @@ using Xunit;
 namespace BelveNex.SMC.Tests
 {
     /// <summary>The command-line start, run as Program runs it against the stand-in.</summary>
+    [Collection("Console")]
     public class StartTests
     {
         private static int RunStart(string Password, string WorkflowName, string Input, out string Output)
@@ -65,5 +66,11 @@ namespace BelveNex.SMC.Tests
             string output;
             Assert.Equal(1, RunStart("wrong", "Daily Report", "", out output));
         }
+    }
+
+    /// <summary>StartTests swap the process's console, so they run alone.</summary>
+    [CollectionDefinition("Console", DisableParallelization = true)]
+    public class ConsoleCollection
+    {
     }
 }
