@@ -620,6 +620,8 @@ namespace BelveNex.SMC.Managers
                         { message }
                     };
                     RaiseReportErrorMessage(message2);
+                    // A failed step ends the data-store change as unsuccessful.
+                    ChangeDataStorePart4(null);
                 }
             }
             catch (Exception ex)
@@ -659,6 +661,7 @@ namespace BelveNex.SMC.Managers
                         { message }
                     };
                     RaiseReportErrorMessage(message2);
+                    ChangeDataStorePart4(null);
                 }
             }
             catch (Exception ex)
@@ -696,6 +699,7 @@ namespace BelveNex.SMC.Managers
                         { message }
                     };
                     RaiseReportErrorMessage(message2);
+                    ChangeDataStorePart4(null);
                 }
             }
             catch (Exception ex)

@@ -748,6 +748,7 @@ namespace BelveNex.SMC.Managers
             {
                 ExceptionManager.HandleException("Belvenex Management Console 2022", ex);
             }
+            m_WaitingForClearEvents = false;
         }
 
         #endregion

@@ -74,7 +74,20 @@ namespace BelveNex.SMC.Managers
             else if (m_ReportingMessages.ContainsKey(CorrespondingMessageID))
             {
                 Type ResponseMessageType = Response.GetType();
-                if (ResponseMessageType == typeof(GetAllRepositoryContentsResponseMessage))
+                if (!Response.ResponseResult)
+                {
+                    // A failed reply is reported and ends its query: paged queries get their finished event.
+                    lock (m_ReportingMessages)
+                    {
+                        m_ReportingMessages.Remove(CorrespondingMessageID);
+                    }
+                    RaiseReportErrorMessage(new List<string> { BelveNex.Resources.SMC.OperationManager.R.CommonGeneralErrorWindowTitle, Response.ResponseErrorText });
+                    if (ResponseMessageType == typeof(GetLogEventsResponseMessage))
+                        RaiseReportsGeneralEventConstructsFinished(new EventArgs());
+                    else if (ResponseMessageType == typeof(GetExecutedConstructsEventsResponseMessage) || ResponseMessageType == typeof(QueryScheduleForecastResponseMessage))
+                        RaiseReportsExecutionEventConstructsFinished(new EventArgs());
+                }
+                else if (ResponseMessageType == typeof(GetAllRepositoryContentsResponseMessage))
                 {
                     lock (m_ReportingMessages)
                     {
@@ -378,18 +391,15 @@ namespace BelveNex.SMC.Managers
                 switch (queryRunningTypes)
                 {
                     case ServerInfoTypes.WorkflowInstanceInfo:
+                    case ServerInfoTypes.InstanceCount:
+                    case ServerInfoTypes.RealTimeExecutionInfo:
                         GetAllRunningWorkflowsRequestMessage aRunningWorkflowsMessage = new GetAllRunningWorkflowsRequestMessage();
                         this.RecordSentMessage(aRunningWorkflowsMessage);
                         m_ManagementProxy.GetAllRunningWorkflowsRequestAsync(aRunningWorkflowsMessage, m_SessionID);
                         break;
-                    case ServerInfoTypes.InstanceCount:
-                        break;
-                    case ServerInfoTypes.RealTimeExecutionInfo:
-                        break;
                 }
 
-                // The wait polls every 20 ms. For InstanceCount and RealTimeExecutionInfo no
-                // request is sent, so the flag must be cleared elsewhere for this loop to end.
+                // The wait polls every 20 ms until the running-workflows reply clears the flag.
                 while (m_WaitingForQueriedTypeWorkflowItemInstanceInfo)
                 {
                     Thread.Sleep(20);

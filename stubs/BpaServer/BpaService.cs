@@ -686,6 +686,8 @@ namespace BpaServer
             Reply<QueryDoTablesExistResponseMessage>(Request, SessionID, r =>
             {
                 Echo(Request, r);
+                if (StoreKey(Request.CurrentDataStoreType, Request.CurrentConnectionString) == StoreKey(Request.PreviousDataStoreType, Request.PreviousConnectionString))
+                    throw new InvalidOperationException("The new data store is the previous one.");
                 r.CouldConnectToDatastore = CanConnect(Request.CurrentConnectionString);
                 r.Result = m_Store.DataStoresWithTables.Contains(StoreKey(Request.CurrentDataStoreType, Request.CurrentConnectionString));
             });

@@ -324,8 +324,11 @@ namespace BpaServer
             return ExecutionEvents.LastOrDefault(e => e.Item1 == ID || e.Item2 == ID);
         }
 
+        /// <summary>Rows after MinimumIndex, at most PageSize of them (all for 0); a negative size is refused.</summary>
         public List<T> Page<T>(IEnumerable<T> Rows, long MinimumIndex, long PageSize)
         {
+            if (PageSize < 0)
+                throw Fail("The page size {0} is not valid.", PageSize);
             IEnumerable<T> rows = Rows.Where(r => Convert.ToInt64(Get(r, "RowIndex")) > MinimumIndex);
             return (PageSize > 0 ? rows.Take((int)PageSize) : rows).ToList();
         }
