@@ -274,9 +274,10 @@ namespace BelveNex.SMC.Managers
                     // compare against or roll back to.
                     m_CurrentDirtyConstruct = CloneConstruct(m_CurrentCleanConstruct);
 
-                    // Loading a new construct drops the triggers of the previous one, so triggers
-                    // must be assigned after CurrentConstruct, never before, or they are wiped.
-                    CurrentTriggers = null;
+                    // Loading a new construct drops the triggers of the previous one. A fetched
+                    // trigger keeps the one-item list its reply has just set.
+                    if (!(value is TriggerConstruct))
+                        CurrentTriggers = null;
                 }
             }
         }
