@@ -23,9 +23,12 @@ namespace BelveNex.SMC.Managers
 
             ManualResetEvent ready = new ManualResetEvent(false);
             ManualResetEvent finished = new ManualResetEvent(false);
+            ManualResetEvent closed = new ManualResetEvent(false);
             theManager.ConnectionFailed += ConnectionID => ready.Set();
             theManager.SystemReady += ConnectionID => ready.Set();
             theManager.CommandLineFinished += () => finished.Set();
+            // Raised on a worker thread after the manager's own handler has cleared its lists.
+            theManager.ConnectionBroken += ConnectionID => closed.Set();
             theManager.CommandLineNeedPathSelection += paths =>
             {
                 Console.WriteLine("The workflow name is not unique; enter one of these paths:");
@@ -47,14 +50,24 @@ namespace BelveNex.SMC.Managers
             if (theManager.AuthState != AuthenticationState.Succeeded)
             {
                 Console.Error.WriteLine("Could not connect to or log in at " + args[0] + ".");
-                theManager.PrepForClosing();
+                Close(theManager, closed);
                 return 1;
             }
 
             theManager.RunWorkflowsByNames(new ArrayList() { workflowName }, new ArrayList() { args.Length > 4 ? args[4] : string.Empty });
             finished.WaitOne();
-            theManager.PrepForClosing();
+            Close(theManager, closed);
             return 0;
+        }
+
+        /// <summary>
+        /// Closes the connections and waits a moment for the disconnect handling to end, so that
+        /// leaving Main does not abort it.
+        /// </summary>
+        private static void Close(OperationManager TheManager, ManualResetEvent Closed)
+        {
+            TheManager.PrepForClosing();
+            Closed.WaitOne(TimeSpan.FromSeconds(5));
         }
     }
 }
