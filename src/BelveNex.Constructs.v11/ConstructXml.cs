@@ -15,17 +15,17 @@ namespace BelveNex.Constructs.v11
     /// </summary>
     internal static class ConstructXml
     {
-        private static readonly Dictionary<Type, XmlSerializer> s_Serializers = new Dictionary<Type, XmlSerializer>();
+        private static readonly Dictionary<Type, XmlSerializer> m_Serializers = new Dictionary<Type, XmlSerializer>();
 
         internal static XmlSerializer For(Type Root)
         {
-            lock (s_Serializers)
+            lock (m_Serializers)
             {
                 XmlSerializer serializer;
-                if (!s_Serializers.TryGetValue(Root, out serializer))
+                if (!m_Serializers.TryGetValue(Root, out serializer))
                 {
                     serializer = new XmlSerializer(Root, ObjectConstruct.GetKnownTypes().Where(t => t != Root).ToArray());
-                    s_Serializers.Add(Root, serializer);
+                    m_Serializers.Add(Root, serializer);
                 }
                 return serializer;
             }

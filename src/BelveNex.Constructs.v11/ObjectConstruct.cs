@@ -13,7 +13,7 @@ namespace BelveNex.Constructs.v11
     [KnownType("GetKnownTypes")]
     public abstract class ObjectConstruct
     {
-        private static Type[] s_KnownTypes;
+        private static Type[] m_KnownTypes;
 
         protected ObjectConstruct()
         {
@@ -34,27 +34,31 @@ namespace BelveNex.Constructs.v11
             ID = Guid.NewGuid().ToString("B").ToUpperInvariant();
         }
 
-        /// <summary>
-        /// Every public concrete construct class of this assembly.
-        /// </summary>
+        /// <summary>Every public concrete construct class of this assembly.</summary>
         public static IEnumerable<Type> GetKnownTypes()
         {
-            if (s_KnownTypes == null)
+            if (m_KnownTypes == null)
             {
-                Type[] types;
-                try
-                {
-                    types = typeof(ObjectConstruct).Assembly.GetTypes();
-                }
-                catch (ReflectionTypeLoadException ex)
-                {
-                    types = ex.Types;
-                }
-                s_KnownTypes = types
-                    .Where(t => t != null && t.IsPublic && !t.IsAbstract && !t.ContainsGenericParameters && typeof(ObjectConstruct).IsAssignableFrom(t))
-                    .ToArray();
+                m_KnownTypes = ClassesOf(typeof(ObjectConstruct));
             }
-            return s_KnownTypes;
+            return m_KnownTypes;
+        }
+
+        /// <summary>The public concrete non-generic classes of this assembly assignable to Base.</summary>
+        internal static Type[] ClassesOf(Type Base)
+        {
+            Type[] types;
+            try
+            {
+                types = Base.Assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException ex)
+            {
+                types = ex.Types;
+            }
+            return types
+                .Where(t => t != null && t.IsPublic && !t.IsAbstract && !t.ContainsGenericParameters && Base.IsAssignableFrom(t))
+                .ToArray();
         }
     }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using System.Runtime.Serialization;
 using BelveNex.Constructs.v11;
 using BelveNex.Constructs.v11.Licensing;
@@ -28,28 +27,10 @@ namespace BelveNex.Messages.WCF
         {
             if (m_KnownTypes == null)
             {
-                Type[] types;
-                try
-                {
-                    types = typeof(MessageBase).Assembly.GetTypes();
-                }
-                catch (ReflectionTypeLoadException ex)
-                {
-                    types = ex.Types;
-                }
-                var known = new List<Type>();
-                foreach (Type type in types)
-                {
-                    // Only public types of the message and construct namespaces are looked at:
-                    // under Mono, inspecting a type that touches WPF throws.
-                    if (type == null || !type.IsPublic || type.Namespace == null
-                        || !(type.Namespace.StartsWith("BelveNex.Messages.WCF") || type.Namespace.StartsWith("BelveNex.Constructs.v11")))
-                        continue;
-                    if (type.IsClass && !type.IsAbstract && !type.ContainsGenericParameters && type.GetConstructor(Type.EmptyTypes) != null
-                        && (typeof(MessageBase).IsAssignableFrom(type) || typeof(ObjectConstruct).IsAssignableFrom(type)
-                        || typeof(ProcessMetrics).IsAssignableFrom(type) || type == typeof(LicenseKeyInfo)))
-                        known.Add(type);
-                }
+                List<Type> known = new List<Type>(ObjectConstruct.ClassesOf(typeof(MessageBase)));
+                known.AddRange(ObjectConstruct.GetKnownTypes());
+                known.AddRange(ObjectConstruct.ClassesOf(typeof(ProcessMetrics)));
+                known.Add(typeof(LicenseKeyInfo));
                 m_KnownTypes = known;
             }
             return m_KnownTypes;

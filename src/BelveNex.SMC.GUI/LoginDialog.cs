@@ -17,18 +17,12 @@ namespace BelveNex.SMC.GUI
             Title = Host;
             SizeToContent = SizeToContent.WidthAndHeight;
             m_UsernameBox.Text = Username ?? string.Empty;
-            Button okButton = new Button() { Content = "OK", IsDefault = true };
-            okButton.Click += (sender, e) => DialogResult = true;
-            Button cancelButton = new Button() { Content = "Cancel", IsCancel = true };
-            StackPanel panel = new StackPanel() { Margin = new Thickness(10) };
-            panel.Children.Add(new Label() { Content = "User name" });
-            panel.Children.Add(m_UsernameBox);
-            panel.Children.Add(new Label() { Content = "Password" });
-            panel.Children.Add(m_PasswordBox);
-            panel.Children.Add(m_RememberBox);
-            panel.Children.Add(okButton);
-            panel.Children.Add(cancelButton);
-            Content = panel;
+            Button okButton = DialogParts.CloseButton("OK", true);
+            Button cancelButton = DialogParts.CloseButton("Cancel", false);
+            okButton.IsDefault = true;
+            cancelButton.IsCancel = true;
+            Content = DialogParts.Layout(new UIElement[] { new Label() { Content = "User name" }, m_UsernameBox, new Label() { Content = "Password" }, m_PasswordBox, m_RememberBox },
+                okButton, cancelButton);
         }
 
         public string Username
