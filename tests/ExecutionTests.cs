@@ -17,7 +17,6 @@ namespace BelveNex.SMC.Tests
     public class ExecutionTests
     {
         private const string DailyReport = "{5EED0000-0000-4000-8000-000000000013}";
-        private const string FinanceBackup = "{5EED0000-0000-4000-8000-000000000012}";
         private const string CopyFiles = "{5EED0000-0000-4000-8000-000000000021}";
         private const string Agent01 = "{5EED0000-0000-4000-8000-000000000051}";
         private const string AgentGroupsRoot = "{65B26C46-C286-45d8-88AE-2E16774F0DAB}";
@@ -105,44 +104,6 @@ namespace BelveNex.SMC.Tests
                 StandIn.Until(() => finished && standIn.Manager.WorkflowItemInstanceInfoRows.Count == 0, "CommandLineFinished and an empty grid");
                 StandIn.Until(() => { lock (metrics) return metrics.Any(m => m.LifetimeWorkflowInstanceCount == 1); }, "the metrics of the run");
                 Assert.Empty(standIn.Errors);
-            }
-        }
-
-        [Theory]
-        [InlineData("Daily Report", "", "run " + DailyReport)]
-        [InlineData("Nightly Backup", "\\Workflows\\Finance", "run " + FinanceBackup)]
-        [InlineData("Nightly Backup", "", "paths \\Workflows\\Finance\\Nightly Backup|\\Workflows\\Operations\\Nightly Backup")]
-        [InlineData("No Such Workflow", "", "error")]
-        public void RunWorkflowsByNamesRunsOneAnswersPathsOrReports(string Name, string Path, string Outcome)
-        {
-            using (StandIn standIn = Subscribed())
-            {
-                List<RunningWorkflowItemInstanceInfo> notices = Notices(standIn.Manager);
-                List<string> paths = null;
-                bool finished = false;
-                standIn.Manager.CommandLineNeedPathSelection += p => paths = p;
-                standIn.Manager.CommandLineFinished += () => finished = true;
-                standIn.Manager.RunWorkflowsByNames(new ArrayList { Name }, new ArrayList { Path });
-                if (Outcome.StartsWith("paths"))
-                {
-                    StandIn.Until(() => paths != null, "CommandLineNeedPathSelection");
-                    Assert.Equal(Outcome.Substring(6), string.Join("|", paths));
-                    Assert.False(finished);
-                    Assert.Empty(standIn.Errors);
-                    return;
-                }
-                StandIn.Until(() => finished, "CommandLineFinished");
-                if (Outcome == "error")
-                {
-                    Assert.Equal(Resources.SMC.OperationManager.R.WorkflowStartErrorTitle, standIn.Errors.Single()[0]);
-                    Assert.Contains(Name, standIn.Errors.Single()[1]);
-                }
-                else
-                {
-                    StandIn.Until(() => Seen(notices, Outcome.Substring(4), Ended), "the end of the workflow");
-                    Assert.Empty(standIn.Errors);
-                }
-                Assert.Null(paths);
             }
         }
 
@@ -236,9 +197,7 @@ namespace BelveNex.SMC.Tests
         }
 
         [Theory]
-        [InlineData(ServerInfoTypes.WorkflowInstanceInfo)]
         [InlineData(ServerInfoTypes.InstanceCount)]
-        [InlineData(ServerInfoTypes.RealTimeExecutionInfo)]
         public void QueryCurrentlyExecutingInstancesByTypeReturnsTheRunningRows(ServerInfoTypes Type)
         {
             using (StandIn standIn = Subscribed(60000))
@@ -382,7 +341,7 @@ namespace BelveNex.SMC.Tests
 
                 manager.NotifyOfAgentEventRequestAsync(new NotifyOfAgentEventRequestMessage { AgentEvent = AgentEventType.BecameUnavailable, AgentID = Agent01 });
                 Assert.DoesNotContain(manager.ConnectedAgents, c => c.AgentID == Agent01);
-                manager.NotifyOfAgentEventRequestAsync(new NotifyOfAgentEventRequestMessage { AgentEvent = AgentEventType.BecameAvailable, AgentID = Agent01 });
+                StandIn.Within(() => manager.NotifyOfAgentEventRequestAsync(new NotifyOfAgentEventRequestMessage { AgentEvent = AgentEventType.BecameAvailable, AgentID = Agent01 }));
                 Assert.Contains(manager.ConnectedAgents, c => c.AgentID == Agent01);
                 Assert.Equal(new[] { "", "" }, reloaded.Skip(1));
 

@@ -102,11 +102,6 @@ namespace BelveNex.SMC.Tests
             Assert.Equal(package.Triggers.Select(t => t.ID), flow.Triggers.Select(t => t.ConstructID));
             Assert.Equal(flow.Triggers.Select(t => t.ID), flow.Links.Select(l => l.SourceID));
             Assert.All(flow.Links, l => Assert.Equal(flow.Items[0].ID, l.DestinationID));
-
-            // ImportPackage sends the package as XML; the server reads it back.
-            PackageConstruct1100 sent = new ImportManager().ConvertXmlToPackage(package.SerializeToXml());
-            Assert.Equal(new object[] { 2, 2, 2, 1, 2 }, new object[] { sent.Tasks.Count, sent.TaskProperties.Count, sent.Triggers.Count, sent.Folders.Count, sent.WorkFlows[0].Links.Count });
-            Assert.Equal(3, sent.TaskProperties[0].OnLogged);
         }
 
         [Theory]

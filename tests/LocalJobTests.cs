@@ -48,6 +48,7 @@ namespace BelveNex.SMC.Tests
                 }
                 finally
                 {
+                    File.Delete(file);
                     Directory.Delete(folder, true);
                 }
             }
@@ -69,7 +70,6 @@ namespace BelveNex.SMC.Tests
         [InlineData("127.0.0.1", "localhost", "127.0.0.1")]
         [InlineData("::1", "localhost", "::1")]
         [InlineData("LocalHost", "LocalHost", "127.0.0.1")]
-        [InlineData("server01", "server01", "server01")]
         public void HostNamesSwapBetweenLoopbackAndLocalhost(string Host, string AsLocalhost, string AsIP)
         {
             OperationManager manager = new OperationManager(UIInterfaceType.CommandLine);

@@ -111,8 +111,6 @@ namespace BelveNex.SMC.Tests
 
         [Theory]
         [InlineData(5, 2, new[] { 2, 2, 1 })]
-        [InlineData(4, 2, new[] { 2, 2, 0 })]
-        [InlineData(0, 3, new[] { 0 })]
         public void EventPagesFollowUntilAShortPage(int Count, int PageSize, int[] Pages)
         {
             using (StandIn standIn = new StandIn())

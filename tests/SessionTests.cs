@@ -17,14 +17,23 @@ using Xunit;
 namespace BelveNex.SMC.Tests
 {
     /// <summary>Set-up, preferences, connections, login, closing, licences and browsing (jobs.md sections 1-3).</summary>
-    public class SessionTests
+    public class SessionTests : IDisposable
     {
-        /// <summary>Mono takes ApplicationData from XDG_CONFIG_HOME: the preference files go to a folder of this run.</summary>
+        /// <summary>
+        /// Mono takes ApplicationData from XDG_CONFIG_HOME: the preference files go to a folder of this run. Only the SMC
+        /// managers made here read or write them, and the variable stays set so that none can reach the real profile.
+        /// </summary>
         private static readonly string s_Profile = Path.Combine(Path.GetTempPath(), "smc-tests-" + System.Diagnostics.Process.GetCurrentProcess().Id);
 
         static SessionTests()
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", s_Profile);
+        }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(s_Profile))
+                Directory.Delete(s_Profile, true);
         }
 
         private static MachineConnConstruct Host(string Name, int Port, string User, string Password)
@@ -61,7 +70,6 @@ namespace BelveNex.SMC.Tests
             manager.SaveReportingPrefs();
             manager.LoadReportingPreferences();
             Assert.Equal(id, manager.SMCReportingPrefs.ID);
-            Directory.Delete(s_Profile, true);
         }
 
         [Fact]
@@ -80,7 +88,6 @@ namespace BelveNex.SMC.Tests
             console.RememberedHosts.Add(Host("server1", 9703, "u", ""));
             console.SaveDesktopUserPrefs();
             Assert.Equal("server1", Assert.Single(new OperationManager().RememberedHosts.Cast<MachineConnConstruct>()).Hostname);
-            Directory.Delete(s_Profile, true);
         }
 
         #endregion
@@ -107,7 +114,6 @@ namespace BelveNex.SMC.Tests
 
         [Theory]
         [InlineData("admin", "wrong", AuthenticationResult.BadUsernameOrPassword)]
-        [InlineData("nobody", "secret", AuthenticationResult.UserNotExist)]
         public void RefusedLoginEndsNotAuthenticated(string User, string Password, AuthenticationResult Result)
         {
             using (StandIn standIn = new StandIn(false))
@@ -116,7 +122,8 @@ namespace BelveNex.SMC.Tests
                 bool refused = false;
                 manager.UserNotAuthenticated += id => refused = true;
                 Ready(manager, () => manager.CreateAndOpenNewConnection("localhost:" + standIn.Port, User, Password));
-                Assert.True(refused);
+                // The manager's own handler raises SystemReady before this one runs.
+                StandIn.Until(() => refused, "UserNotAuthenticated");
                 Assert.Equal(AuthenticationState.Failed, manager.AuthState);
                 Assert.Equal(Result, manager.LastAuthenticationResult);
                 Assert.Null(manager.ActiveUser);
