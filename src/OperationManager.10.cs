@@ -45,6 +45,8 @@ namespace BelveNex.SMC.Managers
                 {
                     // clean up status bar
                     RaiseDefaultStatusRequested();
+                    // a failed reply ends the API permissions wait
+                    m_WaitingForApiPermissions = false;
 
                     // report error
                     List<string> errorStrings = new List<string>();

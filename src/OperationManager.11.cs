@@ -57,7 +57,7 @@ namespace BelveNex.SMC.Managers
                                 }
                                 // This is reset only after the rows are added, so a reader that
                                 // waits for false sees the complete list. The reset does not
-                                // happen on the null-list or failure paths.
+                                // happen on the null-list path.
                                 m_WaitingForQueriedTypeWorkflowItemInstanceInfo = false;
                             }
                             else
@@ -80,6 +80,8 @@ namespace BelveNex.SMC.Managers
                     }
                     else
                     {
+                        // a failed reply ends a typed query's wait
+                        m_WaitingForQueriedTypeWorkflowItemInstanceInfo = false;
                         var title = BelveNex.Resources.SMC.OperationManager.R.CommonGeneralErrorWindowTitle;
                         var message = Response.ResponseErrorText;
                         // The list order is title first, then message. RaiseReportErrorMessage

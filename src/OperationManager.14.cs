@@ -64,7 +64,6 @@ namespace BelveNex.SMC.Managers
                 m_CurrentConnection.Username = theDialog.Username;
                 m_CurrentConnection.Password = theDialog.Password;
                 m_RememberAuthentication = theDialog.RememberAuthentication;
-                m_UseCurrentCredential = true;
                 AuthenticateConnection(m_CurrentConnection);
             }
         }

@@ -741,7 +741,7 @@ namespace BelveNex.SMC.Managers
 			{
 				// The dispatcher is pumped while we wait so the UI stays responsive and the proxy
 				// callback can run. That callback sets m_WaitingForExportedConstructs to false.
-				// The loop has no timeout and only the closing flag can end it early.
+				// The loop has no timeout; a failed reply or the closing flag ends it early.
 				DispatcherHelper.DoEvents();
 				Thread.Sleep(10);
 

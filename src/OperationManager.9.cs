@@ -233,6 +233,14 @@ namespace BelveNex.SMC.Managers
                     report.Add(Response.ResponseErrorText);
                     RaiseReportErrorMessage(report);
 
+                    // a failed steps fetch frees the steps-update slot and ends its wait
+                    if (GetTaskResponseMethod == StoreTaskSteps)
+                    {
+                        GetTaskResponseMethod = null;
+                        m_TaskFilename = String.Empty;
+                        m_WaitingForStepsUpdate = false;
+                    }
+
                     RaiseWebWaitOver();
 
                 }
@@ -987,6 +995,8 @@ namespace BelveNex.SMC.Managers
                     // Permission failures reset the status and report the error, but raise no
                     // web-wait-over, because these requests do not set one here.
                     RaiseDefaultStatusRequested();
+                    // a failed reply ends the item permissions wait
+                    m_WaitingForItemPermissions = false;
 
                     // show the error
 
@@ -1025,6 +1035,8 @@ namespace BelveNex.SMC.Managers
                 else
                 {
                     RaiseDefaultStatusRequested();
+                    // a failed reply ends the system permissions wait
+                    m_WaitingForSystemPermissions = false;
 
                     // show the error
 

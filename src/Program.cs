@@ -26,6 +26,8 @@ namespace BelveNex.SMC.Managers
             ManualResetEvent closed = new ManualResetEvent(false);
             theManager.ConnectionFailed += ConnectionID => ready.Set();
             theManager.SystemReady += ConnectionID => ready.Set();
+            // An empty username or password asks for the login form, which the command line does not have.
+            theManager.UIThreadSyncRequested += () => ready.Set();
             theManager.CommandLineFinished += () => finished.Set();
             // Raised on a worker thread after the manager's own handler has cleared its lists.
             theManager.ConnectionBroken += ConnectionID => closed.Set();

@@ -71,6 +71,25 @@ namespace BelveNex.SMC.Tests
         }
 
         [Fact]
+        public void RefusedPermissionQueriesReturnAndReportTheError()
+        {
+            using (StandIn standIn = new StandIn(true, "wrong"))
+            {
+                var m = standIn.Manager;
+                List<ItemPermissionsConstruct> permissions = null;
+                List<SystemPermissionsConstruct> systemRead = null;
+                List<ApiPermissionsConstruct> apiRead = null;
+                BindingList<UserConstruct> users = null;
+                List<UserGroupConstruct> groups = null;
+                StandIn.Within(() => m.GetPermissionsForItem(Task, ref permissions, ref users, ref groups));
+                StandIn.Within(() => m.GetSystemPermissions(ref systemRead, ref users, ref groups));
+                StandIn.Within(() => m.GetSystemApiPermissions(ref apiRead, ref users, ref groups));
+                StandIn.Until(() => standIn.Errors.Count == 3, "three error reports");
+                Assert.All(standIn.Errors, e => Assert.Contains("not open", e[1]));
+            }
+        }
+
+        [Fact]
         public void ValidationAnswersTheServersVerdict()
         {
             using (StandIn standIn = new StandIn())

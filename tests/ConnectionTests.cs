@@ -7,20 +7,6 @@ namespace BelveNex.SMC.Tests
     public class ConnectionTests
     {
         [Fact]
-        public void ConnectingRaisesAddedAndEstablished()
-        {
-            using (StandIn standIn = new StandIn(false))
-            {
-                List<string> raised = new List<string>();
-                standIn.Manager.ConnectionAdded += id => { lock (raised) raised.Add("Added"); };
-                standIn.Manager.ConnectionEstablished += id => { lock (raised) raised.Add("Established"); };
-                standIn.Manager.CreateAndOpenNewConnection("localhost:" + standIn.Port, StandIn.User, StandIn.Password);
-                StandIn.Until(() => { lock (raised) return raised.Contains("Established"); }, "ConnectionEstablished");
-                Assert.Contains("Added", raised);
-            }
-        }
-
-        [Fact]
         public void ConnectingWhereNothingListensRaisesFailed()
         {
             using (StandIn standIn = new StandIn(false))

@@ -95,14 +95,17 @@ namespace BelveNex.SMC.Tests
             {
                 List<RunningWorkflowItemInstanceInfo> notices = Notices(standIn.Manager);
                 List<MetricsDataConstruct> metrics = new List<MetricsDataConstruct>();
+                List<GeneralEventConstruct> events = new List<GeneralEventConstruct>();
                 bool finished = false;
                 standIn.Manager.ReportMetricsRefreshed += m => { lock (metrics) metrics.Add(m); };
+                standIn.Manager.GeneralEventLogged += e => { lock (events) events.Add(e); };
                 standIn.Manager.CommandLineFinished += () => finished = true;
                 standIn.Manager.RunWorkflowsByIDs(new ArrayList { DailyReport });
                 StandIn.Until(() => Seen(notices, DailyReport, n => Ended(n) && n.Status == Status.Succeeded), "the end of the workflow");
                 Assert.True(Seen(notices, CopyFiles, n => n.ConstructType == ConstructType.Task && n.Status == Status.Running));
                 StandIn.Until(() => finished && standIn.Manager.WorkflowItemInstanceInfoRows.Count == 0, "CommandLineFinished and an empty grid");
                 StandIn.Until(() => { lock (metrics) return metrics.Any(m => m.LifetimeWorkflowInstanceCount == 1); }, "the metrics of the run");
+                StandIn.Until(() => { lock (events) return events.Count > 0; }, "a general event");
                 Assert.Empty(standIn.Errors);
             }
         }
@@ -196,17 +199,26 @@ namespace BelveNex.SMC.Tests
             }
         }
 
-        [Theory]
-        [InlineData(ServerInfoTypes.InstanceCount)]
-        public void QueryCurrentlyExecutingInstancesByTypeReturnsTheRunningRows(ServerInfoTypes Type)
+        [Fact]
+        public void QueryCurrentlyExecutingInstancesByTypeReturnsTheRunningRows()
         {
             using (StandIn standIn = Subscribed(60000))
             {
                 standIn.Manager.RunTasks(new ArrayList { CopyFiles });
                 Row(standIn.Manager, CopyFiles, ConstructType.Task);
-                List<RunningWorkflowItemInstanceInfo> rows = StandIn.Within(() => standIn.Manager.QueryCurrentlyExecutingInstances(Type));
+                List<RunningWorkflowItemInstanceInfo> rows = StandIn.Within(() => standIn.Manager.QueryCurrentlyExecutingInstances(ServerInfoTypes.InstanceCount));
                 Assert.Equal(CopyFiles, rows.Single().ConstructID);
                 Assert.Single(standIn.Manager.WorkflowItemInstanceInfoRows);
+            }
+        }
+
+        [Fact]
+        public void RefusedQueryByTypeReturnsAndReportsTheError()
+        {
+            using (StandIn standIn = new StandIn(true, "wrong"))
+            {
+                Assert.Empty(StandIn.Within(() => standIn.Manager.QueryCurrentlyExecutingInstances(ServerInfoTypes.InstanceCount)));
+                StandIn.Until(() => standIn.Errors.Count == 1, "the error report");
             }
         }
 
@@ -259,18 +271,6 @@ namespace BelveNex.SMC.Tests
         #endregion
 
         #region Pushes
-
-        [Fact]
-        public void SubscribingBringsGeneralEvents()
-        {
-            using (StandIn standIn = Subscribed())
-            {
-                List<GeneralEventConstruct> events = new List<GeneralEventConstruct>();
-                standIn.Manager.GeneralEventLogged += e => { lock (events) events.Add(e); };
-                standIn.Manager.RunWorkflowsByIDs(new ArrayList { DailyReport });
-                StandIn.Until(() => { lock (events) return events.Count > 0; }, "a general event");
-            }
-        }
 
         [Fact]
         public void ExecutionNoticesAddUpdateAndRemoveRowsOnce()

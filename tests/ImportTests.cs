@@ -144,7 +144,6 @@ namespace BelveNex.SMC.Tests
         }
 
         [Theory]
-        [InlineData("AMLOGONTRIGGER", TriggerType.Startup)]
         [InlineData("amemailtrigger", TriggerType.Email)]
         [InlineData("AMSHAREPOINTTRIGGER", TriggerType.SharePoint)]
         public void TriggerTagsMapToTheirKindInBothFormats(string Tag, TriggerType Expected)

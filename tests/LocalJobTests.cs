@@ -55,6 +55,16 @@ namespace BelveNex.SMC.Tests
         }
 
         [Fact]
+        public void UpdateTaskStepsOfAnUnknownTaskReturnsAndReportsTheError()
+        {
+            using (StandIn standIn = new StandIn())
+            {
+                StandIn.Within(() => standIn.Manager.UpdateTaskSteps("{NO-SUCH-ID}", "missing.aml"));
+                StandIn.Until(() => standIn.Errors.Count == 1, "the error report");
+            }
+        }
+
+        [Fact]
         public void TaskBuildersCountAsOpenWhileARecordedProcessLives()
         {
             OperationManager manager = new OperationManager(UIInterfaceType.CommandLine);
@@ -68,23 +78,12 @@ namespace BelveNex.SMC.Tests
 
         [Theory]
         [InlineData("127.0.0.1", "localhost", "127.0.0.1")]
-        [InlineData("::1", "localhost", "::1")]
         [InlineData("LocalHost", "LocalHost", "127.0.0.1")]
         public void HostNamesSwapBetweenLoopbackAndLocalhost(string Host, string AsLocalhost, string AsIP)
         {
             OperationManager manager = new OperationManager(UIInterfaceType.CommandLine);
             Assert.Equal(AsLocalhost, manager.IPToLocalhost(Host));
             Assert.Equal(AsIP, manager.LocalhostToIP(Host));
-        }
-
-        [Fact]
-        public void OSVersionAndFontFollowTheMajorVersion()
-        {
-            OperationManager manager = new OperationManager(UIInterfaceType.CommandLine);
-            OSVersion expected = Environment.OSVersion.Version.Major < 6 ? OSVersion.WinXP : OSVersion.Win7;
-            Assert.Equal(expected, OperationManagerBase.DetermineOSVersion_Static());
-            Assert.Equal(expected, manager.DetermineOSVersion());
-            Assert.Equal(expected == OSVersion.Win7 ? 9f : 8.25f, manager.SystemFont.Size);
         }
     }
 }

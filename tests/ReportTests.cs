@@ -109,22 +109,21 @@ namespace BelveNex.SMC.Tests
             }
         }
 
-        [Theory]
-        [InlineData(5, 2, new[] { 2, 2, 1 })]
-        public void EventPagesFollowUntilAShortPage(int Count, int PageSize, int[] Pages)
+        [Fact]
+        public void EventPagesFollowUntilAShortPage()
         {
             using (StandIn standIn = new StandIn())
             {
-                AddEvents(standIn, Count);
+                AddEvents(standIn, 5);
                 List<long> rows = new List<long>();
                 standIn.Manager.ReportsExecutionEventConstructsReceived += (s, e) => { lock (rows) rows.AddRange(((ExecutionQueryEventArgs)e).Events.Select(x => x.RowIndex)); };
                 List<string> seen = Record(standIn.Manager);
-                standIn.Manager.ReportsGetExecutedConstructsEventsRequestMessage("", PageSize);
-                standIn.Manager.ReportsGetLogEventsRequestMessage("", PageSize);
+                standIn.Manager.ReportsGetExecutedConstructsEventsRequestMessage("", 2);
+                standIn.Manager.ReportsGetLogEventsRequestMessage("", 2);
                 StandIn.Until(() => Of(seen, "executed end").Count + Of(seen, "log end").Count == 2, "both finished events");
-                Assert.Equal(Pages.Select(n => "executed " + n).Concat(new[] { "executed end" }), Of(seen, "executed"));
-                Assert.Equal(Pages.Select(n => "log " + n).Concat(new[] { "log end" }), Of(seen, "log"));
-                Assert.Equal(Count, rows.Distinct().Count());
+                Assert.Equal(new[] { "executed 2", "executed 2", "executed 1", "executed end" }, Of(seen, "executed"));
+                Assert.Equal(new[] { "log 2", "log 2", "log 1", "log end" }, Of(seen, "log"));
+                Assert.Equal(5, rows.Distinct().Count());
             }
         }
 

@@ -112,20 +112,19 @@ namespace BelveNex.SMC.Tests
             }
         }
 
-        [Theory]
-        [InlineData("admin", "wrong", AuthenticationResult.BadUsernameOrPassword)]
-        public void RefusedLoginEndsNotAuthenticated(string User, string Password, AuthenticationResult Result)
+        [Fact]
+        public void RefusedLoginEndsNotAuthenticated()
         {
             using (StandIn standIn = new StandIn(false))
             {
                 OperationManager manager = standIn.Manager;
                 bool refused = false;
                 manager.UserNotAuthenticated += id => refused = true;
-                Ready(manager, () => manager.CreateAndOpenNewConnection("localhost:" + standIn.Port, User, Password));
+                Ready(manager, () => manager.CreateAndOpenNewConnection("localhost:" + standIn.Port, StandIn.User, "wrong"));
                 // The manager's own handler raises SystemReady before this one runs.
                 StandIn.Until(() => refused, "UserNotAuthenticated");
                 Assert.Equal(AuthenticationState.Failed, manager.AuthState);
-                Assert.Equal(Result, manager.LastAuthenticationResult);
+                Assert.Equal(AuthenticationResult.BadUsernameOrPassword, manager.LastAuthenticationResult);
                 Assert.Null(manager.ActiveUser);
             }
         }

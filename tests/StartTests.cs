@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using BelveNex.SMC.Managers;
 using BpaServer;
@@ -12,10 +13,11 @@ namespace BelveNex.SMC.Tests
     [Collection("Console")]
     public class StartTests
     {
-        private static int RunStart(string Password, string WorkflowName, string Input, out string Output)
+        private static int RunStart(string Password, string WorkflowName, string Input, out string Output, out BpaStore Store)
         {
             int port = StandIn.FreePort();
             var host = BpaHost.Start(port, StandIn.User, StandIn.Password);
+            Store = ((BpaService)host.SingletonInstance).Store;
             TextWriter oldOut = Console.Out;
             TextReader oldIn = Console.In;
             StringWriter output = new StringWriter();
@@ -39,15 +41,18 @@ namespace BelveNex.SMC.Tests
         public void KnownWorkflowRunsAndFinishes()
         {
             string output;
-            Assert.Equal(0, RunStart(StandIn.Password, "Daily Report", "", out output));
+            BpaStore store;
+            Assert.Equal(0, RunStart(StandIn.Password, "Daily Report", "", out output, out store));
             Assert.DoesNotContain("Error", output);
+            StandIn.Until(() => { lock (store) return store.ExecutionEvents.Any(e => e.Item1 == "{5EED0000-0000-4000-8000-000000000013}"); }, "the run of the workflow");
         }
 
         [Fact]
         public void UnknownWorkflowReportsTheStartError()
         {
             string output;
-            Assert.Equal(0, RunStart(StandIn.Password, "No Such Workflow", "", out output));
+            BpaStore store;
+            Assert.Equal(0, RunStart(StandIn.Password, "No Such Workflow", "", out output, out store));
             Assert.Contains("Workflow Start Error", output);
         }
 
@@ -55,16 +60,18 @@ namespace BelveNex.SMC.Tests
         public void AmbiguousWorkflowAsksForThePathAndRunsTheChosenOne()
         {
             string output;
-            Assert.Equal(0, RunStart(StandIn.Password, "Nightly Backup", "\\Workflows\\Finance\\Nightly Backup\n", out output));
+            BpaStore store;
+            Assert.Equal(0, RunStart(StandIn.Password, "Nightly Backup", "\\Workflows\\Finance\\Nightly Backup\n", out output, out store));
             Assert.Contains("\\Workflows\\Operations\\Nightly Backup", output);
             Assert.DoesNotContain("Workflow Start Error", output);
         }
 
         [Fact]
-        public void WrongPasswordEndsNotAuthenticated()
+        public void EmptyPasswordEndsNotAuthenticated()
         {
             string output;
-            Assert.Equal(1, RunStart("wrong", "Daily Report", "", out output));
+            BpaStore store;
+            Assert.Equal(1, RunStart("", "Daily Report", "", out output, out store));
         }
     }
 
