@@ -97,6 +97,12 @@ namespace BelveNex.SMC.Tests
                 var m = standIn.Manager;
                 Assert.True(StandIn.Within(() => m.ValidateItemOperation(Task, ItemPermissionType.Run)));
                 Assert.False(StandIn.Within(() => m.ValidateItemOperation("{NO-SUCH-ID}", ItemPermissionType.Write, Task)));
+                // Until the users are fetched the active user is the login's own construct, which the server does not hold.
+                Assert.False(StandIn.Within(() => m.ValidateSystemOperation(SystemPermissionType.Default)));
+                bool ended = false;
+                m.UsersRefreshEnded += () => ended = true;
+                m.RefreshUsers();
+                StandIn.Until(() => ended, "the server's active user");
                 Assert.True(StandIn.Within(() => m.ValidateSystemOperation(SystemPermissionType.Default)));
             }
         }

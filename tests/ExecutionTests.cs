@@ -17,7 +17,7 @@ namespace BelveNex.SMC.Tests
     public class ExecutionTests
     {
         private const string DailyReport = "{5EED0000-0000-4000-8000-000000000013}";
-        private const string CopyFiles = "{5EED0000-0000-4000-8000-000000000021}";
+        private const string CopyFiles = "{5EED0000-0000-4000-8000-000000000021}", SendReport = "{5EED0000-0000-4000-8000-000000000022}";
         private const string Agent01 = "{5EED0000-0000-4000-8000-000000000051}";
         private const string AgentGroupsRoot = "{65B26C46-C286-45d8-88AE-2E16774F0DAB}";
 
@@ -111,14 +111,23 @@ namespace BelveNex.SMC.Tests
         }
 
         [Fact]
-        public void ResumeFailedWorkflowRunsItAgain()
+        public void ResumeFailedWorkflowStartsAtTheStepThatFailed()
         {
-            using (StandIn standIn = Subscribed())
+            using (StandIn standIn = Subscribed(1000))
             {
-                List<RunningWorkflowItemInstanceInfo> notices = Notices(standIn.Manager);
-                standIn.Manager.ResumeFailedWorkflow(DailyReport);
-                StandIn.Until(() => Seen(notices, DailyReport, Ended), "the end of the workflow");
-                Assert.Empty(standIn.Errors);
+                OperationManager manager = standIn.Manager;
+                List<RunningWorkflowItemInstanceInfo> notices = Notices(manager);
+                manager.ResumeFailedWorkflow(DailyReport);
+                StandIn.Until(() => standIn.Errors.Count == 1, "the refusal to resume a workflow that has not failed");
+                manager.RunWorkflowsByIDs(new ArrayList { DailyReport });
+                manager.StopObjectExecution(Row(manager, SendReport, ConstructType.Task));
+                StandIn.Until(() => Seen(notices, DailyReport, n => Ended(n) && n.Status == Status.Failed), "the end of the stopped run");
+                lock (notices)
+                    notices.Clear();
+                manager.ResumeFailedWorkflow(DailyReport);
+                StandIn.Until(() => Seen(notices, DailyReport, n => Ended(n) && n.Status == Status.Succeeded), "the end of the resumed run");
+                Assert.True(Seen(notices, SendReport, Ended));
+                Assert.False(Seen(notices, CopyFiles, n => true));
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
@@ -6,16 +7,18 @@ using BelveNex.BPAServer.Migration.v11;
 using BelveNex.Constructs.v11;
 using BelveNex.Importing;
 using BelveNex.SMC.Managers;
+using BpaServer;
 using Xunit;
 
 namespace BelveNex.SMC.Tests
 {
-    /// <summary>Legacy-file conversion through AmlConversionManager's two public calls.</summary>
+    /// <summary>Legacy-file conversion through AmlConversionManager's two public calls, and the import of a converted file.</summary>
     public class ImportTests : IDisposable
     {
         private const string TaskRoot = "{E893A7FD-2758-4315-9181-93F8728332E5}";
         private const string WorkflowRoot = "{589D12C2-1282-4466-B7E3-FE547509AF31}";
         private const string TriggerRoot = "{5B00CA35-3EFB-41ea-95C0-D8B50B9BFA9F}";
+        private const string Maintenance = "{5EED0000-0000-4000-8000-000000000003}";
         private const string Hello = "<AMTASK ID=\"{C0000000-0000-0000-0000-000000000001}\" Name=\"Hello\" Notes=\"demo\" OnLogged=\"3\" MaxTaskInstances=\"2\">" +
             "<TRIGGERS><AMSCHEDULETRIGGER ID=\"{D0000000-0000-0000-0000-000000000001}\" ACTIVE=\"false\" /></TRIGGERS><AMSHOWMESSAGE TEXT=\"Hi\" /></AMTASK>";
 
@@ -102,6 +105,26 @@ namespace BelveNex.SMC.Tests
             Assert.Equal(package.Triggers.Select(t => t.ID), flow.Triggers.Select(t => t.ConstructID));
             Assert.Equal(flow.Triggers.Select(t => t.ID), flow.Links.Select(l => l.SourceID));
             Assert.All(flow.Links, l => Assert.Equal(flow.Items[0].ID, l.DestinationID));
+        }
+
+        /// <summary>The package goes to the stand-in as ImportPackage sends it (which names WPF, so it is read, not run).</summary>
+        [Fact]
+        public void ImportedTaskFileLandsInTheChosenFolderWithItsPropertiesAndConflictsByIDAndNameAgain()
+        {
+            PackageConstruct1100 package;
+            Import(Write("plain.aml", "<AMTASK ID=\"{C0000000-0000-0000-0000-000000000002}\" Name=\"Plain\" OnLogged=\"3\"><AMSHOWMESSAGE TEXT=\"Hi\" /></AMTASK>"), out package);
+            List<string> xml = new List<string> { package.SerializeToXml() };
+            using (StandIn standIn = new StandIn())
+            {
+                BpaStore store = ((BpaService)standIn.Host.SingletonInstance).Store;
+                lock (store)
+                    Assert.Empty(store.Import(Maintenance, xml, null));
+                Assert.True(StandIn.Within(() => standIn.Manager.DoesObjectExist(new AutomationObjectInfoConstruct { ParentID = Maintenance, Name = "Plain" })));
+                StandIn.Within(() => standIn.Manager.FetchConstruct(ConstructType.TaskProperties, package.Tasks[0].ID));
+                Assert.Equal(3, ((TaskPropertiesConstruct)standIn.Manager.CurrentConstruct).OnLogged);
+                lock (store)
+                    Assert.Equal(ImportConflictType.IDAndName, store.Import(Maintenance, xml, null).Single().ConflictType);
+            }
         }
 
         [Theory]

@@ -27,12 +27,7 @@ namespace BpaServer
         /// <summary>Hosts a new service on the port with the seed and the users given as name/password pairs; Close() stops it.</summary>
         public static ServiceHost Start(int Port, params string[] Users)
         {
-            return Start(Port, new BpaService(BpaStore.Load(SeedPath, Users)));
-        }
-
-        public static ServiceHost Start(int Port, BpaService Service)
-        {
-            ServiceHost host = new ServiceHost(Service);
+            ServiceHost host = new ServiceHost(new BpaService(BpaStore.Load(SeedPath, Users)));
             host.AddServiceEndpoint(typeof(IBPAManagementServer), BPAManagementServerProxy.CreateBinding(), Address(Port));
             host.Open();
             return host;

@@ -36,8 +36,7 @@ namespace BpaServer
 
             public bool Wants(EventTypes Kind)
             {
-                EventSubscriptionTypes level;
-                return Subscriptions.TryGetValue(Kind, out level) && level.ToString() != "None";
+                return Subscriptions.ContainsKey(Kind);
             }
         }
 
@@ -53,6 +52,8 @@ namespace BpaServer
         private readonly BpaStore m_Store;
         private readonly Dictionary<string, Session> m_Sessions = new Dictionary<string, Session>();
         private readonly List<Run> m_Runs = new List<Run>();
+        /// <summary>The steps each workflow's last failed run left: the one that failed and those after it.</summary>
+        private readonly Dictionary<string, List<WorkFlowItemConstruct>> m_Failed = new Dictionary<string, List<WorkFlowItemConstruct>>();
         private int m_LifetimeWorkflows, m_LifetimeTasks, m_PeakRuns;
 
         public BpaService(BpaStore Store)
@@ -330,7 +331,10 @@ namespace BpaServer
                 r.PathsOfNonuniqueWorkflows = new List<string>();
                 WorkFlowConstruct workflow = Request.UseLocalWorkflow && Request.LocalWorkflow != null ? Request.LocalWorkflow
                     : m_Store.Resolve<WorkFlowConstruct>(Request.WorkFlowID, Request.WorkFlowName, Request.WorkFlowPath, r.PathsOfNonuniqueWorkflows, "workflow");
-                Start(workflow, ConstructType.Workflow, workflow.Items ?? new List<WorkFlowItemConstruct>());
+                List<WorkFlowItemConstruct> steps = workflow.Items ?? new List<WorkFlowItemConstruct>();
+                if (Request.ResumeFromFailure && !m_Failed.TryGetValue(workflow.ID, out steps))
+                    throw new InvalidOperationException("The workflow '" + workflow.Name + "' has no failed run to resume.");
+                Start(workflow, ConstructType.Workflow, steps);
             });
 
         public void RunTasksRequestAsync(RunTasksRequestMessage Request, string SessionID) =>
@@ -383,9 +387,13 @@ namespace BpaServer
             ThreadPool.QueueUserWorkItem(o => Execute(run, Steps));
         }
 
-        /// <summary>Sends the execution notices of a run in order: head running, each step running and ended, head ended.</summary>
+        /// <summary>
+        /// Sends the execution notices of a run in order: head running, each step running and ended, head ended. A
+        /// stopped run fails and keeps its failed and unrun steps for a resume.
+        /// </summary>
         private void Execute(Run Run, List<WorkFlowItemConstruct> Steps)
         {
+            int succeeded = 0;
             Notice(Run.Head);
             Metrics();
             foreach (WorkFlowItemConstruct step in Steps)
@@ -397,12 +405,17 @@ namespace BpaServer
                 Notice(Run.Item);
                 Wait(Run);
                 End(Run.Item, Run.Stopped);
+                succeeded += Run.Stopped ? 0 : 1;
             }
             if (Steps.Count == 0)
                 Wait(Run);
             End(Run.Head, Run.Stopped);
             lock (m_Store)
+            {
                 m_Runs.Remove(Run);
+                if (Run.Stopped)
+                    m_Failed[Run.Head.ConstructID] = Steps.Skip(succeeded).ToList();
+            }
             Metrics();
         }
 
@@ -414,8 +427,7 @@ namespace BpaServer
 
         private void End(RunningWorkflowItemInstanceInfo Row, bool Stopped)
         {
-            WorkFlowItemExecutionStatus stopped;
-            Row.Status = !Stopped ? WorkFlowItemExecutionStatus.Succeeded : Enum.TryParse("Stopped", out stopped) ? stopped : WorkFlowItemExecutionStatus.Failed;
+            Row.Status = Stopped ? WorkFlowItemExecutionStatus.Failed : WorkFlowItemExecutionStatus.Succeeded;
             Row.EndedAt = DateTime.UtcNow;
             lock (m_Store)
             {
@@ -611,11 +623,11 @@ namespace BpaServer
                 .Where(x => string.IsNullOrEmpty(Request.ConstructID) || (Str(x, "ConstructID") ?? Request.ConstructID) == Request.ConstructID).ToList();
         }
 
-        /// <summary>The stand-in grants every operation on an existing item.</summary>
+        /// <summary>The stand-in grants every operation on an existing item, and every system operation to an existing user.</summary>
         public void ValidateItemPermissionRequestAsync(ValidateItemPermissionRequestMessage Request, string SessionID) =>
             Reply<ValidateItemPermissionResponseMessage>(Request, SessionID, r => r.Result = string.IsNullOrEmpty(Request.ItemID) || m_Store.Objects.ContainsKey(Request.ItemID) || m_Store.Roots.ContainsKey(Request.ItemID));
         public void ValidateSystemPermissionRequestAsync(ValidateSystemPermissionRequestMessage Request, string SessionID) =>
-            Reply<ValidateSystemPermissionResponseMessage>(Request, SessionID, r => r.Result = true);
+            Reply<ValidateSystemPermissionResponseMessage>(Request, SessionID, r => r.Result = m_Store.All<UserConstruct>().Any(u => u.ID == Request.UserID));
 
         #endregion
 
@@ -712,14 +724,11 @@ namespace BpaServer
                 m_Store.Log("Data migrated to the {0} data store.", Request.CurrentDataStoreType);
             });
 
-        /// <summary>Tables whose name mentions execution clear the execution events; the others clear the general log.</summary>
+        /// <summary>Clears the general log (the only table the client names).</summary>
         public void TrimLoggingTableRequestAsync(TrimLoggingTableRequestMessage Request, string SessionID) =>
             Reply<TrimLoggingTableResponseMessage>(Request, SessionID, r =>
             {
-                if (Request.TableToTrim.ToString().IndexOf("exec", StringComparison.OrdinalIgnoreCase) >= 0)
-                    m_Store.ExecutionEvents.Clear();
-                else
-                    m_Store.GeneralEvents.Clear();
+                m_Store.GeneralEvents.Clear();
                 m_Store.Log("Table {0} trimmed.", Request.TableToTrim);
             });
 

@@ -651,12 +651,9 @@ namespace BpaServer
 
         public void TrimRevisions(VersioningBehavior Behavior, int Value)
         {
-            if (Behavior.ToString().IndexOf("day", StringComparison.OrdinalIgnoreCase) >= 0)
-                Revisions.RemoveAll(s => s.Time < DateTime.UtcNow.AddDays(-Value));
-            else
-                foreach (IGrouping<string, BpaSnapshot> group in Revisions.GroupBy(s => s.ConstructID).ToList())
-                    foreach (BpaSnapshot old in group.Reverse().Skip(Math.Max(Value, 0)))
-                        Revisions.Remove(old);
+            foreach (IGrouping<string, BpaSnapshot> group in Revisions.GroupBy(s => s.ConstructID).ToList())
+                foreach (BpaSnapshot old in group.Reverse().Skip(Math.Max(Value, 0)))
+                    Revisions.Remove(old);
             Log("Revisions trimmed ({0} {1}).", Behavior, Value);
         }
 
@@ -700,10 +697,6 @@ namespace BpaServer
         public void Export(List<string> IDs, ExportConstructsResponseMessage Response)
         {
             PackageConstruct1100 package = new PackageConstruct1100();
-            package.TriggerProperties = package.TriggerProperties ?? new List<ObjectConstruct>();
-            package.Processes = package.Processes ?? new List<ProcessConstruct>();
-            package.ItemPermissions = package.ItemPermissions ?? new List<ItemPermissionsConstruct>();
-            package.WorkFlowProperties = package.WorkFlowProperties ?? new List<WorkflowPropertiesConstruct>();
             Response.NamesOfConstructsNotExported = new List<string>();
             foreach (string id in IDs ?? new List<string>())
             {
@@ -732,8 +725,8 @@ namespace BpaServer
             foreach (ObjectConstruct item in items)
             {
                 string parent = Str(item, "ParentID");
-                Set(item, "ParentID", packed.Contains(parent ?? "") || IsFolder(parent) && parent != RootID ? parent : FolderID);
-                bool id = Objects.ContainsKey(item.ID), name = UniqueName(Str(item, "ParentID"), Str(item, "Name"), item.ID) != Str(item, "Name");
+                Set(item, "ParentID", packed.Contains(parent ?? "") ? parent : FolderID);
+                bool id = Objects.ContainsKey(item.ID), name = UniqueName(Str(item, "ParentID"), Str(item, "Name")) != Str(item, "Name");
                 if (id || name)
                     conflicts.Add(new ImportConflict { ConflictType = id && name ? ImportConflictType.IDAndName : id ? ImportConflictType.ID : ImportConflictType.Name });
                 else
@@ -746,6 +739,8 @@ namespace BpaServer
                     Save(item, "imported");
                 else
                     imported.Remove(item.ID);
+            foreach (TaskConstruct task in items.OfType<TaskConstruct>().Where(t => imported.Contains(t.ID) && t.TaskProperties != null))
+                Properties[task.ID] = task.TaskProperties;
             foreach (PackageConstruct1100 package in packages)
             {
                 foreach (ObjectConstruct properties in new IEnumerable[] { package.TaskProperties, package.TriggerProperties, package.WorkFlowProperties, package.WorkflowItemProperties }.Where(l => l != null).SelectMany(l => l.Cast<ObjectConstruct>()))
