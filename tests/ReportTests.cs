@@ -30,7 +30,7 @@ namespace BelveNex.SMC.Tests
                 for (int i = 0; i < Count; i++)
                 {
                     store.GeneralEvents.Add(new GeneralEventConstruct { RowIndex = store.NextRow() });
-                    store.ExecutionEvents.Add(Tuple.Create(Task, "", new ExecutionEventConstruct { RowIndex = store.NextRow() }));
+                    store.ExecutionEvents.Add(new BpaRun { ConstructID = Task, AgentID = "", Event = new ExecutionEventConstruct { RowIndex = store.NextRow() } });
                 }
             }
         }

@@ -44,7 +44,7 @@ namespace BelveNex.SMC.Tests
             BpaStore store;
             Assert.Equal(0, RunStart(StandIn.Password, "Daily Report", "", out output, out store));
             Assert.DoesNotContain("Error", output);
-            StandIn.Until(() => { lock (store) return store.ExecutionEvents.Any(e => e.Item1 == "{5EED0000-0000-4000-8000-000000000013}"); }, "the run of the workflow");
+            StandIn.Until(() => { lock (store) return store.ExecutionEvents.Any(e => e.ConstructID == "{5EED0000-0000-4000-8000-000000000013}"); }, "the run of the workflow");
         }
 
         [Fact]

@@ -12,7 +12,6 @@ using BelveNex.Constructs.v11;
 using BelveNex.Importing;
 using BelveNex.Messages.WCF;
 using BelveNex.Utilities.v11;
-using static BpaServer.BpaStore;
 
 namespace BpaServer
 {
@@ -31,8 +30,13 @@ namespace BpaServer
 
         private class Session
         {
-            public IBPAManagementClient Callback;
-            public Dictionary<EventTypes, EventSubscriptionTypes> Subscriptions = new Dictionary<EventTypes, EventSubscriptionTypes>();
+            public Session()
+            {
+                Subscriptions = new Dictionary<EventTypes, EventSubscriptionTypes>();
+            }
+
+            public IBPAManagementClient Callback { get; set; }
+            public Dictionary<EventTypes, EventSubscriptionTypes> Subscriptions { get; private set; }
 
             public bool Wants(EventTypes Kind)
             {
@@ -43,8 +47,23 @@ namespace BpaServer
         /// <summary>A running workflow or task: its head row, the row of the running step, and the controls.</summary>
         private class Run
         {
-            public RunningWorkflowItemInstanceInfo Head, Item;
-            public volatile bool Paused, Stopped;
+            private volatile bool m_Paused;
+            private volatile bool m_Stopped;
+
+            public RunningWorkflowItemInstanceInfo Head { get; set; }
+            public RunningWorkflowItemInstanceInfo Item { get; set; }
+
+            public bool Paused
+            {
+                get { return m_Paused; }
+                set { m_Paused = value; }
+            }
+
+            public bool Stopped
+            {
+                get { return m_Stopped; }
+                set { m_Stopped = value; }
+            }
         }
 
         private static readonly Dictionary<Type, MethodInfo> s_Callbacks = typeof(IBPAManagementClient).GetMethods()
@@ -54,7 +73,9 @@ namespace BpaServer
         private readonly List<Run> m_Runs = new List<Run>();
         /// <summary>The steps each workflow's last failed run left: the one that failed and those after it.</summary>
         private readonly Dictionary<string, List<WorkFlowItemConstruct>> m_Failed = new Dictionary<string, List<WorkFlowItemConstruct>>();
-        private int m_LifetimeWorkflows, m_LifetimeTasks, m_PeakRuns;
+        private int m_LifetimeWorkflows;
+        private int m_LifetimeTasks;
+        private int m_PeakRuns;
 
         public BpaService(BpaStore Store)
         {
@@ -116,8 +137,10 @@ namespace BpaServer
                 if (((ICommunicationObject)Callback).State == CommunicationState.Opened)
                     return;
                 lock (m_Store)
+                {
                     foreach (string gone in m_Sessions.Where(s => s.Value.Callback == Callback).Select(s => s.Key).ToList())
                         m_Sessions.Remove(gone);
+                }
             }
         }
 
@@ -128,10 +151,12 @@ namespace BpaServer
             lock (m_Store)
                 sessions = m_Sessions.Values.Where(To).ToList();
             foreach (Session session in sessions)
+            {
                 if (InOrder)
                     Deliver(session.Callback, Message);
                 else
                     Send(session.Callback, Message);
+            }
         }
 
         private static void Refuse<T>(T Reply)
@@ -158,7 +183,7 @@ namespace BpaServer
                 r.Version = ServerVersion;
                 if (!m_Store.Passwords.TryGetValue(Request.Username ?? "", out password))
                     r.AuthenticationResultCode = AuthenticationResult.UserNotExist;
-                else if (Request.Password != password && Plain(Request.Password) != password)
+                else if (Request.Password != password && BpaStore.Plain(Request.Password) != password)
                     r.AuthenticationResultCode = AuthenticationResult.BadUsernameOrPassword;
                 else
                 {
@@ -174,95 +199,188 @@ namespace BpaServer
         public void CloseSessionRequest(CloseSessionRequestMessage Request)
         {
             lock (m_Store)
+            {
                 if (m_Sessions.Remove(Request.SessionID ?? ""))
                     m_Store.Log("Session {0} closed.", Request.SessionID);
+            }
         }
 
-        public GetLicenseKeyInfoResponseMessage GetLicenseKeyInfoRequest(GetLicenseKeyInfoRequestMessage Request, string SessionID) => Answer<GetLicenseKeyInfoResponseMessage>(Request, SessionID, Licences);
-        public void GetLicenseKeyInfoRequestAsync(GetLicenseKeyInfoRequestMessage Request, string SessionID) => Reply<GetLicenseKeyInfoResponseMessage>(Request, SessionID, Licences);
-        public void ApplyLicenseKeyRequestAsync(ApplyLicenseKeyRequestMessage Request, string SessionID) => Reply<ApplyLicenseKeyResponseMessage>(Request, SessionID, Refuse);
-        public void GetTrialLicenseKeyRequestAsync(GetTrialLicenseKeyRequestMessage Request, string SessionID) => Reply<GetTrialLicenseKeyResponseMessage>(Request, SessionID, Refuse);
-        public void QueryMessageQueueRequestAsync(QueryMessageQueueRequestMessage Request, string SessionID) => Reply<QueryMessageQueueResponseMessage>(Request, SessionID, r => { });
+        public GetLicenseKeyInfoResponseMessage GetLicenseKeyInfoRequest(GetLicenseKeyInfoRequestMessage Request, string SessionID)
+        {
+            return Answer<GetLicenseKeyInfoResponseMessage>(Request, SessionID, Licences);
+        }
 
-        public void ModifyEventSubscriptionRequestAsync(ModifyEventSubscriptionRequestMessage Request, string SessionID) =>
+        public void GetLicenseKeyInfoRequestAsync(GetLicenseKeyInfoRequestMessage Request, string SessionID)
+        {
+            Reply<GetLicenseKeyInfoResponseMessage>(Request, SessionID, Licences);
+        }
+
+        public void ApplyLicenseKeyRequestAsync(ApplyLicenseKeyRequestMessage Request, string SessionID)
+        {
+            Reply<ApplyLicenseKeyResponseMessage>(Request, SessionID, Refuse);
+        }
+
+        public void GetTrialLicenseKeyRequestAsync(GetTrialLicenseKeyRequestMessage Request, string SessionID)
+        {
+            Reply<GetTrialLicenseKeyResponseMessage>(Request, SessionID, Refuse);
+        }
+
+        public void QueryMessageQueueRequestAsync(QueryMessageQueueRequestMessage Request, string SessionID)
+        {
+            Reply<QueryMessageQueueResponseMessage>(Request, SessionID, r => { });
+        }
+
+        public void ModifyEventSubscriptionRequestAsync(ModifyEventSubscriptionRequestMessage Request, string SessionID)
+        {
             Reply<ModifyEventSubscriptionResponseMessage>(Request, SessionID, r => m_Sessions[SessionID].Subscriptions[Request.EventType] = Request.SubscriptionType);
+        }
 
         #endregion
 
         #region Repository browse and edit
 
-        public void GetAllFoldersRequestAsync(GetAllFoldersRequestMessage Request, string SessionID) =>
+        public void GetAllFoldersRequestAsync(GetAllFoldersRequestMessage Request, string SessionID)
+        {
             Reply<GetAllFoldersResponseMessage>(Request, SessionID, r => r.Folders = m_Store.InfosOf<FolderConstruct>(m_Store.Objects.Keys));
-        public void GetFolderContentsRequestAsync(GetFolderContentsRequestMessage Request, string SessionID) =>
-            Reply<GetFolderContentsResponseMessage>(Request, SessionID, r => r.Contents = m_Store.Contents(Request.FolderID));
-        public void GetAllRepositoryContentsRequestAsync(GetAllRepositoryContentsRequestMessage Request, string SessionID) =>
-            Reply<GetAllRepositoryContentsResponseMessage>(Request, SessionID, r => r.Contents = m_Store.Infos.Values.ToList());
-        public void QueryDoesObjectExistRequestAsync(QueryDoesObjectExistRequestMessage Request, string SessionID) =>
-            Reply<QueryDoesObjectExistResponseMessage>(Request, SessionID, r => r.Result = m_Store.Contents(Request.FolderID).Any(i => Same(i.Name, Request.Name)));
-        public void SearchRequestAsync(SearchRequestMessage Request, string SessionID) =>
-            Reply<SearchResponseMessage>(Request, SessionID, r => r.Results = m_Store.Search(Request));
+        }
 
-        public void ModifyFolderRequestAsync(ModifyFolderRequestMessage Request, string SessionID) =>
-            Reply<ModifyFolderResponseMessage>(Request, SessionID, r => { var e = m_Store.Edit(Request.Action, Request.Folder); r.Folder = e.Item1; r.Action = e.Item2; });
-        public void ModifyTaskRequestAsync(ModifyTaskRequestMessage Request, string SessionID) => Reply<ModifyTaskResponseMessage>(Request, SessionID, r => EditTask(Request, r));
-        public ModifyTaskResponseMessage ModifyTaskRequest(ModifyTaskRequestMessage Request, string SessionID) => Answer<ModifyTaskResponseMessage>(Request, SessionID, r => EditTask(Request, r));
-        public void ModifyWorkflowRequestAsync(ModifyWorkflowRequestMessage Request, string SessionID) => Reply<ModifyWorkflowResponseMessage>(Request, SessionID, r => EditWorkflow(Request, r));
-        public ModifyWorkflowResponseMessage ModifyWorkflowRequest(ModifyWorkflowRequestMessage Request, string SessionID) => Answer<ModifyWorkflowResponseMessage>(Request, SessionID, r => EditWorkflow(Request, r));
-        public void ModifyTriggerRequestAsync(ModifyTriggerRequestMessage Request, string SessionID) =>
-            Reply<ModifyTriggerResponseMessage>(Request, SessionID, r => { r.Trigger = Request.Trigger; var e = m_Store.Edit(Request.Action, Request.Trigger); r.Trigger = e.Item1; r.Action = e.Item2; });
-        public void ModifyProcessRequestAsync(ModifyProcessRequestMessage Request, string SessionID) =>
-            Reply<ModifyProcessResponseMessage>(Request, SessionID, r => { var e = m_Store.Edit(Request.Action, Request.Process); r.Process = e.Item1; r.Action = e.Item2; });
+        public void GetFolderContentsRequestAsync(GetFolderContentsRequestMessage Request, string SessionID)
+        {
+            Reply<GetFolderContentsResponseMessage>(Request, SessionID, r => r.Contents = m_Store.Contents(Request.FolderID));
+        }
+
+        public void GetAllRepositoryContentsRequestAsync(GetAllRepositoryContentsRequestMessage Request, string SessionID)
+        {
+            Reply<GetAllRepositoryContentsResponseMessage>(Request, SessionID, r => r.Contents = m_Store.Infos.Values.ToList());
+        }
+
+        public void QueryDoesObjectExistRequestAsync(QueryDoesObjectExistRequestMessage Request, string SessionID)
+        {
+            Reply<QueryDoesObjectExistResponseMessage>(Request, SessionID, r => r.Result = m_Store.Contents(Request.FolderID).Any(i => BpaStore.Same(i.Name, Request.Name)));
+        }
+
+        public void SearchRequestAsync(SearchRequestMessage Request, string SessionID)
+        {
+            Reply<SearchResponseMessage>(Request, SessionID, r => r.Results = m_Store.Search(Request));
+        }
+
+        public void ModifyFolderRequestAsync(ModifyFolderRequestMessage Request, string SessionID)
+        {
+            Reply<ModifyFolderResponseMessage>(Request, SessionID, r =>
+            {
+                BpaEdit<FolderConstruct> edit = m_Store.Edit(Request.Action, Request.Folder);
+                r.Folder = edit.Construct;
+                r.Action = edit.Action;
+            });
+        }
+
+        public void ModifyTaskRequestAsync(ModifyTaskRequestMessage Request, string SessionID)
+        {
+            Reply<ModifyTaskResponseMessage>(Request, SessionID, r => EditTask(Request, r));
+        }
+
+        public ModifyTaskResponseMessage ModifyTaskRequest(ModifyTaskRequestMessage Request, string SessionID)
+        {
+            return Answer<ModifyTaskResponseMessage>(Request, SessionID, r => EditTask(Request, r));
+        }
+
+        public void ModifyWorkflowRequestAsync(ModifyWorkflowRequestMessage Request, string SessionID)
+        {
+            Reply<ModifyWorkflowResponseMessage>(Request, SessionID, r => EditWorkflow(Request, r));
+        }
+
+        public ModifyWorkflowResponseMessage ModifyWorkflowRequest(ModifyWorkflowRequestMessage Request, string SessionID)
+        {
+            return Answer<ModifyWorkflowResponseMessage>(Request, SessionID, r => EditWorkflow(Request, r));
+        }
+
+        public void ModifyTriggerRequestAsync(ModifyTriggerRequestMessage Request, string SessionID)
+        {
+            Reply<ModifyTriggerResponseMessage>(Request, SessionID, r =>
+            {
+                r.Trigger = Request.Trigger;
+                BpaEdit<TriggerConstruct> edit = m_Store.Edit(Request.Action, Request.Trigger);
+                r.Trigger = edit.Construct;
+                r.Action = edit.Action;
+            });
+        }
+
+        public void ModifyProcessRequestAsync(ModifyProcessRequestMessage Request, string SessionID)
+        {
+            Reply<ModifyProcessResponseMessage>(Request, SessionID, r =>
+            {
+                BpaEdit<ProcessConstruct> edit = m_Store.Edit(Request.Action, Request.Process);
+                r.Process = edit.Construct;
+                r.Action = edit.Action;
+            });
+        }
 
         private void EditTask(ModifyTaskRequestMessage Request, ModifyTaskResponseMessage Reply)
         {
             Reply.Task = Request.Task;
-            var e = m_Store.Edit(Request.Action, Request.Task);
-            Reply.Task = e.Item1;
-            Reply.Action = e.Item2;
+            BpaEdit<TaskConstruct> edit = m_Store.Edit(Request.Action, Request.Task);
+            Reply.Task = edit.Construct;
+            Reply.Action = edit.Action;
         }
 
         private void EditWorkflow(ModifyWorkflowRequestMessage Request, ModifyWorkflowResponseMessage Reply)
         {
             Reply.Workflow = Request.Workflow;
-            var e = m_Store.Edit(Request.Action, Request.Workflow);
-            Reply.Workflow = e.Item1;
-            Reply.Action = e.Item2;
+            BpaEdit<WorkFlowConstruct> edit = m_Store.Edit(Request.Action, Request.Workflow);
+            Reply.Workflow = edit.Construct;
+            Reply.Action = edit.Action;
         }
 
         /// <summary>Select fetches one entry (reply Modify), Update/Modify changes entries (reply MassModify), Remove only keeps the session alive (reply Delete).</summary>
-        public void ModifyConstructInfosRequestAsync(ModifyConstructInfosRequestMessage Request, string SessionID) =>
+        public void ModifyConstructInfosRequestAsync(ModifyConstructInfosRequestMessage Request, string SessionID)
+        {
             Reply<ModifyConstructInfosResponseMessage>(Request, SessionID, r => m_Store.EditInfos(Request, r));
+        }
 
         /// <summary>Always a removal, answered Delete with every construct removed.</summary>
-        public void ModifyConstructsRequestAsync(ModifyConstructsRequestMessage Request, string SessionID) =>
+        public void ModifyConstructsRequestAsync(ModifyConstructsRequestMessage Request, string SessionID)
+        {
             Reply<ModifyConstructsResponseMessage>(Request, SessionID, r =>
             {
                 r.Action = ActionType.Delete;
                 r.Constructs = m_Store.Delete((Request.Constructs ?? new List<AutomationConstruct>()).Select(c => c.ID)).OfType<AutomationConstruct>().ToList();
             });
+        }
 
-        public void RenameConstructRequestAsync(RenameConstructRequestMessage Request, string SessionID) =>
+        public void RenameConstructRequestAsync(RenameConstructRequestMessage Request, string SessionID)
+        {
             Reply<RenameConstructResponseMessage>(Request, SessionID, r =>
             {
                 r.ConstructInfo = m_Store.Info(Request.ConstructID);
                 r.ConstructInfo = m_Store.Rename(Request.ConstructID, Request.NewName);
             });
+        }
 
-        public void MoveConstructsRequestAsync(MoveConstructsRequestMessage Request, string SessionID) =>
+        public void MoveConstructsRequestAsync(MoveConstructsRequestMessage Request, string SessionID)
+        {
             Reply<MoveConstructsResponseMessage>(Request, SessionID, r => m_Store.Move(Request.ConstructIDs, Request.DestFolderID));
-        public CopyConstructsResponseMessage CopyConstructsRequest(CopyConstructsRequestMessage Request, string SessionID) =>
-            Answer<CopyConstructsResponseMessage>(Request, SessionID, r => m_Store.Copy(Request.ConstructIDs, Request.DestFolderID));
+        }
 
-        public void ModifyServerPropertiesRequestAsync(ModifyServerPropertiesRequestMessage Request, string SessionID) =>
+        public CopyConstructsResponseMessage CopyConstructsRequest(CopyConstructsRequestMessage Request, string SessionID)
+        {
+            return Answer<CopyConstructsResponseMessage>(Request, SessionID, r => m_Store.Copy(Request.ConstructIDs, Request.DestFolderID));
+        }
+
+        public void ModifyServerPropertiesRequestAsync(ModifyServerPropertiesRequestMessage Request, string SessionID)
+        {
             Reply<ModifyServerPropertiesResponseMessage>(Request, SessionID, r => ServerProperties(Request, r));
-        public ModifyServerPropertiesResponseMessage ModifyServerPropertiesRequest(ModifyServerPropertiesRequestMessage Request, string SessionID) =>
-            Answer<ModifyServerPropertiesResponseMessage>(Request, SessionID, r => ServerProperties(Request, r));
+        }
+
+        public ModifyServerPropertiesResponseMessage ModifyServerPropertiesRequest(ModifyServerPropertiesRequestMessage Request, string SessionID)
+        {
+            return Answer<ModifyServerPropertiesResponseMessage>(Request, SessionID, r => ServerProperties(Request, r));
+        }
 
         /// <summary>Modify stores the properties (a change of GlobalTriggering is pushed to every session); anything else fetches.</summary>
         private void ServerProperties(ModifyServerPropertiesRequestMessage Request, ModifyServerPropertiesResponseMessage Reply)
         {
             Reply.Action = ActionType.GetSelect;
-            if (Request.ServerProperties != null && Is(Request.Action, ActionType.Modify, ActionType.Update, ActionType.Add, ActionType.Create))
+            if (Request.ServerProperties != null && BpaStore.Is(Request.Action, ActionType.Modify, ActionType.Update, ActionType.Add, ActionType.Create))
             {
                 if (Request.ServerProperties.GlobalTriggering != m_Store.ServerProperties.GlobalTriggering)
                     Push(s => true, new NotifyOfTriggeringToggleRequestMessage { TriggeringEnabled = Request.ServerProperties.GlobalTriggering });
@@ -277,55 +395,129 @@ namespace BpaServer
             Reply.ManagementServerProperties = m_Store.ManagementServerProperties;
         }
 
-        public void ModifyWorkflowPropertiesRequestAsync(ModifyWorkflowPropertiesRequestMessage Request, string SessionID) =>
+        public void ModifyWorkflowPropertiesRequestAsync(ModifyWorkflowPropertiesRequestMessage Request, string SessionID)
+        {
             Reply<ModifyWorkflowPropertiesResponseMessage>(Request, SessionID, r =>
-            { var e = m_Store.EditProperties(Request.Action, Request.WorkflowProperties, Request.ServerID, Request.WorkflowID); r.WorkflowProperties = e.Item1; r.Action = e.Item2; });
-        public void ModifyWorkflowItemPropertiesRequestAsync(ModifyWorkflowItemPropertiesRequestMessage Request, string SessionID) =>
+            {
+                BpaEdit<WorkflowPropertiesConstruct> edit = m_Store.EditProperties(Request.Action, Request.WorkflowProperties, Request.ServerID, Request.WorkflowID);
+                r.WorkflowProperties = edit.Construct;
+                r.Action = edit.Action;
+            });
+        }
+
+        public void ModifyWorkflowItemPropertiesRequestAsync(ModifyWorkflowItemPropertiesRequestMessage Request, string SessionID)
+        {
             Reply<ModifyWorkflowItemPropertiesResponseMessage>(Request, SessionID, r =>
-            { var e = m_Store.EditProperties(Request.Action, Request.WorkflowItemProperties, Request.ServerID, Request.WorkflowID, Request.WorkflowItemID); r.WorkflowItemProperties = e.Item1; r.Action = e.Item2; });
-        public void ModifyAgentPropertiesRequestAsync(ModifyAgentPropertiesRequestMessage Request, string SessionID) =>
+            {
+                BpaEdit<WorkflowItemPropertiesConstruct> edit = m_Store.EditProperties(Request.Action, Request.WorkflowItemProperties, Request.ServerID, Request.WorkflowID, Request.WorkflowItemID);
+                r.WorkflowItemProperties = edit.Construct;
+                r.Action = edit.Action;
+            });
+        }
+
+        public void ModifyAgentPropertiesRequestAsync(ModifyAgentPropertiesRequestMessage Request, string SessionID)
+        {
             Reply<ModifyAgentPropertiesResponseMessage>(Request, SessionID, r =>
-            { var e = m_Store.EditProperties(Request.Action, Request.AgentProperties, Request.ServerID, Request.WorkflowID, Request.AgentID); r.AgentProperties = e.Item1; r.Action = e.Item2; });
-        public void ModifyTaskPropertiesRequestAsync(ModifyTaskPropertiesRequestMessage Request, string SessionID) =>
+            {
+                BpaEdit<AgentPropertiesConstruct> edit = m_Store.EditProperties(Request.Action, Request.AgentProperties, Request.ServerID, Request.WorkflowID, Request.AgentID);
+                r.AgentProperties = edit.Construct;
+                r.Action = edit.Action;
+            });
+        }
+
+        public void ModifyTaskPropertiesRequestAsync(ModifyTaskPropertiesRequestMessage Request, string SessionID)
+        {
             Reply<ModifyTaskPropertiesResponseMessage>(Request, SessionID, r =>
-            { var e = m_Store.EditProperties(Request.Action, Request.TaskProperties, Request.ServerID, Request.WorkflowID, Request.AgentID, Request.TaskID); r.TaskProperties = e.Item1; r.Action = e.Item2; });
+            {
+                BpaEdit<TaskPropertiesConstruct> edit = m_Store.EditProperties(Request.Action, Request.TaskProperties, Request.ServerID, Request.WorkflowID, Request.AgentID, Request.TaskID);
+                r.TaskProperties = edit.Construct;
+                r.Action = edit.Action;
+            });
+        }
 
         #endregion
 
         #region Users and agents
 
-        public void GetAllUsersRequestAsync(GetAllUsersRequestMessage Request, string SessionID) => Reply<GetAllUsersResponseMessage>(Request, SessionID, r => r.Users = m_Store.All<UserConstruct>());
-        public void GetAllUserGroupsRequestAsync(GetAllUserGroupsRequestMessage Request, string SessionID) => Reply<GetAllUserGroupsResponseMessage>(Request, SessionID, r => r.UserGroups = m_Store.All<UserGroupConstruct>());
-        public void GetAllAgentsRequestAsync(GetAllAgentsRequestMessage Request, string SessionID) => Reply<GetAllAgentsResponseMessage>(Request, SessionID, r => r.Agents = m_Store.All<AgentConstruct>());
-        public void GetAllAgentGroupsRequestAsync(GetAllAgentGroupsRequestMessage Request, string SessionID) => Reply<GetAllAgentGroupsResponseMessage>(Request, SessionID, r => r.AgentGroups = m_Store.All<AgentGroupConstruct>());
+        public void GetAllUsersRequestAsync(GetAllUsersRequestMessage Request, string SessionID)
+        {
+            Reply<GetAllUsersResponseMessage>(Request, SessionID, r => r.Users = m_Store.All<UserConstruct>());
+        }
+
+        public void GetAllUserGroupsRequestAsync(GetAllUserGroupsRequestMessage Request, string SessionID)
+        {
+            Reply<GetAllUserGroupsResponseMessage>(Request, SessionID, r => r.UserGroups = m_Store.All<UserGroupConstruct>());
+        }
+
+        public void GetAllAgentsRequestAsync(GetAllAgentsRequestMessage Request, string SessionID)
+        {
+            Reply<GetAllAgentsResponseMessage>(Request, SessionID, r => r.Agents = m_Store.All<AgentConstruct>());
+        }
+
+        public void GetAllAgentGroupsRequestAsync(GetAllAgentGroupsRequestMessage Request, string SessionID)
+        {
+            Reply<GetAllAgentGroupsResponseMessage>(Request, SessionID, r => r.AgentGroups = m_Store.All<AgentGroupConstruct>());
+        }
 
         /// <summary>The stand-in's agents count as connected.</summary>
-        public void GetAllConnectedAgentsRequestAsync(GetAllConnectedAgentsRequestMessage Request, string SessionID) =>
+        public void GetAllConnectedAgentsRequestAsync(GetAllConnectedAgentsRequestMessage Request, string SessionID)
+        {
             Reply<GetAllConnectedAgentsResponseMessage>(Request, SessionID, r => r.ConnectionInformationList = m_Store.All<AgentConstruct>().Select(a => new ConnectionInformation { AgentID = a.ID }).ToList());
+        }
 
-        public void ModifyUserRequestAsync(ModifyUserRequestMessage Request, string SessionID) =>
+        public void ModifyUserRequestAsync(ModifyUserRequestMessage Request, string SessionID)
+        {
             Reply<ModifyUserResponseMessage>(Request, SessionID, r =>
             {
-                var e = m_Store.Edit(Request.Action, Request.User);
-                r.User = e.Item1;
-                r.Action = e.Item2;
+                BpaEdit<UserConstruct> edit = m_Store.Edit(Request.Action, Request.User);
+                r.User = edit.Construct;
+                r.Action = edit.Action;
                 if (!string.IsNullOrEmpty(r.User.CipherPassword) && r.Action != ActionType.GetSelect)
-                    m_Store.Passwords[r.User.Username] = Plain(r.User.CipherPassword);
+                    m_Store.Passwords[r.User.Username] = BpaStore.Plain(r.User.CipherPassword);
             });
-        public void ModifyUserGroupRequestAsync(ModifyUserGroupRequestMessage Request, string SessionID) =>
-            Reply<ModifyUserGroupResponseMessage>(Request, SessionID, r => { var e = m_Store.Edit(Request.Action, Request.UserGroup); r.UserGroup = e.Item1; r.Action = e.Item2; });
-        public void ModifyAgentRequestAsync(ModifyAgentRequestMessage Request, string SessionID) =>
-            Reply<ModifyAgentResponseMessage>(Request, SessionID, r => { var e = m_Store.Edit(Request.Action, Request.Agent); r.Agent = e.Item1; r.Action = e.Item2; });
-        public void ModifyAgentGroupRequestAsync(ModifyAgentGroupRequestMessage Request, string SessionID) =>
-            Reply<ModifyAgentGroupResponseMessage>(Request, SessionID, r => { var e = m_Store.Edit(Request.Action, Request.AgentGroup); r.AgentGroup = e.Item1; r.Action = e.Item2; });
-        public void UpgradeAgentRequestAsync(UpgradeAgentRequestMessage Request, string SessionID) =>
+        }
+
+        public void ModifyUserGroupRequestAsync(ModifyUserGroupRequestMessage Request, string SessionID)
+        {
+            Reply<ModifyUserGroupResponseMessage>(Request, SessionID, r =>
+            {
+                BpaEdit<UserGroupConstruct> edit = m_Store.Edit(Request.Action, Request.UserGroup);
+                r.UserGroup = edit.Construct;
+                r.Action = edit.Action;
+            });
+        }
+
+        public void ModifyAgentRequestAsync(ModifyAgentRequestMessage Request, string SessionID)
+        {
+            Reply<ModifyAgentResponseMessage>(Request, SessionID, r =>
+            {
+                BpaEdit<AgentConstruct> edit = m_Store.Edit(Request.Action, Request.Agent);
+                r.Agent = edit.Construct;
+                r.Action = edit.Action;
+            });
+        }
+
+        public void ModifyAgentGroupRequestAsync(ModifyAgentGroupRequestMessage Request, string SessionID)
+        {
+            Reply<ModifyAgentGroupResponseMessage>(Request, SessionID, r =>
+            {
+                BpaEdit<AgentGroupConstruct> edit = m_Store.Edit(Request.Action, Request.AgentGroup);
+                r.AgentGroup = edit.Construct;
+                r.Action = edit.Action;
+            });
+        }
+
+        public void UpgradeAgentRequestAsync(UpgradeAgentRequestMessage Request, string SessionID)
+        {
             Reply<UpgradeAgentResponseMessage>(Request, SessionID, r => m_Store.Log("Agent '{0}' upgraded.", m_Store.Info(m_Store.Find<AgentConstruct>(Request.AgentID).ID).Name));
+        }
 
         #endregion
 
         #region Running control
 
-        public void RunWorkflowRequestAsync(RunWorkflowRequestMessage Request, string SessionID) =>
+        public void RunWorkflowRequestAsync(RunWorkflowRequestMessage Request, string SessionID)
+        {
             Reply<RunWorkflowResponseMessage>(Request, SessionID, r =>
             {
                 r.PathsOfNonuniqueWorkflows = new List<string>();
@@ -336,38 +528,62 @@ namespace BpaServer
                     throw new InvalidOperationException("The workflow '" + workflow.Name + "' has no failed run to resume.");
                 Start(workflow, ConstructType.Workflow, steps);
             });
+        }
 
-        public void RunTasksRequestAsync(RunTasksRequestMessage Request, string SessionID) =>
+        public void RunTasksRequestAsync(RunTasksRequestMessage Request, string SessionID)
+        {
             Reply<RunTasksResponseMessage>(Request, SessionID, r =>
             {
                 r.PathsOfNonuniqueTasks = new List<string>();
                 foreach (TaskConstruct task in (Request.TaskIDs ?? new List<string>()).Select(id => m_Store.Objects.ContainsKey(id) ? m_Store.Find<TaskConstruct>(id)
                     : m_Store.Resolve<TaskConstruct>(null, id, null, r.PathsOfNonuniqueTasks, "task")).ToList())
+                {
                     Start(task, ConstructType.Task, new List<WorkFlowItemConstruct>());
+                }
             });
+        }
 
-        public void StopWorkflowsRequestAsync(StopWorkflowsRequestMessage Request, string SessionID) =>
+        public void StopWorkflowsRequestAsync(StopWorkflowsRequestMessage Request, string SessionID)
+        {
             Reply<StopWorkflowsResponseMessage>(Request, SessionID, r => Control(Request.WorkflowInstanceIDs, null, true, null));
-        public void StopWorkflowItemsRequestAsync(StopWorkflowItemsRequestMessage Request, string SessionID) =>
-            Reply<StopWorkflowItemsResponseMessage>(Request, SessionID, r => Control(Request.WorkflowInstanceIDs, Request.WorkflowItemInstanceIDs, true, null));
-        public void PauseWorkflowRequestAsync(PauseWorkflowRequestMessage Request, string SessionID) =>
-            Reply<PauseWorkflowResponseMessage>(Request, SessionID, r => Control(new[] { Request.InstanceID }, null, false, true));
-        public void PauseWorkflowItemsRequestAsync(PauseWorkflowItemsRequestMessage Request, string SessionID) =>
-            Reply<PauseWorkflowItemsResponseMessage>(Request, SessionID, r => Control(Request.WorkflowInstanceIDs, Request.WorkflowItemInstanceIDs, false, true));
-        public ResumeWorkflowResponseMessage ResumeWorkflowRequest(ResumeWorkflowRequestMessage Request, string SessionID) =>
-            Answer<ResumeWorkflowResponseMessage>(Request, SessionID, r => Control(new[] { Request.InstanceID }, null, false, false));
-        public void ResumeWorkflowItemsRequestAsync(ResumeWorkflowItemsRequestMessage Request, string SessionID) =>
-            Reply<ResumeWorkflowItemsResponseMessage>(Request, SessionID, r => Control(Request.WorkflowInstanceIDs, Request.WorkflowItemInstanceIDs, false, false));
+        }
 
-        public void GetAllRunningWorkflowsRequestAsync(GetAllRunningWorkflowsRequestMessage Request, string SessionID) =>
+        public void StopWorkflowItemsRequestAsync(StopWorkflowItemsRequestMessage Request, string SessionID)
+        {
+            Reply<StopWorkflowItemsResponseMessage>(Request, SessionID, r => Control(Request.WorkflowInstanceIDs, Request.WorkflowItemInstanceIDs, true, null));
+        }
+
+        public void PauseWorkflowRequestAsync(PauseWorkflowRequestMessage Request, string SessionID)
+        {
+            Reply<PauseWorkflowResponseMessage>(Request, SessionID, r => Control(new[] { Request.InstanceID }, null, false, true));
+        }
+
+        public void PauseWorkflowItemsRequestAsync(PauseWorkflowItemsRequestMessage Request, string SessionID)
+        {
+            Reply<PauseWorkflowItemsResponseMessage>(Request, SessionID, r => Control(Request.WorkflowInstanceIDs, Request.WorkflowItemInstanceIDs, false, true));
+        }
+
+        public ResumeWorkflowResponseMessage ResumeWorkflowRequest(ResumeWorkflowRequestMessage Request, string SessionID)
+        {
+            return Answer<ResumeWorkflowResponseMessage>(Request, SessionID, r => Control(new[] { Request.InstanceID }, null, false, false));
+        }
+
+        public void ResumeWorkflowItemsRequestAsync(ResumeWorkflowItemsRequestMessage Request, string SessionID)
+        {
+            Reply<ResumeWorkflowItemsResponseMessage>(Request, SessionID, r => Control(Request.WorkflowInstanceIDs, Request.WorkflowItemInstanceIDs, false, false));
+        }
+
+        public void GetAllRunningWorkflowsRequestAsync(GetAllRunningWorkflowsRequestMessage Request, string SessionID)
+        {
             Reply<GetAllRunningWorkflowsResponseMessage>(Request, SessionID, r => r.RunningWorkflows = m_Runs.SelectMany(x => new[] { x.Head, x.Item }).Where(x => x != null).ToList());
+        }
 
         private RunningWorkflowItemInstanceInfo Row(ConstructType Type, string InstanceID, string ConstructID, string Name, string AgentID, string ItemID)
         {
             AgentID = AgentID ?? m_Store.All<AgentConstruct>().Select(a => a.ID).FirstOrDefault();
             return new RunningWorkflowItemInstanceInfo
             {
-                ConstructType = Type, WorkflowInstanceID = InstanceID, WorkflowItemInstanceID = NewID(), WorkflowItemID = ItemID, ConstructID = ConstructID,
+                ConstructType = Type, WorkflowInstanceID = InstanceID, WorkflowItemInstanceID = BpaStore.NewID(), WorkflowItemID = ItemID, ConstructID = ConstructID,
                 ConstructName = Name, AgentID = AgentID, AgentName = m_Store.Info(AgentID)?.Name, Status = WorkFlowItemExecutionStatus.Running, EndedAt = InfoManager.GetMinDateTime()
             };
         }
@@ -376,7 +592,7 @@ namespace BpaServer
         private void Start(ObjectConstruct What, ConstructType Type, List<WorkFlowItemConstruct> Steps)
         {
             AutomationObjectInfoConstruct info = m_Store.Info(What.ID);
-            Run run = new Run { Head = Row(Type, NewID(), What.ID, info?.Name ?? Str(What, "Name"), null, null) };
+            Run run = new Run { Head = Row(Type, BpaStore.NewID(), What.ID, info?.Name ?? BpaStore.Str(What, "Name"), null, null) };
             m_Runs.Add(run);
             m_PeakRuns = Math.Max(m_PeakRuns, m_Runs.Count);
             if (Type == ConstructType.Task)
@@ -433,8 +649,8 @@ namespace BpaServer
             {
                 ExecutionEventConstruct logged = new ExecutionEventConstruct { RowIndex = m_Store.NextRow(), EndDateTime = Row.EndedAt };
                 foreach (string name in new[] { "ConstructID", "ConstructName", "ConstructType", "Status", "AgentID", "AgentName", "WorkflowInstanceID", "WorkflowItemInstanceID" })
-                    Set(logged, name, Get(Row, name));
-                m_Store.ExecutionEvents.Add(Tuple.Create(Row.ConstructID, Row.AgentID, logged));
+                    BpaStore.Set(logged, name, BpaStore.Get(Row, name));
+                m_Store.ExecutionEvents.Add(new BpaRun { ConstructID = Row.ConstructID, AgentID = Row.AgentID, Event = logged });
             }
             Notice(Row);
         }
@@ -491,185 +707,287 @@ namespace BpaServer
 
         #region Import and export
 
-        public void ExportConstructsRequestAsync(ExportConstructsRequestMessage Request, string SessionID) =>
+        public void ExportConstructsRequestAsync(ExportConstructsRequestMessage Request, string SessionID)
+        {
             Reply<ExportConstructsResponseMessage>(Request, SessionID, r => m_Store.Export(Request.ConstructIDs, r));
+        }
 
-        public void ImportPackagesRequestAsync(ImportPackagesRequestMessage Request, string SessionID) =>
+        public void ImportPackagesRequestAsync(ImportPackagesRequestMessage Request, string SessionID)
+        {
             Reply<ImportPackagesResponseMessage>(Request, SessionID, r =>
             {
                 r.ImportConflicts = new List<ImportConflict>();
                 r.ImportConflicts = m_Store.Import(Request.FolderID, Request.PackagesXml, Request.ImportConflicts);
                 r.Packages = Request.PackagesXml;
             });
+        }
 
         #endregion
 
         #region Reports
 
-        public void GetReportForTaskRequestAsync(GetReportForTaskRequestMessage Request, string SessionID) =>
-            Reply<GetReportForTaskResponseMessage>(Request, SessionID, r =>
-            {
-                r.Task = m_Store.Find<TaskConstruct>(Request.TaskID);
-                Usage(Request.TaskID, (f, e, a, w, ag, g) => { r.FoldersInTaskPath = f; r.LatestEvent = e; r.LatestAgentInfo = a; r.WorkflowInfos = w; r.AgentInfos = ag; r.AgentGroupInfos = g; });
-            });
+        public void GetReportForTaskRequestAsync(GetReportForTaskRequestMessage Request, string SessionID)
+        {
+            Reply<GetReportForTaskResponseMessage>(Request, SessionID, r => UsageReport<TaskConstruct>(r, Request.TaskID, "Task", "FoldersInTaskPath"));
+        }
 
-        public void GetReportForProcessRequestAsync(GetReportForProcessRequestMessage Request, string SessionID) =>
-            Reply<GetReportForProcessResponseMessage>(Request, SessionID, r =>
-            {
-                r.Process = m_Store.Find<ProcessConstruct>(Request.ProcessID);
-                Usage(Request.ProcessID, (f, e, a, w, ag, g) => { r.FoldersInTaskPath = f; r.LatestEvent = e; r.LatestAgentInfo = a; r.WorkflowInfos = w; r.AgentInfos = ag; r.AgentGroupInfos = g; });
-            });
+        public void GetReportForProcessRequestAsync(GetReportForProcessRequestMessage Request, string SessionID)
+        {
+            Reply<GetReportForProcessResponseMessage>(Request, SessionID, r => UsageReport<ProcessConstruct>(r, Request.ProcessID, "Process", "FoldersInTaskPath"));
+        }
 
-        public void GetReportForTriggerRequestAsync(GetReportForTriggerRequestMessage Request, string SessionID) =>
-            Reply<GetReportForTriggerResponseMessage>(Request, SessionID, r =>
-            {
-                r.Trigger = m_Store.Find<TriggerConstruct>(Request.TriggerID);
-                Usage(Request.TriggerID, (f, e, a, w, ag, g) => { r.FoldersInTriggerPath = f; r.LatestEvent = e; r.LatestAgentInfo = a; r.WorkflowInfos = w; r.AgentInfos = ag; r.AgentGroupInfos = g; });
-            });
+        public void GetReportForTriggerRequestAsync(GetReportForTriggerRequestMessage Request, string SessionID)
+        {
+            Reply<GetReportForTriggerResponseMessage>(Request, SessionID, r => UsageReport<TriggerConstruct>(r, Request.TriggerID, "Trigger", "FoldersInTriggerPath"));
+        }
 
-        public void GetReportForWorkflowRequestAsync(GetReportForWorkflowRequestMessage Request, string SessionID) =>
+        /// <summary>
+        /// The report of a task, process or trigger, whose replies have the same members but no common type: the construct
+        /// and its folders go to the members named, then its last run and agent and the workflows, agents and agent groups using it.
+        /// </summary>
+        private void UsageReport<T>(ResponseMessageBase Reply, string ID, string ConstructMember, string FoldersMember) where T : ObjectConstruct
+        {
+            BpaStore.Set(Reply, ConstructMember, m_Store.Find<T>(ID));
+            Usage(ID, (f, e, a, w, ag, g) =>
+            {
+                BpaStore.Set(Reply, FoldersMember, f);
+                BpaStore.Set(Reply, "LatestEvent", e);
+                BpaStore.Set(Reply, "LatestAgentInfo", a);
+                BpaStore.Set(Reply, "WorkflowInfos", w);
+                BpaStore.Set(Reply, "AgentInfos", ag);
+                BpaStore.Set(Reply, "AgentGroupInfos", g);
+            });
+        }
+
+        public void GetReportForWorkflowRequestAsync(GetReportForWorkflowRequestMessage Request, string SessionID)
+        {
             Reply<GetReportForWorkflowResponseMessage>(Request, SessionID, r =>
             {
                 r.Workflow = m_Store.Find<WorkFlowConstruct>(Request.WorkflowID);
-                Usage(Request.WorkflowID, (f, e, a, w, ag, g) => { r.FoldersInWorkflowPath = f; r.LatestEvent = e; r.WorkflowInfos = w; });
+                Usage(Request.WorkflowID, (f, e, a, w, ag, g) =>
+                {
+                    r.FoldersInWorkflowPath = f;
+                    r.LatestEvent = e;
+                    r.WorkflowInfos = w;
+                });
             });
+        }
 
-        public void GetReportForAgentRequestAsync(GetReportForAgentRequestMessage Request, string SessionID) =>
+        public void GetReportForAgentRequestAsync(GetReportForAgentRequestMessage Request, string SessionID)
+        {
             Reply<GetReportForAgentResponseMessage>(Request, SessionID, r =>
             {
                 r.Agent = m_Store.Find<AgentConstruct>(Request.AgentID);
-                var last = m_Store.LatestRun(Request.AgentID);
-                r.LatestTaskEvent = last?.Item3;
-                r.LatestTaskInfo = m_Store.Info(last?.Item1);
+                BpaRun last = m_Store.LatestRun(Request.AgentID);
+                r.LatestTaskEvent = last?.Event;
+                r.LatestTaskInfo = m_Store.Info(last?.ConstructID);
                 r.AgentGroupInfos = new List<AutomationObjectInfoConstruct>();
-                OnAgent(Request.AgentID, (f, w, t, tr) => { r.FoldersInAgentPath = f; r.WorkflowInfos = w; r.TaskInfos = t; r.TriggerInfos = tr; });
+                OnAgent(Request.AgentID, (f, w, t, tr) =>
+                {
+                    r.FoldersInAgentPath = f;
+                    r.WorkflowInfos = w;
+                    r.TaskInfos = t;
+                    r.TriggerInfos = tr;
+                });
             });
+        }
 
-        public void GetReportForAgentGroupRequestAsync(GetReportForAgentGroupRequestMessage Request, string SessionID) =>
+        public void GetReportForAgentGroupRequestAsync(GetReportForAgentGroupRequestMessage Request, string SessionID)
+        {
             Reply<GetReportForAgentGroupResponseMessage>(Request, SessionID, r =>
             {
                 r.AgentGroup = m_Store.Find<AgentGroupConstruct>(Request.AgentGroupID);
-                OnAgent(Request.AgentGroupID, (f, w, t, tr) => { r.FoldersInAgentGroupPath = f; r.WorkflowInfos = w; r.TaskInfos = t; r.TriggerInfos = tr; });
+                OnAgent(Request.AgentGroupID, (f, w, t, tr) =>
+                {
+                    r.FoldersInAgentGroupPath = f;
+                    r.WorkflowInfos = w;
+                    r.TaskInfos = t;
+                    r.TriggerInfos = tr;
+                });
             });
+        }
 
         /// <summary>The stand-in keeps no group membership, so a user's group list is empty.</summary>
-        public void GetReportForUserRequestAsync(GetReportForUserRequestMessage Request, string SessionID) =>
+        public void GetReportForUserRequestAsync(GetReportForUserRequestMessage Request, string SessionID)
+        {
             Reply<GetReportForUserResponseMessage>(Request, SessionID, r =>
             {
                 r.User = m_Store.Find<UserConstruct>(Request.UserID);
                 r.FoldersInUserPath = m_Store.Ancestors(Request.UserID);
                 r.UserGroupInfos = new List<AutomationObjectInfoConstruct>();
             });
+        }
 
         /// <summary>Where a construct is used: its folders, last run and agent, and the workflows, agents and agent groups using it.</summary>
         private void Usage(string ID, Action<List<AutomationObjectInfoConstruct>, ExecutionEventConstruct, AutomationObjectInfoConstruct, List<AutomationObjectInfoConstruct>, List<AutomationObjectInfoConstruct>, List<AutomationObjectInfoConstruct>> Fill)
         {
-            var uses = m_Store.Uses().Where(u => u.Item2 == ID).ToList();
-            var last = m_Store.ExecutionEvents.LastOrDefault(e => e.Item1 == ID);
-            Fill(m_Store.Ancestors(ID), last?.Item3, m_Store.Info(last?.Item2), m_Store.InfosOf<WorkFlowConstruct>(uses.Select(u => u.Item1.ID)),
-                m_Store.InfosOf<AgentConstruct>(uses.Select(u => u.Item3)), m_Store.InfosOf<AgentGroupConstruct>(uses.Select(u => u.Item3)));
+            List<BpaUse> uses = m_Store.Uses().Where(u => u.ConstructID == ID).ToList();
+            BpaRun last = m_Store.ExecutionEvents.LastOrDefault(e => e.ConstructID == ID);
+            Fill(m_Store.Ancestors(ID), last?.Event, m_Store.Info(last?.AgentID), m_Store.InfosOf<WorkFlowConstruct>(uses.Select(u => u.Workflow.ID)),
+                m_Store.InfosOf<AgentConstruct>(uses.Select(u => u.AgentID)), m_Store.InfosOf<AgentGroupConstruct>(uses.Select(u => u.AgentID)));
         }
 
         /// <summary>What runs on an agent or agent group: its folders and the workflows, tasks and triggers placed on it.</summary>
         private void OnAgent(string ID, Action<List<AutomationObjectInfoConstruct>, List<AutomationObjectInfoConstruct>, List<AutomationObjectInfoConstruct>, List<AutomationObjectInfoConstruct>> Fill)
         {
-            var uses = m_Store.Uses().Where(u => u.Item3 == ID).ToList();
-            Fill(m_Store.Ancestors(ID), m_Store.InfosOf<WorkFlowConstruct>(uses.Select(u => u.Item1.ID)), m_Store.InfosOf<TaskConstruct>(uses.Select(u => u.Item2)),
-                m_Store.InfosOf<TriggerConstruct>(uses.Select(u => u.Item2)));
+            List<BpaUse> uses = m_Store.Uses().Where(u => u.AgentID == ID).ToList();
+            Fill(m_Store.Ancestors(ID), m_Store.InfosOf<WorkFlowConstruct>(uses.Select(u => u.Workflow.ID)), m_Store.InfosOf<TaskConstruct>(uses.Select(u => u.ConstructID)),
+                m_Store.InfosOf<TriggerConstruct>(uses.Select(u => u.ConstructID)));
         }
 
-        public void GetExecutedConstructsEventsRequestAsync(GetExecutedConstructsEventsRequestMessage Request, string SessionID) =>
-            Reply<GetExecutedConstructsEventsResponseMessage>(Request, SessionID, r => r.ExecutionEvents = m_Store.Page(m_Store.ExecutionEvents.Select(e => e.Item3), Request.MinimumIndex, Request.PageSize));
-        public void GetLogEventsRequestAsync(GetLogEventsRequestMessage Request, string SessionID) =>
+        public void GetExecutedConstructsEventsRequestAsync(GetExecutedConstructsEventsRequestMessage Request, string SessionID)
+        {
+            Reply<GetExecutedConstructsEventsResponseMessage>(Request, SessionID, r => r.ExecutionEvents = m_Store.Page(m_Store.ExecutionEvents.Select(e => e.Event), Request.MinimumIndex, Request.PageSize));
+        }
+
+        public void GetLogEventsRequestAsync(GetLogEventsRequestMessage Request, string SessionID)
+        {
             Reply<GetLogEventsResponseMessage>(Request, SessionID, r => r.GeneralEvents = m_Store.Page(m_Store.GeneralEvents, Request.MinimumIndex, Request.PageSize));
+        }
 
         /// <summary>The stand-in schedules nothing, so the forecast is empty.</summary>
-        public void QueryScheduleForecastRequestAsync(QueryScheduleForecastRequestMessage Request, string SessionID) =>
+        public void QueryScheduleForecastRequestAsync(QueryScheduleForecastRequestMessage Request, string SessionID)
+        {
             Reply<QueryScheduleForecastResponseMessage>(Request, SessionID, r => r.ExecutionEvents = new List<ExecutionEventConstruct>());
+        }
 
         #endregion
 
         #region Permissions and exclusions
 
-        public void ModifyItemPermissionsRequestAsync(ModifyItemPermissionsRequestMessage Request, string SessionID) =>
+        public void ModifyItemPermissionsRequestAsync(ModifyItemPermissionsRequestMessage Request, string SessionID)
+        {
             Reply<ModifyItemPermissionsResponseMessage>(Request, SessionID, r =>
             {
                 List<string> ids = (Request.ItemPermissions ?? new List<ItemPermissionsConstruct>()).Select(p => p.ConstructID).ToList();
-                r.Action = Is(Request.Action, ActionType.Query, ActionType.Get, ActionType.Select, ActionType.ActionGet) ? ActionType.GetSelect : Request.Action;
+                r.Action = BpaStore.Is(Request.Action, ActionType.Query, ActionType.Get, ActionType.Select, ActionType.ActionGet) ? ActionType.GetSelect : Request.Action;
                 r.ItemPermissions = m_Store.Keep(m_Store.ItemPermissions, Request.ItemPermissions, Request.Action == ActionType.Get ? ActionType.Query : Request.Action).Where(p => ids.Contains(p.ConstructID)).ToList();
             });
+        }
 
-        public void ModifySystemPermissionsRequestAsync(ModifySystemPermissionsRequestMessage Request, string SessionID) =>
+        public void ModifySystemPermissionsRequestAsync(ModifySystemPermissionsRequestMessage Request, string SessionID)
+        {
             Reply<ModifySystemPermissionsResponseMessage>(Request, SessionID, r =>
             {
-                r.Action = Is(Request.Action, ActionType.Query, ActionType.Get, ActionType.Select, ActionType.ActionGet) ? ActionType.GetSelect : Request.Action;
+                r.Action = BpaStore.Is(Request.Action, ActionType.Query, ActionType.Get, ActionType.Select, ActionType.ActionGet) ? ActionType.GetSelect : Request.Action;
                 r.SystemPermissions = m_Store.Keep(m_Store.SystemPermissions, Request.SystemPermissions, Request.Action);
             });
+        }
 
-        public void ModifyApiPermissionsRequestAsync(ModifyApiPermissionsRequestMessage Request, string SessionID) =>
+        public void ModifyApiPermissionsRequestAsync(ModifyApiPermissionsRequestMessage Request, string SessionID)
+        {
             Reply<ModifyApiPermissionsResponseMessage>(Request, SessionID, r =>
             {
-                r.Action = Is(Request.Action, ActionType.Query, ActionType.Get, ActionType.Select, ActionType.ActionGet) ? ActionType.Modify : Request.Action;
+                r.Action = BpaStore.Is(Request.Action, ActionType.Query, ActionType.Get, ActionType.Select, ActionType.ActionGet) ? ActionType.Modify : Request.Action;
                 r.ApiPermissions = m_Store.Keep(m_Store.ApiPermissions, Request.ApiPermissions, Request.Action);
             });
+        }
 
-        public void ModifyItemExclusionsRequestAsync(ModifyItemExclusionsRequestMessage Request, string SessionID) => Reply<ModifyItemExclusionsResponseMessage>(Request, SessionID, r => Exclusions(Request, r));
-        public ModifyItemExclusionsResponseMessage ModifyItemExclusionsRequest(ModifyItemExclusionsRequestMessage Request, string SessionID) => Answer<ModifyItemExclusionsResponseMessage>(Request, SessionID, r => Exclusions(Request, r));
+        public void ModifyItemExclusionsRequestAsync(ModifyItemExclusionsRequestMessage Request, string SessionID)
+        {
+            Reply<ModifyItemExclusionsResponseMessage>(Request, SessionID, r => Exclusions(Request, r));
+        }
+
+        public ModifyItemExclusionsResponseMessage ModifyItemExclusionsRequest(ModifyItemExclusionsRequestMessage Request, string SessionID)
+        {
+            return Answer<ModifyItemExclusionsResponseMessage>(Request, SessionID, r => Exclusions(Request, r));
+        }
 
         /// <summary>Exclusions of one construct when the request names one (and the entries carry a ConstructID), else all.</summary>
         private void Exclusions(ModifyItemExclusionsRequestMessage Request, ModifyItemExclusionsResponseMessage Reply)
         {
             Reply.ItemExclusions = m_Store.Keep(m_Store.Exclusions, Request.ItemExclusions, Request.Action)
-                .Where(x => string.IsNullOrEmpty(Request.ConstructID) || (Str(x, "ConstructID") ?? Request.ConstructID) == Request.ConstructID).ToList();
+                .Where(x => string.IsNullOrEmpty(Request.ConstructID) || (BpaStore.Str(x, "ConstructID") ?? Request.ConstructID) == Request.ConstructID).ToList();
         }
 
         /// <summary>The stand-in grants every operation on an existing item, and every system operation to an existing user.</summary>
-        public void ValidateItemPermissionRequestAsync(ValidateItemPermissionRequestMessage Request, string SessionID) =>
+        public void ValidateItemPermissionRequestAsync(ValidateItemPermissionRequestMessage Request, string SessionID)
+        {
             Reply<ValidateItemPermissionResponseMessage>(Request, SessionID, r => r.Result = string.IsNullOrEmpty(Request.ItemID) || m_Store.Objects.ContainsKey(Request.ItemID) || m_Store.Roots.ContainsKey(Request.ItemID));
-        public void ValidateSystemPermissionRequestAsync(ValidateSystemPermissionRequestMessage Request, string SessionID) =>
+        }
+
+        public void ValidateSystemPermissionRequestAsync(ValidateSystemPermissionRequestMessage Request, string SessionID)
+        {
             Reply<ValidateSystemPermissionResponseMessage>(Request, SessionID, r => r.Result = m_Store.All<UserConstruct>().Any(u => u.ID == Request.UserID));
+        }
 
         #endregion
 
         #region Revisions and recycle bin
 
-        public void GetSnapshotInfosRequestAsync(GetSnapshotInfosRequestMessage Request, string SessionID) =>
-            Reply<GetSnapshotInfosResponseMessage>(Request, SessionID, r => r.SnapshotInfos = m_Store.Revisions.Where(s => s.ConstructID == Request.ConstructID).Reverse().Select(Describe<SnapshotInfoConstruct>).ToList());
-        public void GetSnapshotRequestAsync(GetSnapshotRequestMessage Request, string SessionID) =>
-            Reply<GetSnapshotResponseMessage>(Request, SessionID, r => r.Snapshot = Describe<SnapshotConstruct>(m_Store.Snapshot(Request.SnapshotID)));
-        public void GetDifferenceReportRequestAsync(GetDifferenceReportRequestMessage Request, string SessionID) =>
+        public void GetSnapshotInfosRequestAsync(GetSnapshotInfosRequestMessage Request, string SessionID)
+        {
+            Reply<GetSnapshotInfosResponseMessage>(Request, SessionID, r => r.SnapshotInfos = m_Store.Revisions.Where(s => s.ConstructID == Request.ConstructID).Reverse().Select(BpaStore.Describe<SnapshotInfoConstruct>).ToList());
+        }
+
+        public void GetSnapshotRequestAsync(GetSnapshotRequestMessage Request, string SessionID)
+        {
+            Reply<GetSnapshotResponseMessage>(Request, SessionID, r => r.Snapshot = BpaStore.Describe<SnapshotConstruct>(m_Store.Snapshot(Request.SnapshotID)));
+        }
+
+        public void GetDifferenceReportRequestAsync(GetDifferenceReportRequestMessage Request, string SessionID)
+        {
             Reply<GetDifferenceReportResponseMessage>(Request, SessionID, r => r.DifferenceReport = m_Store.Difference(Request.Snapshot1ID, Request.Snapshot2ID));
-        public void UpdateRevisionRequestAsync(UpdateRevisionRequestMessage Request, string SessionID) =>
+        }
+
+        public void UpdateRevisionRequestAsync(UpdateRevisionRequestMessage Request, string SessionID)
+        {
             Reply<UpdateRevisionResponseMessage>(Request, SessionID, r => m_Store.Snapshot(Request.SnapshotID).Comments = Request.Comments);
-        public void DeleteSnapshotRequestAsync(DeleteSnapshotRequestMessage Request, string SessionID) =>
+        }
+
+        public void DeleteSnapshotRequestAsync(DeleteSnapshotRequestMessage Request, string SessionID)
+        {
             Reply<DeleteSnapshotResponseMessage>(Request, SessionID, r => m_Store.Revisions.RemoveAll(s => (Request.SnapshotIDs ?? new List<string>()).Contains(s.ID)));
-        public void TrimRevisionRequestAsync(TrimRevisionRequestMessage Request, string SessionID) =>
+        }
+
+        public void TrimRevisionRequestAsync(TrimRevisionRequestMessage Request, string SessionID)
+        {
             Reply<TrimRevisionResponseMessage>(Request, SessionID, r => m_Store.TrimRevisions(Request.VersioningBehaviorToTrim, Request.VersionTrimValue));
+        }
 
-        public void GetRecycleBinContentsRequestAsync(GetRecycleBinContentsRequestMessage Request, string SessionID) =>
-            Reply<GetRecycleBinContentsResponseMessage>(Request, SessionID, r => r.Contents = m_Store.RecycleBin.Where(s => Kind(s.Type) == Kind(Request.ConstructType)).Select(Describe<SnapshotInfoConstruct>).ToList());
+        public void GetRecycleBinContentsRequestAsync(GetRecycleBinContentsRequestMessage Request, string SessionID)
+        {
+            Reply<GetRecycleBinContentsResponseMessage>(Request, SessionID, r => r.Contents = m_Store.RecycleBin.Where(s => BpaStore.Kind(s.Type) == BpaStore.Kind(Request.ConstructType)).Select(BpaStore.Describe<SnapshotInfoConstruct>).ToList());
+        }
 
-        public void DeleteSnapshotsRequestAsync(DeleteSnapshotsRequestMessage Request, string SessionID) =>
+        public void DeleteSnapshotsRequestAsync(DeleteSnapshotsRequestMessage Request, string SessionID)
+        {
             Reply<DeleteSnapshotsResponseMessage>(Request, SessionID, r =>
                 r.NotDeletedItems = (Request.SnapshotIDs ?? new List<string>()).Where(id => m_Store.RecycleBin.RemoveAll(s => s.ID == id) == 0).ToDictionary(id => id, id => "The item " + id + " is not in the recycle bin."));
+        }
 
         /// <summary>Puts a revision or recycle-bin entry back; the reply carries its saved objects' XML and no conflicts.</summary>
-        public void RestoreSnapshotRequestAsync(RestoreSnapshotRequestMessage Request, string SessionID) =>
+        public void RestoreSnapshotRequestAsync(RestoreSnapshotRequestMessage Request, string SessionID)
+        {
             Reply<RestoreSnapshotResponseMessage>(Request, SessionID, r =>
             {
                 r.ImportConflicts = new List<ImportConflict>();
                 r.Packages = m_Store.Restore(Request.SnapshotID);
             });
+        }
 
         #endregion
 
         #region Credentials and vault
 
         /// <summary>Answered with the request's Action, which the handler switches on.</summary>
-        public void ModifyCredentialsRequestAsync(ModifyCredentialsRequestMessage Request, string SessionID) =>
-            Reply<ModifyCredentialsResponseMessage>(Request, SessionID, r => { r.Action = Request.Action; r.Credentials = m_Store.Keep(m_Store.Credentials, new[] { Request.Credential }, Request.Action); });
-        public void ModifyVaultConnectionsRequestAsync(ModifyVaultConnectionsRequestMessage Request, string SessionID) =>
-            Reply<ModifyVaultConnectionsResponseMessage>(Request, SessionID, r => { r.Action = Request.Action; r.VaultConnections = m_Store.Keep(m_Store.Vaults, new[] { Request.VaultConnection }, Request.Action); });
+        public void ModifyCredentialsRequestAsync(ModifyCredentialsRequestMessage Request, string SessionID)
+        {
+            Reply<ModifyCredentialsResponseMessage>(Request, SessionID, r =>
+            {
+                r.Action = Request.Action;
+                r.Credentials = m_Store.Keep(m_Store.Credentials, new[] { Request.Credential }, Request.Action);
+            });
+        }
+
+        public void ModifyVaultConnectionsRequestAsync(ModifyVaultConnectionsRequestMessage Request, string SessionID)
+        {
+            Reply<ModifyVaultConnectionsResponseMessage>(Request, SessionID, r =>
+            {
+                r.Action = Request.Action;
+                r.VaultConnections = m_Store.Keep(m_Store.Vaults, new[] { Request.VaultConnection }, Request.Action);
+            });
+        }
 
         #endregion
 
@@ -677,24 +995,27 @@ namespace BpaServer
 
         private bool CanConnect(string ConnectionString)
         {
-            return !string.IsNullOrWhiteSpace(Plain(ConnectionString));
+            return !string.IsNullOrWhiteSpace(BpaStore.Plain(ConnectionString));
         }
 
         private static string StoreKey(DataStoreType Type, string ConnectionString)
         {
-            return Type + "|" + Plain(ConnectionString);
+            return Type + "|" + BpaStore.Plain(ConnectionString);
         }
 
         private static void Echo(MessageBase Request, ResponseMessageBase Reply)
         {
             foreach (string name in new[] { "CurrentConnectionString", "CurrentDataStoreType", "PreviousConnectionString", "PreviousDataStoreType" })
-                Set(Reply, name, Get(Request, name));
+                BpaStore.Set(Reply, name, BpaStore.Get(Request, name));
         }
 
-        public void TestConnectionToDataStoreRequestAsync(TestConnectionToDataStoreRequestMessage Request, string SessionID) =>
+        public void TestConnectionToDataStoreRequestAsync(TestConnectionToDataStoreRequestMessage Request, string SessionID)
+        {
             Reply<TestConnectionToDataStoreResponseMessage>(Request, SessionID, r => r.Result = CanConnect(Request.ConnectionString));
+        }
 
-        public void QueryDoTablesExistRequestAsync(QueryDoTablesExistRequestMessage Request, string SessionID) =>
+        public void QueryDoTablesExistRequestAsync(QueryDoTablesExistRequestMessage Request, string SessionID)
+        {
             Reply<QueryDoTablesExistResponseMessage>(Request, SessionID, r =>
             {
                 Echo(Request, r);
@@ -703,8 +1024,10 @@ namespace BpaServer
                 r.CouldConnectToDatastore = CanConnect(Request.CurrentConnectionString);
                 r.Result = m_Store.DataStoresWithTables.Contains(StoreKey(Request.CurrentDataStoreType, Request.CurrentConnectionString));
             });
+        }
 
-        public void CreateDatabaseTablesRequestAsync(CreateDatabaseTablesRequestMessage Request, string SessionID) =>
+        public void CreateDatabaseTablesRequestAsync(CreateDatabaseTablesRequestMessage Request, string SessionID)
+        {
             Reply<CreateDatabaseTablesResponseMessage>(Request, SessionID, r =>
             {
                 Echo(Request, r);
@@ -713,8 +1036,10 @@ namespace BpaServer
                 m_Store.DataStoresWithTables.Add(StoreKey(Request.CurrentDataStoreType, Request.CurrentConnectionString));
                 m_Store.Log("Tables created in the {0} data store.", Request.CurrentDataStoreType);
             });
+        }
 
-        public void MigrateFromPreviousToCurrentDataStoreRequestAsync(MigrateFromPreviousToCurrentDataStoreRequestMessage Request, string SessionID) =>
+        public void MigrateFromPreviousToCurrentDataStoreRequestAsync(MigrateFromPreviousToCurrentDataStoreRequestMessage Request, string SessionID)
+        {
             Reply<MigrateFromPreviousToCurrentDataStoreResponseMessage>(Request, SessionID, r =>
             {
                 string key = StoreKey(Request.CurrentDataStoreType, Request.CurrentConnectionString);
@@ -723,14 +1048,17 @@ namespace BpaServer
                 m_Store.DataStore = key;
                 m_Store.Log("Data migrated to the {0} data store.", Request.CurrentDataStoreType);
             });
+        }
 
         /// <summary>Clears the general log (the only table the client names).</summary>
-        public void TrimLoggingTableRequestAsync(TrimLoggingTableRequestMessage Request, string SessionID) =>
+        public void TrimLoggingTableRequestAsync(TrimLoggingTableRequestMessage Request, string SessionID)
+        {
             Reply<TrimLoggingTableResponseMessage>(Request, SessionID, r =>
             {
                 m_Store.GeneralEvents.Clear();
                 m_Store.Log("Table {0} trimmed.", Request.TableToTrim);
             });
+        }
 
         #endregion
     }

@@ -20,9 +20,44 @@ namespace BpaServer
     /// <summary>One saved state of a construct and its contents: a revision or a recycle-bin entry.</summary>
     public class BpaSnapshot
     {
-        public string ID = BpaStore.NewID(), ConstructID, ParentID, Name, Xml, Comments;
-        public ConstructType Type;
-        public DateTime Time = DateTime.UtcNow;
+        public BpaSnapshot()
+        {
+            ID = BpaStore.NewID();
+            Time = DateTime.UtcNow;
+        }
+
+        public string ID { get; private set; }
+        public string ConstructID { get; set; }
+        public string ParentID { get; set; }
+        public string Name { get; set; }
+        public string Xml { get; set; }
+        public string Comments { get; set; }
+        public ConstructType Type { get; set; }
+        public DateTime Time { get; private set; }
+    }
+
+    /// <summary>A use of a construct in a workflow: as one of its steps, or as one of its triggers.</summary>
+    public class BpaUse
+    {
+        public WorkFlowConstruct Workflow { get; set; }
+        public string ConstructID { get; set; }
+        public string AgentID { get; set; }
+        public bool IsTrigger { get; set; }
+    }
+
+    /// <summary>An executed construct: its ID, the agent it ran on and the event logged for it.</summary>
+    public class BpaRun
+    {
+        public string ConstructID { get; set; }
+        public string AgentID { get; set; }
+        public ExecutionEventConstruct Event { get; set; }
+    }
+
+    /// <summary>The construct an edit stored, removed or fetched, and the action the reply carries.</summary>
+    public class BpaEdit<T>
+    {
+        public T Construct { get; set; }
+        public ActionType Action { get; set; }
     }
 
     /// <summary>The repository of the stand-in: the fixed roots, the seed, the users and everything clients change.</summary>
@@ -30,41 +65,75 @@ namespace BpaServer
     {
         #region Fields
 
-        public const string RootID = "{B1114A8C-6429-49ca-85AA-B09711BBCAB6}", WorkflowRootID = "{589D12C2-1282-4466-B7E3-FE547509AF31}",
-            TaskRootID = "{E893A7FD-2758-4315-9181-93F8728332E5}", ProcessRootID = "{8E19BEB0-9625-4810-AF6E-5EAD7069E83C}",
-            TriggerRootID = "{5B00CA35-3EFB-41ea-95C0-D8B50B9BFA9F}", UsersRootID = "{CF0A8EFD-08A7-47b1-9A2A-335B743D284A}",
-            UserGroupsRootID = "{E6B6C664-3B87-43a1-AD19-4B60191B8F3C}", TaskAgentsRootID = "{A5B6AF52-5DAC-45a0-8B26-602E3E3BBC59}",
-            ProcessAgentsRootID = "{84334DCF-3643-4988-83CA-79019097AA7D}", AgentGroupsRootID = "{65B26C46-C286-45d8-88AE-2E16774F0DAB}";
+        public const string RootID = "{B1114A8C-6429-49ca-85AA-B09711BBCAB6}";
+        public const string WorkflowRootID = "{589D12C2-1282-4466-B7E3-FE547509AF31}";
+        public const string TaskRootID = "{E893A7FD-2758-4315-9181-93F8728332E5}";
+        public const string ProcessRootID = "{8E19BEB0-9625-4810-AF6E-5EAD7069E83C}";
+        public const string TriggerRootID = "{5B00CA35-3EFB-41ea-95C0-D8B50B9BFA9F}";
+        public const string UsersRootID = "{CF0A8EFD-08A7-47b1-9A2A-335B743D284A}";
+        public const string UserGroupsRootID = "{E6B6C664-3B87-43a1-AD19-4B60191B8F3C}";
+        public const string TaskAgentsRootID = "{A5B6AF52-5DAC-45a0-8B26-602E3E3BBC59}";
+        public const string ProcessAgentsRootID = "{84334DCF-3643-4988-83CA-79019097AA7D}";
+        public const string AgentGroupsRootID = "{65B26C46-C286-45d8-88AE-2E16774F0DAB}";
 
-        public readonly Dictionary<string, string> Roots = new Dictionary<string, string>
-        {
-            { RootID, StringManager.REPOSITORY_ROOTNODE_CAPTION }, { WorkflowRootID, StringManager.WORKFLOW_ROOTNODE_CAPTION },
-            { TaskRootID, StringManager.TASK_ROOTNODE_CAPTION }, { ProcessRootID, StringManager.PROCESS_ROOTNODE_CAPTION },
-            { TriggerRootID, StringManager.TRIGGER_ROOTNODE_CAPTION }, { UsersRootID, StringManager.USERS_ROOTNODE_CAPTION },
-            { UserGroupsRootID, StringManager.USERSGROUPS_ROOTNODE_CAPTION }, { TaskAgentsRootID, StringManager.AGENTS_ROOTNODE_CAPTION },
-            { ProcessAgentsRootID, StringManager.PROCESSAGENT_ROOTNODE_CAPTION }, { AgentGroupsRootID, StringManager.AGENTGROUPS_ROOTNODE_CAPTION }
-        };
-        public readonly Dictionary<string, ObjectConstruct> Objects = new Dictionary<string, ObjectConstruct>();
-        public readonly Dictionary<string, AutomationObjectInfoConstruct> Infos = new Dictionary<string, AutomationObjectInfoConstruct>();
-        public readonly Dictionary<string, ObjectConstruct> Properties = new Dictionary<string, ObjectConstruct>();
-        public readonly Dictionary<string, string> Passwords = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-        public readonly List<CredentialConstruct> Credentials = new List<CredentialConstruct>();
-        public readonly List<VaultConnectionConstruct> Vaults = new List<VaultConnectionConstruct>();
-        public readonly List<ItemPermissionsConstruct> ItemPermissions = new List<ItemPermissionsConstruct>();
-        public readonly List<SystemPermissionsConstruct> SystemPermissions = new List<SystemPermissionsConstruct>();
-        public readonly List<ApiPermissionsConstruct> ApiPermissions = new List<ApiPermissionsConstruct>();
-        public readonly List<ExclusionPeriod> Exclusions = new List<ExclusionPeriod>();
-        public readonly List<BpaSnapshot> Revisions = new List<BpaSnapshot>(), RecycleBin = new List<BpaSnapshot>();
-        public readonly List<GeneralEventConstruct> GeneralEvents = new List<GeneralEventConstruct>();
-        /// <summary>Executed constructs: construct ID, agent ID, event.</summary>
-        public readonly List<Tuple<string, string, ExecutionEventConstruct>> ExecutionEvents = new List<Tuple<string, string, ExecutionEventConstruct>>();
-        public readonly HashSet<string> DataStoresWithTables = new HashSet<string>();
-        public ServerPropertiesConstruct ServerProperties = new ServerPropertiesConstruct { GlobalTriggering = true };
-        public ObjectConstruct ExecutionServerProperties, ManagementServerProperties;
-        public string DataStore = "InMemory";
         public event Action<GeneralEventConstruct> EventLogged;
         public event Action<AgentEventType, string> AgentChanged;
         private long m_Row;
+
+        #endregion
+
+        #region Constructor and properties
+
+        public BpaStore()
+        {
+            Roots = new Dictionary<string, string>
+            {
+                { RootID, StringManager.REPOSITORY_ROOTNODE_CAPTION }, { WorkflowRootID, StringManager.WORKFLOW_ROOTNODE_CAPTION },
+                { TaskRootID, StringManager.TASK_ROOTNODE_CAPTION }, { ProcessRootID, StringManager.PROCESS_ROOTNODE_CAPTION },
+                { TriggerRootID, StringManager.TRIGGER_ROOTNODE_CAPTION }, { UsersRootID, StringManager.USERS_ROOTNODE_CAPTION },
+                { UserGroupsRootID, StringManager.USERSGROUPS_ROOTNODE_CAPTION }, { TaskAgentsRootID, StringManager.AGENTS_ROOTNODE_CAPTION },
+                { ProcessAgentsRootID, StringManager.PROCESSAGENT_ROOTNODE_CAPTION }, { AgentGroupsRootID, StringManager.AGENTGROUPS_ROOTNODE_CAPTION }
+            };
+            Objects = new Dictionary<string, ObjectConstruct>();
+            Infos = new Dictionary<string, AutomationObjectInfoConstruct>();
+            Properties = new Dictionary<string, ObjectConstruct>();
+            Passwords = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            Credentials = new List<CredentialConstruct>();
+            Vaults = new List<VaultConnectionConstruct>();
+            ItemPermissions = new List<ItemPermissionsConstruct>();
+            SystemPermissions = new List<SystemPermissionsConstruct>();
+            ApiPermissions = new List<ApiPermissionsConstruct>();
+            Exclusions = new List<ExclusionPeriod>();
+            Revisions = new List<BpaSnapshot>();
+            RecycleBin = new List<BpaSnapshot>();
+            GeneralEvents = new List<GeneralEventConstruct>();
+            ExecutionEvents = new List<BpaRun>();
+            DataStoresWithTables = new HashSet<string>();
+            ServerProperties = new ServerPropertiesConstruct { GlobalTriggering = true };
+            DataStore = "InMemory";
+        }
+
+        public Dictionary<string, string> Roots { get; private set; }
+        public Dictionary<string, ObjectConstruct> Objects { get; private set; }
+        public Dictionary<string, AutomationObjectInfoConstruct> Infos { get; private set; }
+        public Dictionary<string, ObjectConstruct> Properties { get; private set; }
+        public Dictionary<string, string> Passwords { get; private set; }
+        public List<CredentialConstruct> Credentials { get; private set; }
+        public List<VaultConnectionConstruct> Vaults { get; private set; }
+        public List<ItemPermissionsConstruct> ItemPermissions { get; private set; }
+        public List<SystemPermissionsConstruct> SystemPermissions { get; private set; }
+        public List<ApiPermissionsConstruct> ApiPermissions { get; private set; }
+        public List<ExclusionPeriod> Exclusions { get; private set; }
+        public List<BpaSnapshot> Revisions { get; private set; }
+        public List<BpaSnapshot> RecycleBin { get; private set; }
+        public List<GeneralEventConstruct> GeneralEvents { get; private set; }
+        /// <summary>Executed constructs, in the order their runs ended.</summary>
+        public List<BpaRun> ExecutionEvents { get; private set; }
+        public HashSet<string> DataStoresWithTables { get; private set; }
+        public ServerPropertiesConstruct ServerProperties { get; set; }
+        public ObjectConstruct ExecutionServerProperties { get; set; }
+        public ObjectConstruct ManagementServerProperties { get; set; }
+        public string DataStore { get; set; }
 
         #endregion
 
@@ -266,7 +335,8 @@ namespace BpaServer
         /// <summary>Path of an object from its root, e.g. \Workflows\Operations\Nightly Backup.</summary>
         public string PathOf(string ID)
         {
-            string path = "", name;
+            string path = "";
+            string name;
             AutomationObjectInfoConstruct info;
             for (string id = ID; id != null && id != RootID; id = info.ParentID)
             {
@@ -307,21 +377,22 @@ namespace BpaServer
             return tree;
         }
 
-        /// <summary>Uses of constructs in workflows: workflow, used construct ID, agent ID, whether it is a trigger.</summary>
-        public IEnumerable<Tuple<WorkFlowConstruct, string, string, bool>> Uses()
+        /// <summary>Uses of constructs in workflows, as steps and as triggers.</summary>
+        public IEnumerable<BpaUse> Uses()
         {
             foreach (WorkFlowConstruct workflow in All<WorkFlowConstruct>())
             {
                 foreach (WorkFlowItemConstruct item in workflow.Items ?? new List<WorkFlowItemConstruct>())
-                    yield return Tuple.Create(workflow, item.ConstructID, item.AgentID, false);
+                    yield return new BpaUse { Workflow = workflow, ConstructID = item.ConstructID, AgentID = item.AgentID, IsTrigger = false };
                 foreach (WorkFlowTriggerConstruct trigger in workflow.Triggers ?? new List<WorkFlowTriggerConstruct>())
-                    yield return Tuple.Create(workflow, trigger.ConstructID, trigger.AgentID, true);
+                    yield return new BpaUse { Workflow = workflow, ConstructID = trigger.ConstructID, AgentID = trigger.AgentID, IsTrigger = true };
             }
         }
 
-        public Tuple<string, string, ExecutionEventConstruct> LatestRun(string ID)
+        /// <summary>The last run of a construct, or the last run on an agent.</summary>
+        public BpaRun LatestRun(string ID)
         {
-            return ExecutionEvents.LastOrDefault(e => e.Item1 == ID || e.Item2 == ID);
+            return ExecutionEvents.LastOrDefault(e => e.ConstructID == ID || e.AgentID == ID);
         }
 
         /// <summary>Rows after MinimumIndex, at most PageSize of them (all for 0); a negative size is refused.</summary>
@@ -348,7 +419,9 @@ namespace BpaServer
                     : found is UserGroupConstruct && Query.SearchUserGroups;
                 if (wanted && ((how & 1) != 0 && (info.Name ?? "").ToLowerInvariant().Contains(text) || (how & 2) != 0 && Xml(found).ToLowerInvariant().Contains(text)
                     || (how & 4) != 0 && Properties.ContainsKey(found.ID) && Xml(Properties[found.ID]).ToLowerInvariant().Contains(text)))
+                {
                     hits.Add(info);
+                }
             }
             return hits;
         }
@@ -430,7 +503,7 @@ namespace BpaServer
         }
 
         /// <summary>Add/Create, Modify/Update and Remove/Delete change the store; any other action fetches.</summary>
-        public Tuple<T, ActionType> Edit<T>(ActionType Action, T Construct) where T : ObjectConstruct
+        public BpaEdit<T> Edit<T>(ActionType Action, T Construct) where T : ObjectConstruct
         {
             if (Construct == null)
                 throw Fail("The request carries no {0}.", typeof(T).Name);
@@ -442,36 +515,36 @@ namespace BpaServer
                 CheckFolder(parent);
                 Set(Construct, "Name", UniqueName(parent, Str(Construct, "Name")));
                 Save(Construct, "created", parent);
-                return Tuple.Create(Construct, ActionType.Create);
+                return new BpaEdit<T> { Construct = Construct, Action = ActionType.Create };
             }
             if (Is(Action, ActionType.Modify, ActionType.Update))
             {
                 Find<T>(Construct.ID);
                 Save(Construct, "modified");
-                return Tuple.Create(Construct, ActionType.Modify);
+                return new BpaEdit<T> { Construct = Construct, Action = ActionType.Modify };
             }
             if (Is(Action, ActionType.Remove, ActionType.Delete))
             {
                 Delete(new[] { Construct.ID });
-                return Tuple.Create(Construct, ActionType.Delete);
+                return new BpaEdit<T> { Construct = Construct, Action = ActionType.Delete };
             }
-            return Tuple.Create(Find<T>(Construct.ID), ActionType.GetSelect);
+            return new BpaEdit<T> { Construct = Find<T>(Construct.ID), Action = ActionType.GetSelect };
         }
 
         /// <summary>Property constructs are keyed by the most specific ID of the request; a fetch of unset ones gives defaults.</summary>
-        public Tuple<T, ActionType> EditProperties<T>(ActionType Action, T Construct, params string[] IDs) where T : ObjectConstruct, new()
+        public BpaEdit<T> EditProperties<T>(ActionType Action, T Construct, params string[] IDs) where T : ObjectConstruct, new()
         {
             string key = IDs.LastOrDefault(i => !string.IsNullOrEmpty(i)) ?? (Construct == null ? "" : Construct.ID);
             if (Construct != null && Is(Action, ActionType.Add, ActionType.Create, ActionType.Modify, ActionType.Update))
             {
                 Properties[Construct.ID ?? key] = Construct;
                 Log("Properties of {0} modified.", Info(Construct.ID ?? key)?.Name ?? Construct.ID ?? key);
-                return Tuple.Create(Construct, ActionType.Modify);
+                return new BpaEdit<T> { Construct = Construct, Action = ActionType.Modify };
             }
             ObjectConstruct stored;
             T found = (Properties.TryGetValue(key, out stored) ? stored as T : null) ?? Construct ?? new T();
             found.ID = key;
-            return Tuple.Create(found, ActionType.GetSelect);
+            return new BpaEdit<T> { Construct = found, Action = ActionType.GetSelect };
         }
 
         /// <summary>Deletes objects with everything below them into the recycle bin.</summary>
@@ -518,8 +591,10 @@ namespace BpaServer
         {
             CheckFolder(FolderID);
             foreach (string id in IDs ?? new List<string>())
+            {
                 if (Subtree(id).Any(o => o.ID == FolderID))
                     throw Fail("'{0}' cannot be moved into itself.", Infos[id].Name);
+            }
             foreach (string id in IDs ?? new List<string>())
             {
                 ObjectConstruct moved = Clone(Objects[id]);
@@ -621,8 +696,8 @@ namespace BpaServer
         public static T Describe<T>(BpaSnapshot Snapshot) where T : new()
         {
             T described = new T();
-            foreach (FieldInfo field in typeof(BpaSnapshot).GetFields())
-                Set(described, field.Name == "Xml" ? "Snapshot" : field.Name, field.GetValue(Snapshot));
+            foreach (PropertyInfo property in typeof(BpaSnapshot).GetProperties())
+                Set(described, property.Name == "Xml" ? "Snapshot" : property.Name, property.GetValue(Snapshot));
             return described;
         }
 
@@ -640,7 +715,8 @@ namespace BpaServer
 
         public string Difference(string FirstID, string SecondID)
         {
-            string[] first = Snapshot(FirstID).Xml.Split('\n'), second = Snapshot(SecondID).Xml.Split('\n');
+            string[] first = Snapshot(FirstID).Xml.Split('\n');
+            string[] second = Snapshot(SecondID).Xml.Split('\n');
             StringBuilder report = new StringBuilder();
             foreach (string line in first.Except(second))
                 report.AppendLine("- " + line.Trim());
@@ -652,8 +728,10 @@ namespace BpaServer
         public void TrimRevisions(VersioningBehavior Behavior, int Value)
         {
             foreach (IGrouping<string, BpaSnapshot> group in Revisions.GroupBy(s => s.ConstructID).ToList())
+            {
                 foreach (BpaSnapshot old in group.Reverse().Skip(Math.Max(Value, 0)))
                     Revisions.Remove(old);
+            }
             Log("Revisions trimmed ({0} {1}).", Behavior, Value);
         }
 
@@ -703,8 +781,10 @@ namespace BpaServer
                 if (!Objects.ContainsKey(id))
                     Response.NamesOfConstructsNotExported.Add(id);
                 else
+                {
                     foreach (ObjectConstruct packed in Subtree(id).Where(o => !Pack(package, o)))
                         Response.NamesOfConstructsNotExported.Add(Infos[packed.ID].Name);
+                }
             }
             Response.PackageXml = package.SerializeToXml();
             Response.Filename = (IDs != null && IDs.Count == 1 && Objects.ContainsKey(IDs[0]) ? Infos[IDs[0]].Name : "Export") + ".ampkg";
@@ -720,13 +800,15 @@ namespace BpaServer
             CheckFolder(FolderID);
             List<PackageConstruct1100> packages = (PackagesXml ?? new List<string>()).Select(x => new BelveNex.BPAServer.Migration.v11.ImportManager().ConvertXmlToPackage(x)).ToList();
             List<ObjectConstruct> items = packages.SelectMany(p => new IEnumerable[] { p.Folders, p.Tasks, p.Triggers, p.Processes, p.WorkFlows }).Where(l => l != null).SelectMany(l => l.Cast<ObjectConstruct>()).ToList();
-            HashSet<string> packed = new HashSet<string>(items.Select(i => i.ID)), imported = new HashSet<string>();
+            HashSet<string> packed = new HashSet<string>(items.Select(i => i.ID));
+            HashSet<string> imported = new HashSet<string>();
             List<ImportConflict> conflicts = new List<ImportConflict>();
             foreach (ObjectConstruct item in items)
             {
                 string parent = Str(item, "ParentID");
                 Set(item, "ParentID", packed.Contains(parent ?? "") ? parent : FolderID);
-                bool id = Objects.ContainsKey(item.ID), name = UniqueName(Str(item, "ParentID"), Str(item, "Name")) != Str(item, "Name");
+                bool id = Objects.ContainsKey(item.ID);
+                bool name = UniqueName(Str(item, "ParentID"), Str(item, "Name")) != Str(item, "Name");
                 if (id || name)
                     conflicts.Add(new ImportConflict { ConflictType = id && name ? ImportConflictType.IDAndName : id ? ImportConflictType.ID : ImportConflictType.Name });
                 else
@@ -735,17 +817,21 @@ namespace BpaServer
             if (conflicts.Count > 0 && (Resolved == null || Resolved.Count < conflicts.Count))
                 return conflicts;
             foreach (ObjectConstruct item in items.Where(i => imported.Contains(i.ID)))
+            {
                 if (IsFolder(Str(item, "ParentID")))
                     Save(item, "imported");
                 else
                     imported.Remove(item.ID);
+            }
             foreach (TaskConstruct task in items.OfType<TaskConstruct>().Where(t => imported.Contains(t.ID) && t.TaskProperties != null))
                 Properties[task.ID] = task.TaskProperties;
             foreach (PackageConstruct1100 package in packages)
             {
                 foreach (ObjectConstruct properties in new IEnumerable[] { package.TaskProperties, package.TriggerProperties, package.WorkFlowProperties, package.WorkflowItemProperties }.Where(l => l != null).SelectMany(l => l.Cast<ObjectConstruct>()))
+                {
                     if (imported.Contains(Str(properties, "ParentID") ?? properties.ID))
                         Properties[Str(properties, "ParentID") ?? properties.ID] = properties;
+                }
                 Keep(ItemPermissions, (package.ItemPermissions ?? new List<ItemPermissionsConstruct>()).Where(p => imported.Contains(p.ConstructID ?? "")), ActionType.Add);
                 Keep(Exclusions, package.Exclusions, ActionType.Add);
             }
