@@ -786,6 +786,7 @@ namespace BelveNex.SMC.Managers
                                 process2.StartInfo = startInfo2;
                                 process2.Start();
                                 process2.WaitForExit();
+                                process2.Dispose();
 
                                 au.StringManager.GuardedWriteToInternalLog(EVENTLOGSOURCE, string.Format("Finished bulk upgrading AML files on thread {0}.", Thread.CurrentThread.ManagedThreadId));
 
@@ -846,6 +847,7 @@ namespace BelveNex.SMC.Managers
                                     process2.StartInfo = startInfo2;
                                     process2.Start();
                                     process2.WaitForExit();
+                                    process2.Dispose();
                                 }
 
                             }
@@ -983,7 +985,7 @@ namespace BelveNex.SMC.Managers
 
                             thePackage.Folders.Add(newfolder);
 
-                            ProcessAtlFolder(thePackage, Element, newfolder.ID, FilePath);
+                            ProcessAtlFolder(thePackage, Element, newfolder.ID, FilePath, alreadyProcessed);
                             break;
 
                         default:
@@ -1063,6 +1065,7 @@ namespace BelveNex.SMC.Managers
                 p.Start();
                 p.WaitForExit();
                 int ReturnValue = p.ExitCode;
+                p.Dispose();
 
                 return ReturnValue;
             }
@@ -1241,6 +1244,10 @@ namespace BelveNex.SMC.Managers
                         if (OriginalFilePath != FilePath)
                             au.FileUtilities.Delete(FilePath);
                     }
+
+                    // The per-import temp folder goes too, with the copy of a file whose upgrade
+                    // failed.
+                    Directory.Delete(TempPath, true);
                 }
             }
 

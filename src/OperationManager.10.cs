@@ -804,28 +804,42 @@ namespace BelveNex.SMC.Managers
                 {
                     if (Response.ImportConflicts.Count > 0)
                     {
-                        m_ImportMessageIDList.Add(Response.MessageID);
-
-                        // serialize each request after the first
-                        if (m_ImportMessageIDList.Count > 1)
+                        // The list is shared by the callback threads and the UI thread, so it
+                        // is changed and read only under its own lock.
+                        string predecessor = null;
+                        lock (m_ImportMessageIDList)
                         {
-                            // m_ImportWaits is locked for the add and the remove, but the read in
-                            // the loop condition is not under the lock.
-                            lock (m_ImportWaits)
+                            m_ImportMessageIDList.Add(Response.MessageID);
+
+                            // serialize each request after the first
+                            if (m_ImportMessageIDList.Count > 1)
                             {
                                 // Each import that reports conflicts waits for the one that
                                 // arrived just before it, keyed by message ID. For example, with
-                                // IDs A, B, C in the list, C waits on B and B waits on A. This
-                                // assumes the response's own ID was just added to the list, so
+                                // IDs A, B, C in the list, C waits on B and B waits on A. The
+                                // response's own ID was just added under the same lock, so
                                 // IndexOf returns at least 1 here.
-                                m_ImportWaits.Add(Response.MessageID, m_ImportMessageIDList[m_ImportMessageIDList.IndexOf(Response.MessageID) - 1]);
+                                predecessor = m_ImportMessageIDList[m_ImportMessageIDList.IndexOf(Response.MessageID) - 1];
+                            }
+                        }
+                        if (predecessor != null)
+                        {
+                            lock (m_ImportWaits)
+                            {
+                                m_ImportWaits.Add(Response.MessageID, predecessor);
                             }
                             // This is a busy wait. It holds this callback thread until the
                             // predecessor's ID leaves m_ImportMessageIDList, which happens
                             // elsewhere. If that ID is never removed, this loop never ends.
-                            while (m_ImportMessageIDList.Contains(m_ImportWaits[Response.MessageID]))
+                            bool waiting = true;
+                            while (waiting)
                             {
-                                Thread.Sleep(10);
+                                lock (m_ImportMessageIDList)
+                                {
+                                    waiting = m_ImportMessageIDList.Contains(predecessor);
+                                }
+                                if (waiting)
+                                    Thread.Sleep(10);
                             }
                             lock (m_ImportWaits)
                             {

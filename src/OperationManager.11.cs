@@ -39,8 +39,8 @@ namespace BelveNex.SMC.Managers
                     ValidateIncomingMessage(Response);
                     if (Response.ResponseResult)
                     {
-                        // If either list is null, a successful reply changes nothing, and the
-                        // waiting flag is not reset either.
+                        // If either list is null, a successful reply changes nothing but ends
+                        // a typed query's wait.
                         if (Response.RunningWorkflows != null && m_WorkflowItemInstanceInfoRows != null)
                         {
                             List<RunningWorkflowItemInstanceInfo> runningWorkflows = Response.RunningWorkflows;
@@ -56,8 +56,7 @@ namespace BelveNex.SMC.Managers
                                     m_QueriedTypeWorkflowItemInstanceInfo.Add(rwiii);
                                 }
                                 // This is reset only after the rows are added, so a reader that
-                                // waits for false sees the complete list. The reset does not
-                                // happen on the null-list path.
+                                // waits for false sees the complete list.
                                 m_WaitingForQueriedTypeWorkflowItemInstanceInfo = false;
                             }
                             else
@@ -76,6 +75,11 @@ namespace BelveNex.SMC.Managers
                                     }
                                 }
                             }
+                        }
+                        else
+                        {
+                            // a reply without rows ends a typed query's wait
+                            m_WaitingForQueriedTypeWorkflowItemInstanceInfo = false;
                         }
                     }
                     else
@@ -97,6 +101,8 @@ namespace BelveNex.SMC.Managers
             }
             catch (Exception ex)
             {
+                // a reply that throws ends a typed query's wait too
+                m_WaitingForQueriedTypeWorkflowItemInstanceInfo = false;
                 ExceptionManager.HandleException("Belvenex Management Console 2022", ex);
             }
         }

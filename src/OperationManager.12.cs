@@ -133,9 +133,9 @@ namespace BelveNex.SMC.Managers
                             if (info.EndedAt <= InfoManager.GetMinDateTime())
                             {
                                 // With no end time, a row whose new status is a final one
-                                // (Succeeded, Failed, Locked, TimedOut, PartialSuccess) stays in
+                                // (Succeeded, Failed, Locked, TimedOut, PartialSuccess) leaves
                                 // the grid, while a running, queued, paused or stopping status
-                                // removes it.
+                                // keeps it.
                                 switch (existingWorkflowInfoRow.Status)
                                 {
                                     case WorkFlowItemExecutionStatus.Succeeded:
@@ -143,10 +143,10 @@ namespace BelveNex.SMC.Managers
                                     case WorkFlowItemExecutionStatus.Locked:
                                     case WorkFlowItemExecutionStatus.TimedOut:
                                     case WorkFlowItemExecutionStatus.PartialSuccess:
+                                        m_WorkflowItemInstanceInfoRows.Remove(existingWorkflowInfoRow);
                                         break;
 
                                     default: //Running, notStarted, queued, stopping, paused
-                                        m_WorkflowItemInstanceInfoRows.Remove(existingWorkflowInfoRow);
                                         break;
                                 }
                             }

@@ -706,10 +706,10 @@ namespace BelveNex.SMC.Managers
 
                     //Hold up until the folders are obtained
                     int NumberOfLoops = 0;
-                    // Polls every 10 ms until the folders arrive; users and agents are only shown
-                    // in the diagnostic. There is no exit other than m_WaitingForFolders turning
-                    // false. At the 2000th pass (about 2000 × 10 ms = 20 s plus pump time) the
-                    // stuck state is reported once, and the wait then continues.
+                    // Polls every 10 ms until the folders arrive or the connection closes; users
+                    // and agents are only shown in the diagnostic. At the 2000th pass (about
+                    // 2000 × 10 ms = 20 s plus pump time) the stuck state is reported once, and
+                    // the wait then continues.
                     do
                     {
                         NumberOfLoops++;
@@ -725,7 +725,7 @@ namespace BelveNex.SMC.Managers
                         DispatcherHelper.DoEvents();
                         System.Threading.Thread.Sleep(10);
                     }
-                    while (m_WaitingForFolders);
+                    while (m_WaitingForFolders && theConnect.Connected);
 
                     // The last-seen message ID is reset so that the first queue query after login
                     // starts fresh.

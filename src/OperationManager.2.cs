@@ -241,7 +241,11 @@ namespace BelveNex.SMC.Managers
 			// WaitForInputIdle returns once the new process is ready for input. Only then is the
 			// ID recorded and the wait status cleared.
 			theProcess.WaitForInputIdle();
-			m_TaskBuilderProcessIDs.Add(theProcess.Id);
+			// The list is shared with the Exited handler, which runs on a worker thread.
+			lock (m_TaskBuilderProcessIDs)
+			{
+				m_TaskBuilderProcessIDs.Add(theProcess.Id);
+			}
 			RaiseWaitStatusRequested();
 
 			RaiseDefaultStatusRequested();
@@ -276,9 +280,12 @@ namespace BelveNex.SMC.Managers
 			{
 				// Only IDs started by OpenTaskBuilderPart2 are in the list. Other processes are
 				// ignored.
-				if (m_TaskBuilderProcessIDs.Contains(proc.Id))
+				lock (m_TaskBuilderProcessIDs)
 				{
-					m_TaskBuilderProcessIDs.Remove(proc.Id);
+					if (m_TaskBuilderProcessIDs.Contains(proc.Id))
+					{
+						m_TaskBuilderProcessIDs.Remove(proc.Id);
+					}
 				}
 			}
 		}
@@ -352,6 +359,7 @@ namespace BelveNex.SMC.Managers
 			theProcess.StartInfo = theStartInfo;
 			theProcess.Start();
 			theProcess.WaitForInputIdle();
+			theProcess.Dispose();
 			RaiseWaitStatusRequested();
 
 			RaiseDefaultStatusRequested();
@@ -396,8 +404,8 @@ namespace BelveNex.SMC.Managers
 			StringBuilder commandLineArguments = new StringBuilder();
 			// Host, port, username, and password, are optional, but if you specify one, you really need to specify
 			// all four.
-			commandLineArguments.AppendFormat(" {0}:{1} \"{2}\" {3} \"{4}\"",
-												host, port, username, EscapeForCommandLine(password), fullPath);
+			commandLineArguments.AppendFormat(" {0}:{1} \"{2}\" \"{3}\" \"{4}\"",
+												host, port, username, StringManager.EncryptWithMostAdvanced(password), fullPath);
 
 			string theExePath = InfoManager.GetExePath();
 			// Plain concatenation needs GetExePath to end with a separator, unlike the
@@ -412,6 +420,7 @@ namespace BelveNex.SMC.Managers
 			theProcess.StartInfo = theStartInfo;
 			theProcess.Start();
 			theProcess.WaitForInputIdle();
+			theProcess.Dispose();
 			RaiseWaitStatusRequested();
 
 			RaiseDefaultStatusRequested();

@@ -119,13 +119,17 @@ namespace BelveNex.SMC.Managers
                             catch (Exception ex)
                             {
                                 convertTaskResult = AML3ConversionResult.XmlRuleBreakDetected;
+                                // a file that cannot be read or converted is reported, not sent
+                                RaiseReportErrorMessage(new List<string>() { R.ImportErrorWindowTitle, ex.Message });
+                                return;
                             }
                         }
 
                         lock (importPackages)
                         {
-                            // The xml stays empty when the second conversion is skipped. For None
-                            // results it is regenerated from the package before sending.
+                            // The xml stays empty when the second conversion is skipped. Every
+                            // queued result is None, so it is regenerated from the package before
+                            // sending.
                             importPackages.Add(new ImportConstruct(package, xml, convertTaskResult, FolderID, FolderContentsType));
                         }
                     }
@@ -157,11 +161,13 @@ namespace BelveNex.SMC.Managers
                                     Window.SizeToContent = SizeToContent.WidthAndHeight;
                                     Window.Owner = Application.Current.MainWindow;
                                     bool? DialogResult = Window.ShowDialog();
-                                    // Cancelling leaves both preferences unchanged. A closed
-                                    // dialog with no result still falls through and stores the
-                                    // control's answers.
+                                    // Cancelling keeps this trigger enabled and leaves "apply to
+                                    // all" unchanged. A closed dialog with no result still falls
+                                    // through and stores the control's answers.
                                     if (DialogResult.HasValue && !DialogResult.Value)
                                     {
+                                        // an earlier answer does not stand for this trigger
+                                        m_ImportTriggerDisabled = false;
                                         return;
                                     }
 
@@ -172,8 +178,8 @@ namespace BelveNex.SMC.Managers
                                 }));
                             }
 
-                            // m_ImportTriggerDisabled is not reset in this method, so a choice
-                            // made in an earlier import run still applies here.
+                            // Without a prompt, the choice remembered from an earlier prompt,
+                            // also of an earlier import run, still applies here.
                             if (m_ImportTriggerDisabled)
                             {
                                 trigger.Enabled = false;
@@ -283,7 +289,10 @@ namespace BelveNex.SMC.Managers
                             {
                                 m_ImportRequests.Remove(id);
                                 m_ImportResponses.Remove(id);
-                                m_ImportMessageIDList.Remove(id);
+                                lock (m_ImportMessageIDList)
+                                {
+                                    m_ImportMessageIDList.Remove(id);
+                                }
                                 m_ImportingCancelled = true;
                                 return;
                             }
@@ -364,7 +373,10 @@ namespace BelveNex.SMC.Managers
                 // next queued response.
                 m_ImportRequests.Remove(id);
                 m_ImportResponses.Remove(id);
-                m_ImportMessageIDList.Remove(id);
+                lock (m_ImportMessageIDList)
+                {
+                    m_ImportMessageIDList.Remove(id);
+                }
             }
         }
 
@@ -611,10 +623,20 @@ namespace BelveNex.SMC.Managers
 
             //Bug 9998 
             //read the file in with the original upgraded file's encoding.
-            if (USE_CODEPAGE)
-                aml = FileUtilities.ReadAllText(path, TASK_CODEPAGE);
-            else
-                aml = FileUtilities.ReadAllText(path);
+            try
+            {
+                if (USE_CODEPAGE)
+                    aml = FileUtilities.ReadAllText(path, TASK_CODEPAGE);
+                else
+                    aml = FileUtilities.ReadAllText(path);
+            }
+            catch (Exception)
+            {
+                // a missing or unreadable file frees the callback and ends the caller's wait
+                GetTaskResponseMethod = null;
+                m_WaitingForStepsUpdate = false;
+                throw;
+            }
             Task.AML = aml;
             // The callback is detached before the Update is sent, so a later task response does
             // not re-enter this method.

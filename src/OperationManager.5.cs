@@ -154,7 +154,8 @@ namespace BelveNex.SMC.Managers
         {
             // Clearing CurrentConstruct here is what lets every wait loop below tell this call's
             // reply from an older one. If it is moved after a send, a stale construct of the same
-            // type could end the wait early.
+            // type could end the wait early. A wait also ends when the connection closes, and
+            // CurrentConstruct then stays null.
             CurrentConstruct = null;
             switch (theType)
             {
@@ -169,7 +170,7 @@ namespace BelveNex.SMC.Managers
 
                     this.RecordSentMessage(mcr);
                     m_ManagementProxy.ModifyConstructInfosRequestAsync(mcr, m_SessionID);
-                    while ((CurrentConstruct == null)||(CurrentConstruct.Type != ConstructType.AutomationObject)) System.Threading.Thread.Sleep(10);
+                    while (m_CurrentConnection.Connected && ((CurrentConstruct == null)||(CurrentConstruct.Type != ConstructType.AutomationObject))) System.Threading.Thread.Sleep(10);
                     break;
                 case ConstructType.Workflow:
                     // The response handler and its cleared successor must be set before the
@@ -187,7 +188,7 @@ namespace BelveNex.SMC.Managers
                     this.RecordSentMessage(mrm);
                     // Send request message to server
                     m_ManagementProxy.ModifyWorkflowRequestAsync(mrm, m_SessionID);
-                    while ((CurrentConstruct == null) || (CurrentConstruct.Type != ConstructType.Workflow)) System.Threading.Thread.Sleep(10);
+                    while (m_CurrentConnection.Connected && ((CurrentConstruct == null) || (CurrentConstruct.Type != ConstructType.Workflow))) System.Threading.Thread.Sleep(10);
                     break;
                 case ConstructType.Task:
                     // This is set before sending so that StoreTask handles the reply. Clearing the
@@ -205,7 +206,7 @@ namespace BelveNex.SMC.Managers
                     this.RecordSentMessage(rm);
                     // Send request message to server
                     m_ManagementProxy.ModifyTaskRequestAsync(rm, m_SessionID);
-                    while ((CurrentConstruct == null) || (CurrentConstruct.Type != ConstructType.Task)) System.Threading.Thread.Sleep(10);
+                    while (m_CurrentConnection.Connected && ((CurrentConstruct == null) || (CurrentConstruct.Type != ConstructType.Task))) System.Threading.Thread.Sleep(10);
                     break;
                 case ConstructType.Process:
                     ProcessConstruct prConstruct = new ProcessConstruct();
@@ -218,7 +219,7 @@ namespace BelveNex.SMC.Managers
                     this.RecordSentMessage(prm);
                     // Send request message to server
                     m_ManagementProxy.ModifyProcessRequestAsync(prm, m_SessionID);
-                    while ((CurrentConstruct == null) || (CurrentConstruct.Type != ConstructType.Process)) System.Threading.Thread.Sleep(10);
+                    while (m_CurrentConnection.Connected && ((CurrentConstruct == null) || (CurrentConstruct.Type != ConstructType.Process))) System.Threading.Thread.Sleep(10);
                     break;
                 case ConstructType.Trigger:
                     // The trigger reply is routed to StoreTrigger, which sets CurrentConstruct.
@@ -235,7 +236,7 @@ namespace BelveNex.SMC.Managers
                     this.RecordSentMessage(mr);
                     // Send request message to server
                     m_ManagementProxy.ModifyTriggerRequestAsync(mr, m_SessionID);
-                    while ((CurrentConstruct == null) || (CurrentConstruct.Type != ConstructType.Trigger)) System.Threading.Thread.Sleep(10);
+                    while (m_CurrentConnection.Connected && ((CurrentConstruct == null) || (CurrentConstruct.Type != ConstructType.Trigger))) System.Threading.Thread.Sleep(10);
                     break;
                 case ConstructType.User:
                     UserConstruct uConstruct = new UserConstruct();
@@ -248,7 +249,7 @@ namespace BelveNex.SMC.Managers
                     this.RecordSentMessage(umr);
                     // Send request message to server
                     m_ManagementProxy.ModifyUserRequestAsync(umr, m_SessionID);
-                    while ((CurrentConstruct == null) || (CurrentConstruct.Type != ConstructType.User)) System.Threading.Thread.Sleep(10);
+                    while (m_CurrentConnection.Connected && ((CurrentConstruct == null) || (CurrentConstruct.Type != ConstructType.User))) System.Threading.Thread.Sleep(10);
                     break;
                 case ConstructType.UserGroup:
                     UserGroupConstruct ugConstruct = new UserGroupConstruct();
@@ -261,7 +262,7 @@ namespace BelveNex.SMC.Managers
                     this.RecordSentMessage(ugmr);
                     // Send request message to server
                     m_ManagementProxy.ModifyUserGroupRequestAsync(ugmr, m_SessionID);
-                    while ((CurrentConstruct == null) || (CurrentConstruct.Type != ConstructType.UserGroup)) System.Threading.Thread.Sleep(10);
+                    while (m_CurrentConnection.Connected && ((CurrentConstruct == null) || (CurrentConstruct.Type != ConstructType.UserGroup))) System.Threading.Thread.Sleep(10);
                     break;
                 case ConstructType.AgentGroup:
                     AgentGroupConstruct agConstruct = new AgentGroupConstruct();
@@ -274,7 +275,7 @@ namespace BelveNex.SMC.Managers
                     this.RecordSentMessage(agmr);
                     // Send request message to server
                     m_ManagementProxy.ModifyAgentGroupRequestAsync(agmr, m_SessionID);
-                    while ((CurrentConstruct == null) || (CurrentConstruct.Type != ConstructType.AgentGroup)) System.Threading.Thread.Sleep(10);
+                    while (m_CurrentConnection.Connected && ((CurrentConstruct == null) || (CurrentConstruct.Type != ConstructType.AgentGroup))) System.Threading.Thread.Sleep(10);
                     break;
                 case ConstructType.Agent:
                     AgentConstruct aaConstruct = new AgentConstruct();
@@ -287,7 +288,7 @@ namespace BelveNex.SMC.Managers
                     this.RecordSentMessage(amr);
                     // Send request message to server
                     m_ManagementProxy.ModifyAgentRequestAsync(amr, m_SessionID);
-                    while ((CurrentConstruct == null) || (CurrentConstruct.Type != ConstructType.Agent)) System.Threading.Thread.Sleep(10);
+                    while (m_CurrentConnection.Connected && ((CurrentConstruct == null) || (CurrentConstruct.Type != ConstructType.Agent))) System.Threading.Thread.Sleep(10);
                     break;
 
                 #region Fetch construct for noneditable property (e.g. server)
@@ -409,8 +410,8 @@ namespace BelveNex.SMC.Managers
                     // Because && binds tighter than ||, the second half reduces to a type check,
                     // so the loop waits until a ServerProperties construct arrives. There is no
                     // timeout.
-                    while ((CurrentConstruct == null) || (CurrentConstruct.Type != ConstructType.ServerProperties) &&
-                            (!(CurrentConstruct.Type == ConstructType.ServerProperties))) System.Threading.Thread.Sleep(10);
+                    while (m_CurrentConnection.Connected && ((CurrentConstruct == null) || (CurrentConstruct.Type != ConstructType.ServerProperties) &&
+                            (!(CurrentConstruct.Type == ConstructType.ServerProperties)))) System.Threading.Thread.Sleep(10);
                     break;
                 case ConstructType.WorkflowProperties:
                     // This cast is a direct cast, so a prototype of another type throws an
@@ -424,8 +425,8 @@ namespace BelveNex.SMC.Managers
 
                     this.RecordSentMessage(rmSetProperties);
                     m_ManagementProxy.ModifyWorkflowPropertiesRequestAsync(rmSetProperties, m_SessionID);
-                    while ((CurrentConstruct == null) || (CurrentConstruct.Type != ConstructType.WorkflowProperties) &&
-                        !(CurrentConstruct.Type == ConstructType.WorkflowProperties)) System.Threading.Thread.Sleep(10);
+                    while (m_CurrentConnection.Connected && ((CurrentConstruct == null) || (CurrentConstruct.Type != ConstructType.WorkflowProperties) &&
+                        !(CurrentConstruct.Type == ConstructType.WorkflowProperties))) System.Threading.Thread.Sleep(10);
 
                     break;
                 case ConstructType.WorkflowItemProperties:
@@ -439,8 +440,8 @@ namespace BelveNex.SMC.Managers
 
                     this.RecordSentMessage(rmSetItemProperties);
                     m_ManagementProxy.ModifyWorkflowItemPropertiesRequestAsync(rmSetItemProperties, m_SessionID);
-                    while ((CurrentConstruct == null) || (CurrentConstruct.Type != ConstructType.WorkflowItemProperties) &&
-                        !(CurrentConstruct.Type == ConstructType.WorkflowItemProperties)) System.Threading.Thread.Sleep(10);
+                    while (m_CurrentConnection.Connected && ((CurrentConstruct == null) || (CurrentConstruct.Type != ConstructType.WorkflowItemProperties) &&
+                        !(CurrentConstruct.Type == ConstructType.WorkflowItemProperties))) System.Threading.Thread.Sleep(10);
                     break;
                 case ConstructType.AgentProperties:
                     AgentPropertiesConstruct agConstruct = (AgentPropertiesConstruct)thePrototype;
@@ -454,7 +455,7 @@ namespace BelveNex.SMC.Managers
                     this.RecordSentMessage(rmSetAgentPropertiesProperties);
                     m_ManagementProxy.ModifyAgentPropertiesRequestAsync(rmSetAgentPropertiesProperties, m_SessionID);
 
-                    while ((CurrentConstruct == null) || (CurrentConstruct.Type != ConstructType.AgentProperties))
+                    while (m_CurrentConnection.Connected && ((CurrentConstruct == null) || (CurrentConstruct.Type != ConstructType.AgentProperties)))
                         System.Threading.Thread.Sleep(10);
 
                     break;
@@ -471,7 +472,7 @@ namespace BelveNex.SMC.Managers
                     this.RecordSentMessage(rmSetTaskProperties);
                     m_ManagementProxy.ModifyTaskPropertiesRequestAsync(rmSetTaskProperties, m_SessionID);
                     
-                    while ((CurrentConstruct == null) || (CurrentConstruct.Type != ConstructType.TaskProperties)) System.Threading.Thread.Sleep(10);
+                    while (m_CurrentConnection.Connected && ((CurrentConstruct == null) || (CurrentConstruct.Type != ConstructType.TaskProperties))) System.Threading.Thread.Sleep(10);
                     
                     break;
             }

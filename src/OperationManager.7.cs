@@ -657,16 +657,19 @@ namespace BelveNex.SMC.Managers
 		{
 			// A task builder counts as open if any recorded process ID still resolves. IDs that
 			// throw are treated as exited processes.
-			foreach (int processID in m_TaskBuilderProcessIDs)
+			lock (m_TaskBuilderProcessIDs)
 			{
-				try
+				foreach (int processID in m_TaskBuilderProcessIDs)
 				{
-					Process aProcess = Process.GetProcessById(processID);
-					if (aProcess != null)
-						return true;
-				}
-				catch (Exception)
-				{
+					try
+					{
+						Process aProcess = Process.GetProcessById(processID);
+						if (aProcess != null)
+							return true;
+					}
+					catch (Exception)
+					{
+					}
 				}
 			}
 			return false;

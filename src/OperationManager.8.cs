@@ -716,7 +716,10 @@ namespace BelveNex.SMC.Managers
             m_StopReportRecordsFetch = true;
             if (m_ReportingMessages != null)
             {
-                m_ReportingMessages.Clear();
+                lock (m_ReportingMessages)
+                {
+                    m_ReportingMessages.Clear();
+                }
             }
         }
         /// <summary>

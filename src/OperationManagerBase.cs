@@ -337,18 +337,13 @@ namespace BelveNex.SMC.Managers
             }
 
             MessageBase theSentMessage = null;
-            // The ContainsKey check sits outside the lock, so the key is checked before the lock
-            // is taken.
-            if ((m_SentMessages.ContainsKey(parentMessageID)))
+            // The key is checked and taken under one lock, so of two replies to one request only
+            // the first finds it.
+            lock (m_SentMessages)
             {
-                lock (m_SentMessages)
-                {
-                    theSentMessage = m_SentMessages[parentMessageID];
-                    m_SentMessages.Remove(theSentMessage.MessageID);
-                }
+                if (m_SentMessages.TryGetValue(parentMessageID, out theSentMessage))
+                    m_SentMessages.Remove(parentMessageID);
             }
-            else
-                return null;
 
             return theSentMessage;
         }

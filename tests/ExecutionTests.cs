@@ -297,15 +297,18 @@ namespace BelveNex.SMC.Tests
                 Assert.Equal(Status.Running, manager.WorkflowItemInstanceInfoRows.Single().Status);
                 Assert.Equal(1, logged);
 
-                // Same row, a final state that has not ended yet: the row stays and is updated.
-                manager.NotifyOfExecutionEventLoggedRequestAsync(Notice(Info("I1", Status.Failed)));
-                Assert.Equal(Status.Failed, manager.WorkflowItemInstanceInfoRows.Single().Status);
+                // Same row, a state that has not ended: the row stays and is updated.
+                manager.NotifyOfExecutionEventLoggedRequestAsync(Notice(Info("I1", Status.Waiting)));
+                Assert.Equal(Status.Waiting, manager.WorkflowItemInstanceInfoRows.Single().Status);
 
-                // An ended row leaves; an ended notice for an unknown row adds nothing.
-                manager.NotifyOfExecutionEventLoggedRequestAsync(Notice(Info("I1", Status.Succeeded, true)));
+                // A final state leaves, with or without an end time; an ended notice for an unknown row adds nothing.
+                manager.NotifyOfExecutionEventLoggedRequestAsync(Notice(Info("I1", Status.Failed)));
+                Assert.Empty(manager.WorkflowItemInstanceInfoRows);
+                manager.NotifyOfExecutionEventLoggedRequestAsync(Notice(Info("I2", Status.Running)));
+                manager.NotifyOfExecutionEventLoggedRequestAsync(Notice(Info("I2", Status.Succeeded, true)));
                 manager.NotifyOfExecutionEventLoggedRequestAsync(Notice(Info("I9", Status.Succeeded, true)));
                 Assert.Empty(manager.WorkflowItemInstanceInfoRows);
-                Assert.Equal(new[] { 4, 4, 4 }, new[] { logged, started, ended });
+                Assert.Equal(new[] { 6, 6, 6 }, new[] { logged, started, ended });
             }
         }
 

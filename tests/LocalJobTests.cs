@@ -55,12 +55,13 @@ namespace BelveNex.SMC.Tests
         }
 
         [Fact]
-        public void UpdateTaskStepsOfAnUnknownTaskReturnsAndReportsTheError()
+        public void UpdateTaskStepsOfAnUnknownTaskOrAMissingFileReturns()
         {
             using (StandIn standIn = new StandIn())
             {
                 StandIn.Within(() => standIn.Manager.UpdateTaskSteps("{NO-SUCH-ID}", "missing.aml"));
                 StandIn.Until(() => standIn.Errors.Count == 1, "the error report");
+                StandIn.Within(() => standIn.Manager.UpdateTaskSteps(Task, Guid.NewGuid() + ".aml"));
             }
         }
 

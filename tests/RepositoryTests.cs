@@ -167,6 +167,19 @@ namespace BelveNex.SMC.Tests
         }
 
         [Fact]
+        public void AFetchWithoutAnAnswerEndsWhenTheConnectionCloses()
+        {
+            using (StandIn server = new StandIn())
+            {
+                System.Threading.Tasks.Task fetch = System.Threading.Tasks.Task.Run(() => server.Manager.FetchConstruct(ConstructType.User, "{NO-SUCH-ID}"));
+                Assert.StartsWith("User Modification Error", Error(server));
+                server.Manager.CloseConnection(server.Manager.CurrentConnection);
+                Assert.True(fetch.Wait(TimeSpan.FromSeconds(StandIn.Seconds)), "The fetch did not return.");
+                Assert.Null(server.Manager.CurrentConstruct);
+            }
+        }
+
+        [Fact]
         public void EditsAreDiscardedOrKeptInTheEditBuffers()
         {
             using (StandIn server = new StandIn())
