@@ -174,7 +174,7 @@ namespace BelveNex.SMC.Tests
                 System.Threading.Tasks.Task fetch = System.Threading.Tasks.Task.Run(() => server.Manager.FetchConstruct(ConstructType.User, "{NO-SUCH-ID}"));
                 Assert.StartsWith("User Modification Error", Error(server));
                 server.Manager.CloseConnection(server.Manager.CurrentConnection);
-                Assert.True(fetch.Wait(TimeSpan.FromSeconds(StandIn.Seconds)), "The fetch did not return.");
+                StandIn.Until(() => fetch.IsCompleted, "the fetch's return");
                 Assert.Null(server.Manager.CurrentConstruct);
             }
         }
