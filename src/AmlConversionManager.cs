@@ -1120,8 +1120,6 @@ namespace BelveNex.SMC.Managers
             {
                 Result = aei.AML3ConversionResult.Failure;
 
-                string OriginalFilePath = FilePath;
-
                 // Verify our AML file exists
                 if (!File.Exists(FilePath))
                 {
@@ -1239,14 +1237,10 @@ namespace BelveNex.SMC.Managers
                         ProcessBelvenexTask("AML", TaskConstruct, theTask, thePackage, au.StringManager.GetPath(FilePath));
 
                         TaskConstruct.ParentID = "{E893A7FD-2758-4315-9181-93F8728332E5}";
-
-                        // Delete the file we upgraded
-                        if (OriginalFilePath != FilePath)
-                            au.FileUtilities.Delete(FilePath);
                     }
 
-                    // The per-import temp folder goes too, with the copy of a file whose upgrade
-                    // failed.
+                    // The per-import temp folder goes with the upgraded copy, also when the
+                    // upgrade failed.
                     Directory.Delete(TempPath, true);
                 }
             }

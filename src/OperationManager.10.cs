@@ -815,8 +815,8 @@ namespace BelveNex.SMC.Managers
                             if (m_ImportMessageIDList.Count > 1)
                             {
                                 // Each import that reports conflicts waits for the one that
-                                // arrived just before it, keyed by message ID. For example, with
-                                // IDs A, B, C in the list, C waits on B and B waits on A. The
+                                // arrived just before it. For example, with IDs A, B, C in the
+                                // list, C waits on B and B waits on A. The
                                 // response's own ID was just added under the same lock, so
                                 // IndexOf returns at least 1 here.
                                 predecessor = m_ImportMessageIDList[m_ImportMessageIDList.IndexOf(Response.MessageID) - 1];
@@ -824,10 +824,6 @@ namespace BelveNex.SMC.Managers
                         }
                         if (predecessor != null)
                         {
-                            lock (m_ImportWaits)
-                            {
-                                m_ImportWaits.Add(Response.MessageID, predecessor);
-                            }
                             // This is a busy wait. It holds this callback thread until the
                             // predecessor's ID leaves m_ImportMessageIDList, which happens
                             // elsewhere. If that ID is never removed, this loop never ends.
@@ -841,15 +837,10 @@ namespace BelveNex.SMC.Managers
                                 if (waiting)
                                     Thread.Sleep(10);
                             }
-                            lock (m_ImportWaits)
-                            {
-                                m_ImportWaits.Remove(Response.MessageID);
-                            }
                         }
 
                         // These dictionary Adds throw if the same message ID arrives twice. The
-                        // catch below then reports that exception, and the wait entry for this ID
-                        // has already been removed.
+                        // catch below then reports that exception.
                         m_ImportRequests.Add(Response.MessageID, request);
                         m_ImportResponses.Add(Response.MessageID, Response);
                         // Conflicts must be resolved on the UI thread. The handler is handed over

@@ -290,20 +290,6 @@ namespace BelveNex.SMC.Managers
 			}
 		}
 
-		private string EscapeForCommandLine(string param)
-		{
-			//Escape quotes
-			string result = param.Replace("\"", "\\\"");
-
-			//Escape single quotes
-			result = result.Replace("'", "\\'");
-
-			// The string literal @ must be escaped, because it is an operator.
-			result = result.Replace("@", "\"@\"");
-
-			return result;
-		}
-
 		#endregion  //Private File Scope Methods
 
 		#endregion  //Protected and File Scope Members

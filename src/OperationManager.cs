@@ -198,7 +198,6 @@ namespace BelveNex.SMC.Managers
         //imports
         Dictionary<string, MessageBase> m_ImportRequests = new Dictionary<string, MessageBase>();
         Dictionary<string, MessageBase> m_ImportResponses = new Dictionary<string, MessageBase>();
-        Dictionary<string, string> m_ImportWaits = new Dictionary<string, string>();
         List<string> m_ImportMessageIDList = new List<string>();
 
         /// <summary>
