@@ -125,6 +125,9 @@ namespace BelveNex.SMC.Managers
                 // Done with the file, delete it.
                 au.FileUtilities.Delete(TempFilePath);
             }
+
+            // The temp folder goes too, once every task is upgraded.
+            Directory.Delete(TempPath, true);
         }
 
 
