@@ -746,50 +746,50 @@ namespace BelveNex.SMC.Managers
 
                                 // Write out the import input files as we should already have 
                                 // all the task filenames from ATL file above.
-                                StringBuilder text = new StringBuilder();
+                                StringBuilder InputList = new StringBuilder();
 
                                 // Set the range of tasks for this thread
-                                int StartRange = -1;
+                                int RangeEnd = -1;
                                 // Partitions the task list into contiguous ranges per worker.
                                 // Every worker but the last takes RangeSize tasks; the last takes
                                 // everything up to Count so the remainder from the floor division
                                 // is not lost. Example: 100 tasks, 7 workers gives RangeSize 14;
                                 // workers 0 to 5 take 0-13 through 70-83, worker 6 takes 84-99 (16
-                                // tasks). Despite the names, EndRange is the inclusive lower bound
-                                // and StartRange the exclusive upper bound.
+                                // tasks). RangeStart is the inclusive lower bound and RangeEnd the
+                                // exclusive upper bound.
                                 if (CurrentThreadID + 1 == ThreadCount)
-                                    StartRange = ListOfTaskBinders.Count;
+                                    RangeEnd = ListOfTaskBinders.Count;
                                 else
-                                    StartRange = RangeSize * (CurrentThreadID + 1);
-                                int EndRange = RangeSize * CurrentThreadID;
+                                    RangeEnd = RangeSize * (CurrentThreadID + 1);
+                                int RangeStart = RangeSize * CurrentThreadID;
 
-                                for (int i = EndRange; i < (StartRange); i++)
+                                for (int i = RangeStart; i < (RangeEnd); i++)
                                 {
                                     AmlConversionManager.TaskBinder TaskBinderToProcess = ListOfTaskBinders[i];
-                                    text.AppendFormat("{0}\\{1}\n", ExtractedBackupFolder, TaskBinderToProcess.Filename);
+                                    InputList.AppendFormat("{0}\\{1}\n", ExtractedBackupFolder, TaskBinderToProcess.Filename);
                                 }
 
-                                au.FileUtilities.WriteAllText(BulkUpgradeInput, text.ToString(), Encoding.UTF8);
-                                au.StringManager.GuardedWriteToInternalLog(EVENTLOGSOURCE, string.Format("Start bulk upgrading {0} AML files on thread {1}.", (StartRange - EndRange), Thread.CurrentThread.ManagedThreadId));
+                                au.FileUtilities.WriteAllText(BulkUpgradeInput, InputList.ToString(), Encoding.UTF8);
+                                au.StringManager.GuardedWriteToInternalLog(EVENTLOGSOURCE, string.Format("Start bulk upgrading {0} AML files on thread {1}.", (RangeEnd - RangeStart), Thread.CurrentThread.ManagedThreadId));
 
                                 // Call the unamass for this bulk upgrade
-                                StringBuilder text2 = new StringBuilder();
+                                StringBuilder Arguments = new StringBuilder();
                                 // Each worker passes the upgrade utility a list file holding one
                                 // task path per line, and gets back a result file. Both files are
                                 // suffixed with the worker index, so workers never share a file
                                 // and the result pass below can find each output by the same
                                 // index.
-                                text2.AppendFormat("/f \"{0}\" /o \"{1}\" /nobackup", BulkUpgradeInput, BulkUpgradeOutput);
-                                ProcessStartInfo startInfo2 = new ProcessStartInfo();
-                                startInfo2.FileName = ExePathAndFilename;
-                                startInfo2.Arguments = text2.ToString();
-                                startInfo2.UseShellExecute = false;
-                                startInfo2.CreateNoWindow = true;
-                                Process process2 = new Process();
-                                process2.StartInfo = startInfo2;
-                                process2.Start();
-                                process2.WaitForExit();
-                                process2.Dispose();
+                                Arguments.AppendFormat("/f \"{0}\" /o \"{1}\" /nobackup", BulkUpgradeInput, BulkUpgradeOutput);
+                                ProcessStartInfo startInfo = new ProcessStartInfo();
+                                startInfo.FileName = ExePathAndFilename;
+                                startInfo.Arguments = Arguments.ToString();
+                                startInfo.UseShellExecute = false;
+                                startInfo.CreateNoWindow = true;
+                                Process process = new Process();
+                                process.StartInfo = startInfo;
+                                process.Start();
+                                process.WaitForExit();
+                                process.Dispose();
 
                                 au.StringManager.GuardedWriteToInternalLog(EVENTLOGSOURCE, string.Format("Finished bulk upgrading AML files on thread {0}.", Thread.CurrentThread.ManagedThreadId));
 
@@ -836,21 +836,21 @@ namespace BelveNex.SMC.Managers
                                     Password = FormToGetPassword.Password;
 
                                     // Call the unamass for this password protected file
-                                    StringBuilder text2 = new StringBuilder();
+                                    StringBuilder Arguments = new StringBuilder();
                                     // The password is quoted with QuoteArgument because it is user
                                     // input passed on a command line. The file path is only
                                     // wrapped in quotes.
-                                    text2.AppendFormat("\"{0}\" /p {1} /d", ColumnData[1], QuoteArgument(Password));
-                                    ProcessStartInfo startInfo2 = new ProcessStartInfo();
-                                    startInfo2.FileName = ExePathAndFilename;
-                                    startInfo2.Arguments = text2.ToString();
-                                    startInfo2.UseShellExecute = false;
-                                    startInfo2.CreateNoWindow = true;
-                                    Process process2 = new Process();
-                                    process2.StartInfo = startInfo2;
-                                    process2.Start();
-                                    process2.WaitForExit();
-                                    process2.Dispose();
+                                    Arguments.AppendFormat("\"{0}\" /p {1} /d", ColumnData[1], QuoteArgument(Password));
+                                    ProcessStartInfo startInfo = new ProcessStartInfo();
+                                    startInfo.FileName = ExePathAndFilename;
+                                    startInfo.Arguments = Arguments.ToString();
+                                    startInfo.UseShellExecute = false;
+                                    startInfo.CreateNoWindow = true;
+                                    Process process = new Process();
+                                    process.StartInfo = startInfo;
+                                    process.Start();
+                                    process.WaitForExit();
+                                    process.Dispose();
                                 }
 
                             }
@@ -1338,7 +1338,7 @@ namespace BelveNex.SMC.Managers
                     #region TriggerConstruct
 
                     TriggerConstruct theTrigger = null;
-                    GenericBinder theTaskProperties = null;
+                    GenericBinder theTriggerBinder = null;
                     AmlTagline SubTriggerAML = new AmlTagline();
                     SubTriggerAML.ParseAml(item);
                     
@@ -1349,79 +1349,79 @@ namespace BelveNex.SMC.Managers
                     {
                         case AMPROCESSTRIGGER_TAG:
                             theTrigger = new ProcessTriggerConstruct();
-                            theTaskProperties = new tstb.ProcessBinder();
+                            theTriggerBinder = new tstb.ProcessBinder();
                             break;
                         
                         case AMKEYTRIGGER_TAG:
                             theTrigger = new KeyTriggerConstruct();
-                            theTaskProperties = new tstb.KeyEventBinder();
+                            theTriggerBinder = new tstb.KeyEventBinder();
                             break;
                         
                         case AMSCHEDULETRIGGER_TAG:
                             theTrigger = new ScheduleTriggerConstruct();
-                            theTaskProperties = new tstb.ScheduleBinder();
+                            theTriggerBinder = new tstb.ScheduleBinder();
                             break;
                         
                         case AMEVENTLOGTRIGGER_TAG:
                             theTrigger = new EventLogTriggerConstruct();
-                            theTaskProperties = new tstb.EventLogBinder();
+                            theTriggerBinder = new tstb.EventLogBinder();
                             break;
                         
                         case AMFILETRIGGER_TAG:
                             theTrigger = new FileTriggerConstruct();
-                            theTaskProperties = new tstb.FileBinder();
+                            theTriggerBinder = new tstb.FileBinder();
                             break;
                         
                         case AMIDLETRIGGER_TAG:
                             theTrigger = new IdleTriggerConstruct();
-                            theTaskProperties = new tstb.IdleBinder();
+                            theTriggerBinder = new tstb.IdleBinder();
                             break;
                         
                         case AMLOGONTRIGGER_TAG:
                         case AMSTARTUPTRIGGER_TAG:
                             theTrigger = new StartupTriggerConstruct();
-                            theTaskProperties = new tstb.StartupBinder();
+                            theTriggerBinder = new tstb.StartupBinder();
                             break;
                         
                         case AMPERFORMANCETRIGGER_TAG:
                             theTrigger = new PerformanceTriggerConstruct();
-                            theTaskProperties = new tstb.PerformanceBinder();
+                            theTriggerBinder = new tstb.PerformanceBinder();
                             break;
                         
                         case AMSERVICETRIGGER_TAG:
                             theTrigger = new ServiceTriggerConstruct();
-                            theTaskProperties = new tstb.ServiceBinder();
+                            theTriggerBinder = new tstb.ServiceBinder();
                             break;
                         
                         case AMSNMPTRIGGER_TAG:
                         case AMSNMPTRAPTRIGGER_TAG:
                             theTrigger = new SNMPTriggerConstruct();
-                            theTaskProperties = new tstb.SNMPBinder();
+                            theTriggerBinder = new tstb.SNMPBinder();
                             break;
                         
                         case AMWINDOWTRIGGER_TAG:
                             theTrigger = new WindowTriggerConstruct();
-                            theTaskProperties = new tstb.WindowBinder();
+                            theTriggerBinder = new tstb.WindowBinder();
                             break;
                         
                         case AMWMITRIGGER_TAG:
                             theTrigger = new WMITriggerConstruct();
-                            theTaskProperties = new tstb.WMIBinder();
+                            theTriggerBinder = new tstb.WMIBinder();
                             break;
 
                         case AMDATABASETRIGGER_TAG:
                             theTrigger = new DatabaseTriggerConstruct();
-                            theTaskProperties = new tstb.DatabaseBinder();
+                            theTriggerBinder = new tstb.DatabaseBinder();
                             break;
 
                         case AMSHAREPOINTTRIGGER_TAG:
                             theTrigger = new SharePointTriggerConstruct();
-                            theTaskProperties = new tstb.SharePointBinder();
+                            theTriggerBinder = new tstb.SharePointBinder();
                             break;
 
                         case AMEMAILTRIGGER_TAG:
                             theTrigger = new EmailTriggerConstruct();
-                            theTaskProperties = new temb.EmailBinder();
+                            theTriggerBinder = new temb.EmailBinder();
                             break;
                     }
 
@@ -1438,17 +1438,17 @@ namespace BelveNex.SMC.Managers
                     // loaded into the binder.
                     SubTriggerAML = new AmlTagline();
                     SubTriggerAML.ParseAml(item);
-                    theTaskProperties.Suite = HostSuite.EnterpriseEdition;
-                    theTaskProperties.Load(SubTriggerAML);
-                    theTaskProperties.Save(theTrigger);
+                    theTriggerBinder.Suite = HostSuite.EnterpriseEdition;
+                    theTriggerBinder.Load(SubTriggerAML);
+                    theTriggerBinder.Save(theTrigger);
 
                     // A trigger whose ID is already in the package gets a new ID before it is
                     // added. The workflow trigger below reads the ID after this, so it references
                     // the final one.
                     bool newID = false;
-                    foreach (aec.TriggerConstruct item1 in thePackage.Triggers)
+                    foreach (aec.TriggerConstruct existingTrigger in thePackage.Triggers)
                     {
-                        if (item1.ID == theTrigger.ID)
+                        if (existingTrigger.ID == theTrigger.ID)
                         {
                             newID = true;
                             break;
@@ -1613,7 +1613,7 @@ namespace BelveNex.SMC.Managers
                         #region TriggerConstruct
 
                         TriggerConstruct theTrigger = null;
-                        GenericBinder theTaskProperties = null;
+                        GenericBinder theTriggerBinder = null;
 
                         // An unlisted tag leaves theTrigger null, and the Name assignment below
                         // then throws.
@@ -1621,79 +1621,79 @@ namespace BelveNex.SMC.Managers
                         {
                             case AMPROCESSTRIGGER_TAG:
                                 theTrigger = new ProcessTriggerConstruct();
-                                theTaskProperties = new tstb.ProcessBinder();
+                                theTriggerBinder = new tstb.ProcessBinder();
                                 break;
 
                             case AMKEYTRIGGER_TAG:
                                 theTrigger = new KeyTriggerConstruct();
-                                theTaskProperties = new tstb.KeyEventBinder();
+                                theTriggerBinder = new tstb.KeyEventBinder();
                                 break;
 
                             case AMSCHEDULETRIGGER_TAG:
                                 theTrigger = new ScheduleTriggerConstruct();
-                                theTaskProperties = new tstb.ScheduleBinder();
+                                theTriggerBinder = new tstb.ScheduleBinder();
                                 break;
 
                             case AMEVENTLOGTRIGGER_TAG:
                                 theTrigger = new EventLogTriggerConstruct();
-                                theTaskProperties = new tstb.EventLogBinder();
+                                theTriggerBinder = new tstb.EventLogBinder();
                                 break;
 
                             case AMFILETRIGGER_TAG:
                                 theTrigger = new FileTriggerConstruct();
-                                theTaskProperties = new tstb.FileBinder();
+                                theTriggerBinder = new tstb.FileBinder();
                                 break;
 
                             case AMIDLETRIGGER_TAG:
                                 theTrigger = new IdleTriggerConstruct();
-                                theTaskProperties = new tstb.IdleBinder();
+                                theTriggerBinder = new tstb.IdleBinder();
                                 break;
 
                             case AMLOGONTRIGGER_TAG:
                             case AMSTARTUPTRIGGER_TAG:
                                 theTrigger = new StartupTriggerConstruct();
-                                theTaskProperties = new tstb.StartupBinder();
+                                theTriggerBinder = new tstb.StartupBinder();
                                 break;
 
                             case AMPERFORMANCETRIGGER_TAG:
                                 theTrigger = new PerformanceTriggerConstruct();
-                                theTaskProperties = new tstb.PerformanceBinder();
+                                theTriggerBinder = new tstb.PerformanceBinder();
                                 break;
 
                             case AMSERVICETRIGGER_TAG:
                                 theTrigger = new ServiceTriggerConstruct();
-                                theTaskProperties = new tstb.ServiceBinder();
+                                theTriggerBinder = new tstb.ServiceBinder();
                                 break;
 
                             case AMSNMPTRIGGER_TAG:
                             case AMSNMPTRAPTRIGGER_TAG:
                                 theTrigger = new SNMPTriggerConstruct();
-                                theTaskProperties = new tstb.SNMPBinder();
+                                theTriggerBinder = new tstb.SNMPBinder();
                                 break;
 
                             case AMWINDOWTRIGGER_TAG:
                                 theTrigger = new WindowTriggerConstruct();
-                                theTaskProperties = new tstb.WindowBinder();
+                                theTriggerBinder = new tstb.WindowBinder();
                                 break;
 
                             case AMWMITRIGGER_TAG:
                                 theTrigger = new WMITriggerConstruct();
-                                theTaskProperties = new tstb.WMIBinder();
+                                theTriggerBinder = new tstb.WMIBinder();
                                 break;
 
                             case AMDATABASETRIGGER_TAG:
                                 theTrigger = new DatabaseTriggerConstruct();
-                                theTaskProperties = new tstb.DatabaseBinder();
+                                theTriggerBinder = new tstb.DatabaseBinder();
                                 break;
 
                             case AMSHAREPOINTTRIGGER_TAG:
                                 theTrigger = new SharePointTriggerConstruct();
-                                theTaskProperties = new tstb.SharePointBinder();
+                                theTriggerBinder = new tstb.SharePointBinder();
                                 break;
 
                             case AMEMAILTRIGGER_TAG:
                                 theTrigger = new EmailTriggerConstruct();
-                                theTaskProperties = new temb.EmailBinder();
+                                theTriggerBinder = new temb.EmailBinder();
                                 break;
                         }
 
@@ -1708,9 +1708,9 @@ namespace BelveNex.SMC.Managers
 
                         aml = new AmlTagline();
                         aml.ParseAml(TriggersChildNode.OuterXml);
-                        theTaskProperties.Suite = HostSuite.EnterpriseEdition;
-                        theTaskProperties.Load(aml);
-                        theTaskProperties.Save(theTrigger);
+                        theTriggerBinder.Suite = HostSuite.EnterpriseEdition;
+                        theTriggerBinder.Load(aml);
+                        theTriggerBinder.Save(theTrigger);
 
 
                         bool newID = false;

@@ -271,8 +271,8 @@ namespace BelveNex.SMC.Managers
                     lock (m_AgentGroups)
                     {
                         m_AgentGroups.Clear();
-                        foreach (var agent in Response.AgentGroups)
-                            m_AgentGroups.Add(agent);
+                        foreach (var agentGroup in Response.AgentGroups)
+                            m_AgentGroups.Add(agentGroup);
                     }
                     if (GetAgentGroupsResponseMethod != null)
                     {
@@ -729,9 +729,9 @@ namespace BelveNex.SMC.Managers
                             WarningListViewUC warnings = new WarningListViewUC();
                             warnings.ErrorMessageList = new List<string>();
 
-                            foreach (string construct in Response.NamesOfConstructsNotExported)
+                            foreach (string constructName in Response.NamesOfConstructsNotExported)
                             {
-                                warnings.ErrorMessageList.Add(construct);
+                                warnings.ErrorMessageList.Add(constructName);
                             }
 
                             warnings.ErrorMessageTitle = R.ExportWindowMessageTitle;
@@ -869,14 +869,14 @@ namespace BelveNex.SMC.Managers
                     RaiseDefaultStatusRequested();
 
                     // report error
-                    string defaultErr = R.ImportErrorWindowDefaultMessage;
+                    string errorText = R.ImportErrorWindowDefaultMessage;
                     // Server error text is shown only when the originating request was found.
                     // Otherwise the default import error message is used.
-                    if (request != null) defaultErr = Response.ResponseErrorText;
+                    if (request != null) errorText = Response.ResponseErrorText;
 
                     List<string> errorStrings = new List<string>();
                     errorStrings.Add(R.ImportErrorWindowTitle);
-                    errorStrings.Add(defaultErr);
+                    errorStrings.Add(errorText);
                     RaiseReportErrorMessage(errorStrings);
                     RaiseFolderContentsQueryRequested();
                 }

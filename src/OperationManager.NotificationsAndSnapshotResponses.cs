@@ -652,7 +652,7 @@ namespace BelveNex.SMC.Managers
         {
             // Mirrors ResponseResult and stays false when validation throws; the event is raised
             // in every case.
-            var isNeedAnUpdate = false;
+            var isUpdated = false;
 
             try
             {
@@ -667,14 +667,14 @@ namespace BelveNex.SMC.Managers
                     var messages = new List<string> {errTitle, errorMsg};
                     RaiseReportErrorMessage(messages);
                 }
-                isNeedAnUpdate = Response.ResponseResult;
+                isUpdated = Response.ResponseResult;
             }
             catch (Exception ex)
             {
                 ExceptionManager.HandleException("Belvenex Management Console 2022", ex);
             }
 
-            RaiseSnapshotUpdateReceived(isNeedAnUpdate);
+            RaiseSnapshotUpdateReceived(isUpdated);
         }
 
         #endregion
@@ -832,21 +832,21 @@ namespace BelveNex.SMC.Managers
                         // The add and modify failures get their own headings; every other action
                         // uses the general error title.
                         retrieveCredsError = true;
-                        string strMessage = string.Empty;
+                        string errTitle = string.Empty;
                         switch (Response.Action)
                         {
                             case ActionType.Add:
-                                strMessage = OperationManagerResources.R.CredentialAddError;
+                                errTitle = OperationManagerResources.R.CredentialAddError;
                                 break;
                             case ActionType.Modify:
-                                strMessage = OperationManagerResources.R.CredentialModifyError;
+                                errTitle = OperationManagerResources.R.CredentialModifyError;
                                 break;
                             default:
-                                strMessage = OperationManagerResources.R.CommonGeneralErrorWindowTitle;
+                                errTitle = OperationManagerResources.R.CommonGeneralErrorWindowTitle;
                                 break;
                         }
                         string errorMsg = Response.ResponseErrorText;
-                        var messages = new List<string> { strMessage, errorMsg };
+                        var messages = new List<string> { errTitle, errorMsg };
                         RaiseReportErrorMessage(messages);
                     }
                 }
@@ -901,21 +901,21 @@ namespace BelveNex.SMC.Managers
                         // The add and modify failures get their own headings; every other action
                         // uses the general error title.
                         retrieveVaultConnsError = true;
-                        string strMessage = string.Empty;
+                        string errTitle = string.Empty;
                         switch (Response.Action)
                         {
                             case ActionType.Add:
-                                strMessage = OperationManagerResources.R.VaultConnectionAddError;
+                                errTitle = OperationManagerResources.R.VaultConnectionAddError;
                                 break;
                             case ActionType.Modify:
-                                strMessage = OperationManagerResources.R.VaultConnectionModifyError;
+                                errTitle = OperationManagerResources.R.VaultConnectionModifyError;
                                 break;
                             default:
-                                strMessage = OperationManagerResources.R.CommonGeneralErrorWindowTitle;
+                                errTitle = OperationManagerResources.R.CommonGeneralErrorWindowTitle;
                                 break;
                         }
                         string errorMsg = Response.ResponseErrorText;
-                        var messages = new List<string> { strMessage, errorMsg };
+                        var messages = new List<string> { errTitle, errorMsg };
                         RaiseReportErrorMessage(messages);
                     }
                 }

@@ -372,24 +372,24 @@ namespace BelveNex.SMC.Managers
 			List<string> NormalAgentIDs = new List<string>();
 			List<string> VaultConnectionIDs = new List<string>();
 
-			foreach (var m_ConstructToMove in ConstructsToMove)
+			foreach (var constructToMove in ConstructsToMove)
 			{
-				switch (m_ConstructToMove.AutomationObjectType)
+				switch (constructToMove.AutomationObjectType)
 				{
 					case ConstructType.Task:
-						TaskIDs.Add(m_ConstructToMove.ID);
+						TaskIDs.Add(constructToMove.ID);
 						break;
 					case ConstructType.Workflow:
-						WorkflowIDs.Add(m_ConstructToMove.ID);
+						WorkflowIDs.Add(constructToMove.ID);
 						break;
 					case ConstructType.WorkflowTemplate:
-						WorkflowTemplateIDs.Add(m_ConstructToMove.ID);
+						WorkflowTemplateIDs.Add(constructToMove.ID);
 						break;
 					case ConstructType.AgentGroup:
-						AgentGroupIDs.Add(m_ConstructToMove.ID);
+						AgentGroupIDs.Add(constructToMove.ID);
 						break;
 					case ConstructType.Trigger:
-						TriggerIDs.Add(m_ConstructToMove.ID);
+						TriggerIDs.Add(constructToMove.ID);
 						break;
 					// User and user group entries are ignored here, so their ID lists stay empty
 					// even though they are added to the request.
@@ -398,7 +398,7 @@ namespace BelveNex.SMC.Managers
 					case ConstructType.UserGroup:
 						break;
 					case ConstructType.Credential:
-						CredentialIDs.Add(m_ConstructToMove.ID);
+						CredentialIDs.Add(constructToMove.ID);
 						break;
 					case ConstructType.Agent:
 						// Agents are split into dark and normal lists by looking up their type in
@@ -406,17 +406,17 @@ namespace BelveNex.SMC.Managers
 						// not in that cache, or that is a cluster, is left out of the request
 						// without any notice. SyncAgents or RefreshAgents should populate the
 						// cache first.
-						foreach(AgentConstruct m_MovedAgentInfo in m_AvailableAgents)
+						foreach(AgentConstruct agentInfo in m_AvailableAgents)
                         {
-							if (m_MovedAgentInfo.ID.ToLower() == m_ConstructToMove.ID.ToLower())
+							if (agentInfo.ID.ToLower() == constructToMove.ID.ToLower())
                             {
-								switch (m_MovedAgentInfo.AgentType)
+								switch (agentInfo.AgentType)
 								{
 									case AgentType.Dark:
-										DarkAgentIDs.Add(m_ConstructToMove.ID);
+										DarkAgentIDs.Add(constructToMove.ID);
 										break;
 									case AgentType.Normal:
-										NormalAgentIDs.Add(m_ConstructToMove.ID);
+										NormalAgentIDs.Add(constructToMove.ID);
 										break;
 									//Cluster currently cannot be added beyond its owning dark agent.
 									case AgentType.Cluster:
@@ -427,10 +427,10 @@ namespace BelveNex.SMC.Managers
                         }
 						break;
 					case ConstructType.Folder:
-						FolderIDs.Add(m_ConstructToMove.ID);
+						FolderIDs.Add(constructToMove.ID);
 						break;
 					case ConstructType.VaultConnection:
-						VaultConnectionIDs.Add(m_ConstructToMove.ID);
+						VaultConnectionIDs.Add(constructToMove.ID);
 						break;
 				}
 			}
@@ -501,44 +501,44 @@ namespace BelveNex.SMC.Managers
 			List<string> NormalAgentIDs     = new List<string>();
 			List<string> VaultConnectionIDs = new List<string>();
 
-			foreach (AutomationObjectInfoConstruct m_ConstructToCopy in ConstructsToCopy)
+			foreach (AutomationObjectInfoConstruct constructToCopy in ConstructsToCopy)
 			{
-				switch (m_ConstructToCopy.AutomationObjectType)
+				switch (constructToCopy.AutomationObjectType)
 				{
 					case ConstructType.Task:
-						TaskIDs.Add(m_ConstructToCopy.ID);
+						TaskIDs.Add(constructToCopy.ID);
 						break;
 					case ConstructType.Workflow:
-						WorkflowIDs.Add(m_ConstructToCopy.ID);
+						WorkflowIDs.Add(constructToCopy.ID);
 						break;
 					case ConstructType.WorkflowTemplate:
-						WorkflowTemplateIDs.Add(m_ConstructToCopy.ID);
+						WorkflowTemplateIDs.Add(constructToCopy.ID);
 						break;
 					case ConstructType.AgentGroup:
-						AgentGroupIDs.Add(m_ConstructToCopy.ID);
+						AgentGroupIDs.Add(constructToCopy.ID);
 						break;
 					case ConstructType.Trigger:
-						TriggerIDs.Add(m_ConstructToCopy.ID);
+						TriggerIDs.Add(constructToCopy.ID);
 						break;
 					case ConstructType.User:
 						break;
 					case ConstructType.UserGroup:
 						break;
 					case ConstructType.Credential:
-						CredentialIDs.Add(m_ConstructToCopy.ID);
+						CredentialIDs.Add(constructToCopy.ID);
 						break;
 					case ConstructType.Agent:
-						foreach (AgentConstruct m_MovedAgentInfo in m_AvailableAgents)
+						foreach (AgentConstruct agentInfo in m_AvailableAgents)
 						{
-							if (m_MovedAgentInfo.ID.ToLower() == m_ConstructToCopy.ID.ToLower())
+							if (agentInfo.ID.ToLower() == constructToCopy.ID.ToLower())
 							{
-								switch (m_MovedAgentInfo.AgentType)
+								switch (agentInfo.AgentType)
 								{
 									case AgentType.Dark:
-										DarkAgentIDs.Add(m_ConstructToCopy.ID);
+										DarkAgentIDs.Add(constructToCopy.ID);
 										break;
 									case AgentType.Normal:
-										NormalAgentIDs.Add(m_ConstructToCopy.ID);
+										NormalAgentIDs.Add(constructToCopy.ID);
 										break;
 									//Cluster currently cannot be added beyond its owning dark agent.
 									case AgentType.Cluster:
@@ -549,10 +549,10 @@ namespace BelveNex.SMC.Managers
 						}
 						break;
 					case ConstructType.Folder:
-						FolderIDs.Add(m_ConstructToCopy.ID);
+						FolderIDs.Add(constructToCopy.ID);
 						break;
 					case ConstructType.VaultConnection:
-						VaultConnectionIDs.Add(m_ConstructToCopy.ID);
+						VaultConnectionIDs.Add(constructToCopy.ID);
 						break;
 				}
 			}

@@ -90,12 +90,12 @@ namespace BelveNex.SMC.Managers
                         var message = Response.ResponseErrorText;
                         // The list order is title first, then message. RaiseReportErrorMessage
                         // receives it positionally.
-                        List<string> message2 = new List<string>()
+                        List<string> messages = new List<string>()
                         {
                             { title },
                             { message }
                         };
-                        RaiseReportErrorMessage(message2);
+                        RaiseReportErrorMessage(messages);
                     }
                 }
             }
@@ -150,12 +150,12 @@ namespace BelveNex.SMC.Managers
                 {
                     var title = BelveNex.Resources.SMC.OperationManager.R.CommonGeneralErrorWindowTitle;
                     var message = Response.ResponseErrorText;
-                    List<string> message2 = new List<string>()
+                    List<string> messages = new List<string>()
                     {
                         { title },
                         { message }
                     };
-                    RaiseReportErrorMessage(message2);
+                    RaiseReportErrorMessage(messages);
                 }
             }
             catch (Exception ex)
@@ -207,12 +207,12 @@ namespace BelveNex.SMC.Managers
                 {
                     var title = BelveNex.Resources.SMC.OperationManager.R.CommonGeneralErrorWindowTitle;
                     var message = Response.ResponseErrorText;
-                    List<string> message2 = new List<string>()
+                    List<string> messages = new List<string>()
                     {
                         { title },
                         { message }
                     };
-                    RaiseReportErrorMessage(message2);
+                    RaiseReportErrorMessage(messages);
                 }
             }
             catch (Exception ex)
@@ -258,12 +258,12 @@ namespace BelveNex.SMC.Managers
                 {
                     var title = BelveNex.Resources.SMC.OperationManager.R.CommonGeneralErrorWindowTitle;
                     var message = Response.ResponseErrorText;
-                    List<string> message2 = new List<string>()
+                    List<string> messages = new List<string>()
                     {
                         { title },
                         { message }
                     };
-                    RaiseReportErrorMessage(message2);
+                    RaiseReportErrorMessage(messages);
                 }
             }
             catch (Exception ex)
@@ -301,12 +301,12 @@ namespace BelveNex.SMC.Managers
                 {
                     var title = BelveNex.Resources.SMC.OperationManager.R.CommonGeneralErrorWindowTitle;
                     var message = Response.ResponseErrorText;
-                    List<string> message2 = new List<string>()
+                    List<string> messages = new List<string>()
                     {
                         { title },
                         { message }
                     };
-                    RaiseReportErrorMessage(message2);
+                    RaiseReportErrorMessage(messages);
                 }
             }
             catch (Exception ex)
@@ -340,12 +340,12 @@ namespace BelveNex.SMC.Managers
                 {
                     var title = BelveNex.Resources.SMC.OperationManager.R.CommonGeneralErrorWindowTitle;
                     var message = Response.ResponseErrorText;
-                    List<string> message2 = new List<string>()
+                    List<string> messages = new List<string>()
                     {
                         { title },
                         { message }
                     };
-                    RaiseReportErrorMessage(message2);
+                    RaiseReportErrorMessage(messages);
                 }
             }
             catch (Exception ex)
@@ -381,12 +381,12 @@ namespace BelveNex.SMC.Managers
                 {
                     var title = BelveNex.Resources.SMC.OperationManager.R.CommonGeneralErrorWindowTitle;
                     var message = Response.ResponseErrorText;
-                    List<string> message2 = new List<string>()
+                    List<string> messages = new List<string>()
                     {
                         { title },
                         { message }
                     };
-                    RaiseReportErrorMessage(message2);
+                    RaiseReportErrorMessage(messages);
                 }
             }
             catch (Exception ex)
@@ -427,12 +427,12 @@ namespace BelveNex.SMC.Managers
                 {
                     var title = BelveNex.Resources.SMC.OperationManager.R.CommonGeneralErrorWindowTitle;
                     var message = Response.ResponseErrorText;
-                    List<string> message2 = new List<string>()
+                    List<string> messages = new List<string>()
                     {
                         { title },
                         { message }
                     };
-                    RaiseReportErrorMessage(message2);
+                    RaiseReportErrorMessage(messages);
                 }
             }
             catch (Exception ex)
@@ -467,12 +467,12 @@ namespace BelveNex.SMC.Managers
                 {
                     var title = BelveNex.Resources.SMC.OperationManager.R.CommonGeneralErrorWindowTitle;
                     var message = Response.ResponseErrorText;
-                    List<string> message2 = new List<string>()
+                    List<string> messages = new List<string>()
                     {
                         { title },
                         { message }
                     };
-                    RaiseReportErrorMessage(message2);
+                    RaiseReportErrorMessage(messages);
                 }
             }
             catch (Exception ex)
@@ -504,12 +504,12 @@ namespace BelveNex.SMC.Managers
                 {
                     var title = BelveNex.Resources.SMC.OperationManager.R.CommonGeneralErrorWindowTitle;
                     var message = Response.ResponseErrorText;
-                    List<string> message2 = new List<string>()
+                    List<string> messages = new List<string>()
                     {
                         { title },
                         { message }
                     };
-                    RaiseReportErrorMessage(message2);
+                    RaiseReportErrorMessage(messages);
                 }
             }
             catch (Exception ex)
@@ -538,12 +538,12 @@ namespace BelveNex.SMC.Managers
                 {
                     var title = BelveNex.Resources.SMC.OperationManager.R.CommonGeneralErrorWindowTitle;
                     var message = Response.ResponseErrorText;
-                    List<string> message2 = new List<string>()
+                    List<string> messages = new List<string>()
                     {
                         { title },
                         { message }
                     };
-                    RaiseReportErrorMessage(message2);
+                    RaiseReportErrorMessage(messages);
                     // A failed request is treated as "does not exist". If an exception occurs, the
                     // previous value is kept instead.
                     m_DoesObjectExist = false;
@@ -575,12 +575,12 @@ namespace BelveNex.SMC.Managers
                 {
                     var title = BelveNex.Resources.SMC.OperationManager.R.CommonGeneralErrorWindowTitle;
                     var message = Response.ResponseErrorText;
-                    List<string> message2 = new List<string>()
+                    List<string> messages = new List<string>()
                     {
                         { title },
                         { message }
                     };
-                    RaiseReportErrorMessage(message2);
+                    RaiseReportErrorMessage(messages);
                     // The value is set after the error is raised. A waiter sees it only once
                     // m_WaitingForClearEvents becomes false.
                     m_ClearEventsSuccessful = false;
@@ -622,12 +622,12 @@ namespace BelveNex.SMC.Managers
                 {
                     var title = BelveNex.Resources.SMC.OperationManager.R.CommonGeneralErrorWindowTitle;
                     var message = Response.ResponseErrorText;
-                    List<string> message2 = new List<string>()
+                    List<string> messages = new List<string>()
                     {
                         { title },
                         { message }
                     };
-                    RaiseReportErrorMessage(message2);
+                    RaiseReportErrorMessage(messages);
                     // A failed step ends the data-store change as unsuccessful.
                     ChangeDataStorePart4(null);
                 }
@@ -663,12 +663,12 @@ namespace BelveNex.SMC.Managers
                 {
                     var title = BelveNex.Resources.SMC.OperationManager.R.CommonGeneralErrorWindowTitle;
                     var message = Response.ResponseErrorText;
-                    List<string> message2 = new List<string>()
+                    List<string> messages = new List<string>()
                     {
                         { title },
                         { message }
                     };
-                    RaiseReportErrorMessage(message2);
+                    RaiseReportErrorMessage(messages);
                     ChangeDataStorePart4(null);
                 }
             }
@@ -701,12 +701,12 @@ namespace BelveNex.SMC.Managers
                 {
                     var title = BelveNex.Resources.SMC.OperationManager.R.CommonGeneralErrorWindowTitle;
                     var message = Response.ResponseErrorText;
-                    List<string> message2 = new List<string>()
+                    List<string> messages = new List<string>()
                     {
                         { title },
                         { message }
                     };
-                    RaiseReportErrorMessage(message2);
+                    RaiseReportErrorMessage(messages);
                     ChangeDataStorePart4(null);
                 }
             }
@@ -734,12 +734,12 @@ namespace BelveNex.SMC.Managers
                 {
                     var title = BelveNex.Resources.SMC.OperationManager.R.CommonGeneralErrorWindowTitle;
                     var message = Response.ResponseErrorText;
-                    List<string> message2 = new List<string>()
+                    List<string> messages = new List<string>()
                     {
                         { title },
                         { message }
                     };
-                    RaiseReportErrorMessage(message2);
+                    RaiseReportErrorMessage(messages);
                     // A failed request counts as an invalid connection.
                     m_ConnectionValid = false;
                 }
@@ -769,12 +769,12 @@ namespace BelveNex.SMC.Managers
                 {
                     var title = BelveNex.Resources.SMC.OperationManager.R.CommonGeneralErrorWindowTitle;
                     var message = Response.ResponseErrorText;
-                    List<string> message2 = new List<string>()
+                    List<string> messages = new List<string>()
                     {
                         { title },
                         { message }
                     };
-                    RaiseReportErrorMessage(message2);
+                    RaiseReportErrorMessage(messages);
                     // A failed request means the operation is denied. On an exception, the earlier
                     // verdict remains.
                     m_ItemOperationValidated = false;
@@ -806,12 +806,12 @@ namespace BelveNex.SMC.Managers
                 {
                     var title = BelveNex.Resources.SMC.OperationManager.R.CommonGeneralErrorWindowTitle;
                     var message = Response.ResponseErrorText;
-                    List<string> message2 = new List<string>()
+                    List<string> messages = new List<string>()
                     {
                         { title },
                         { message }
                     };
-                    RaiseReportErrorMessage(message2);
+                    RaiseReportErrorMessage(messages);
                     // A failed request means the operation is denied.
                     m_SystemOperationValidated = false;
                 }
@@ -877,12 +877,12 @@ namespace BelveNex.SMC.Managers
                     {
                         var title = BelveNex.Resources.SMC.OperationManager.R.CommonGeneralErrorWindowTitle;
                         var message = Response.ResponseErrorText;
-                        List<string> message2 = new List<string>()
+                        List<string> messages = new List<string>()
                         {
                             { title },
                             { message }
                         };
-                        RaiseReportErrorMessage(message2);
+                        RaiseReportErrorMessage(messages);
                     }
                 }
                 catch (Exception ex)
@@ -939,12 +939,12 @@ namespace BelveNex.SMC.Managers
                     {
                         var title = BelveNex.Resources.SMC.OperationManager.R.CommonGeneralErrorWindowTitle;
                         var message = Response.ResponseErrorText;
-                        List<string> message2 = new List<string>()
+                        List<string> messages = new List<string>()
                         {
                             { title },
                             { message }
                         };
-                        RaiseReportErrorMessage(message2);
+                        RaiseReportErrorMessage(messages);
                     }
                 }
                 catch (Exception ex)

@@ -45,14 +45,14 @@ namespace BelveNex.SMC.Managers
                     // conversion below throws before either line runs, both the version and the
                     // text keep these values.
                     Version version = new Version(11, 0, 2, 22);
-                    string s_versionNumber = string.Format(Resources.SMC.OperationManager.R.VersionMismatchOlder, version.ToString());
+                    string versionText = string.Format(Resources.SMC.OperationManager.R.VersionMismatchOlder, version.ToString());
                     // A failure to convert the reported version is swallowed on purpose, so an
                     // unreadable version falls through to the mismatch prompt instead of reaching
                     // the outer handler and leaving the session half-open.
                     try
                     {
                         version = GetServerVersionFromInt(Response.Version);
-                        s_versionNumber = version.ToString();
+                        versionText = version.ToString();
                     }
                     catch { }
 
@@ -61,7 +61,7 @@ namespace BelveNex.SMC.Managers
                     // raised, so no listener ever sees a half-accepted session.
                     if (!IsSameVersionConnection(version))
                     {
-                        if (!AcceptVersionMismatch(s_versionNumber))
+                        if (!AcceptVersionMismatch(versionText))
                         {
                             CloseConnection(m_CurrentConnection);
                             return;
@@ -91,9 +91,9 @@ namespace BelveNex.SMC.Managers
         /// Asks whether to go on with a server of another version (WPF, kept out of the callback
         /// so that the command line never loads it).
         /// </summary>
-        private bool AcceptVersionMismatch(string s_versionNumber)
+        private bool AcceptVersionMismatch(string versionText)
         {
-            return MessageBoxResult.Yes == MessageBox.Show(string.Format(Resources.SMC.OperationManager.R.VersionMismatchMessage, s_versionNumber), Resources.SMC.OperationManager.R.VersionMismatchTitle, MessageBoxButton.YesNo, MessageBoxImage.Question);
+            return MessageBoxResult.Yes == MessageBox.Show(string.Format(Resources.SMC.OperationManager.R.VersionMismatchMessage, versionText), Resources.SMC.OperationManager.R.VersionMismatchTitle, MessageBoxButton.YesNo, MessageBoxImage.Question);
         }
 
         /// <summary>

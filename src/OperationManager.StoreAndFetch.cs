@@ -334,14 +334,14 @@ namespace BelveNex.SMC.Managers
                 rm.Action = ActionType.Select;
 
                 this.RecordSentMessage(rm);
-                ModifyServerPropertiesResponseMessage addedConstruct;
+                ModifyServerPropertiesResponseMessage currentProperties;
 
-                addedConstruct = m_ManagementProxy.ModifyServerPropertiesRequest(rm, m_SessionID);
+                currentProperties = m_ManagementProxy.ModifyServerPropertiesRequest(rm, m_SessionID);
                 // This returns null when the call throws or the reply has no server properties, so
                 // a caller can tell "unknown" apart from on or off.
-                if (addedConstruct != null && addedConstruct.ServerProperties != null)
+                if (currentProperties != null && currentProperties.ServerProperties != null)
                 {
-                    return addedConstruct.ServerProperties.GlobalTriggering;
+                    return currentProperties.ServerProperties.GlobalTriggering;
                 }
             }
             catch (Exception ex)
@@ -362,16 +362,16 @@ namespace BelveNex.SMC.Managers
                 rm.Action = ActionType.Select;
 
                 this.RecordSentMessage(rm);
-                ModifyServerPropertiesResponseMessage addedConstruct;
+                ModifyServerPropertiesResponseMessage currentProperties;
 
-                addedConstruct = m_ManagementProxy.ModifyServerPropertiesRequest(rm, m_SessionID);
-                if (addedConstruct != null)
+                currentProperties = m_ManagementProxy.ModifyServerPropertiesRequest(rm, m_SessionID);
+                if (currentProperties != null)
                 {
                     rm = new ModifyServerPropertiesRequestMessage();
                     rm.Action = ActionType.Modify;
-                    rm.ExecutionServerProperties = addedConstruct.ExecutionServerProperties;
-                    rm.ManagementServerProperties = addedConstruct.ManagementServerProperties;
-                    rm.ServerProperties = addedConstruct.ServerProperties;
+                    rm.ExecutionServerProperties = currentProperties.ExecutionServerProperties;
+                    rm.ManagementServerProperties = currentProperties.ManagementServerProperties;
+                    rm.ServerProperties = currentProperties.ServerProperties;
                     // This sets the flag on the object taken from the reply. It throws, and the
                     // error is handled below, if the reply carried no ServerProperties.
                     rm.ServerProperties.GlobalTriggering = enable;
@@ -445,15 +445,15 @@ namespace BelveNex.SMC.Managers
                     break;
                 case ConstructType.AgentProperties:
                     AgentPropertiesConstruct agConstruct = (AgentPropertiesConstruct)thePrototype;
-                    ModifyAgentPropertiesRequestMessage rmSetAgentPropertiesProperties = new ModifyAgentPropertiesRequestMessage();
-                    rmSetAgentPropertiesProperties.Action = ActionType.Select;
-                    rmSetAgentPropertiesProperties.ServerID = ServerID;
-                    rmSetAgentPropertiesProperties.WorkflowID = WorkflowID;
-                    rmSetAgentPropertiesProperties.AgentID = AgentID;
-                    rmSetAgentPropertiesProperties.AgentProperties = agConstruct;
+                    ModifyAgentPropertiesRequestMessage rmSetAgentProperties = new ModifyAgentPropertiesRequestMessage();
+                    rmSetAgentProperties.Action = ActionType.Select;
+                    rmSetAgentProperties.ServerID = ServerID;
+                    rmSetAgentProperties.WorkflowID = WorkflowID;
+                    rmSetAgentProperties.AgentID = AgentID;
+                    rmSetAgentProperties.AgentProperties = agConstruct;
 
-                    this.RecordSentMessage(rmSetAgentPropertiesProperties);
-                    m_ManagementProxy.ModifyAgentPropertiesRequestAsync(rmSetAgentPropertiesProperties, m_SessionID);
+                    this.RecordSentMessage(rmSetAgentProperties);
+                    m_ManagementProxy.ModifyAgentPropertiesRequestAsync(rmSetAgentProperties, m_SessionID);
 
                     while (m_CurrentConnection.Connected && ((CurrentConstruct == null) || (CurrentConstruct.Type != ConstructType.AgentProperties)))
                         System.Threading.Thread.Sleep(10);

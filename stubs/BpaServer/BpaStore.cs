@@ -807,10 +807,10 @@ namespace BpaServer
             {
                 string parent = Str(item, "ParentID");
                 Set(item, "ParentID", packed.Contains(parent ?? "") ? parent : FolderID);
-                bool id = Objects.ContainsKey(item.ID);
-                bool name = UniqueName(Str(item, "ParentID"), Str(item, "Name")) != Str(item, "Name");
-                if (id || name)
-                    conflicts.Add(new ImportConflict { ConflictType = id && name ? ImportConflictType.IDAndName : id ? ImportConflictType.ID : ImportConflictType.Name });
+                bool idTaken = Objects.ContainsKey(item.ID);
+                bool nameTaken = UniqueName(Str(item, "ParentID"), Str(item, "Name")) != Str(item, "Name");
+                if (idTaken || nameTaken)
+                    conflicts.Add(new ImportConflict { ConflictType = idTaken && nameTaken ? ImportConflictType.IDAndName : idTaken ? ImportConflictType.ID : ImportConflictType.Name });
                 else
                     imported.Add(item.ID);
             }
