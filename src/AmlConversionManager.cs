@@ -303,9 +303,8 @@ namespace BelveNex.SMC.Managers
                 this.IsolationPropertiesInheritancePath = taskProperties.IsolationPropertiesInheritancePath;
             }
 
-            public void Save(aec.TaskConstruct construct)
+            public void Save(aec.TaskConstruct theTaskConstruct)
             {
-                aec.TaskConstruct theTaskConstruct = construct;
                 aec.TaskPropertiesConstruct theTaskProperties = theTaskConstruct.TaskProperties;
 
                 theTaskConstruct.ID = this.Id;
@@ -1281,7 +1280,7 @@ namespace BelveNex.SMC.Managers
                         PackageConstruct1100 TaskPackageConstruct = ProcessAmlFile(TaskFilename);
                         if (TaskPackageConstruct.Tasks.Count == 1)
                         {
-                            TaskConstruct SubTask = (TaskConstruct)TaskPackageConstruct.Tasks[0];
+                            TaskConstruct SubTask = TaskPackageConstruct.Tasks[0];
                             theTaskConstruct.AML = SubTask.AML;
                             SubTask.AML = null;
                             TaskPackageConstruct.Tasks.Clear();
@@ -1559,7 +1558,7 @@ namespace BelveNex.SMC.Managers
                     PackageConstruct1100 TaskPackageConstruct = ProcessAmlFile(TaskFilename);
                     if (TaskPackageConstruct.Tasks.Count == 1)
                     {
-                        TaskConstruct SubTask = (TaskConstruct)TaskPackageConstruct.Tasks[0];
+                        TaskConstruct SubTask = TaskPackageConstruct.Tasks[0];
                         theTask.AML = SubTask.AML;
                         SubTask.AML = null;
                         TaskPackageConstruct.Tasks.Clear();

@@ -583,8 +583,7 @@ namespace BelveNex.SMC.Managers
                             case ActionType.Modify:
                                 // A Modify action assumes ConstructInfos holds at least one item
                                 // and uses only the first.
-                                var editedConstruct = Response.ConstructInfos[0];
-                                CurrentConstruct = editedConstruct;
+                                CurrentConstruct = Response.ConstructInfos[0];
 
                                 break;
 
@@ -610,8 +609,7 @@ namespace BelveNex.SMC.Managers
                                 {
                                     if (Response.ConstructInfos.Count == 1)
                                     {
-                                        AutomationObjectInfoConstruct info = Response.ConstructInfos[0];
-                                        RaiseListContentsReloaded(info.ID, false, ListType.Any);
+                                        RaiseListContentsReloaded(Response.ConstructInfos[0].ID, false, ListType.Any);
                                     }
                                     else
                                         RaiseListContentsReloaded(String.Empty, false, ListType.Any);

@@ -191,9 +191,7 @@ namespace BelveNex.SMC.Managers
         {
             try
             {
-                var evnt = Request.GeneralEvent;
-
-                RaiseGeneralEventLogged(evnt);
+                RaiseGeneralEventLogged(Request.GeneralEvent);
             }
             catch (Exception ex)
             {
@@ -205,9 +203,7 @@ namespace BelveNex.SMC.Managers
         {
             try
             {
-                var vars = Request.VariableDataBase64Serialization;
-
-                HandleVariablesChanged(vars);
+                HandleVariablesChanged(Request.VariableDataBase64Serialization);
             }
             catch (Exception ex)
             {

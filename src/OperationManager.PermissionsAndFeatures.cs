@@ -744,7 +744,6 @@ namespace BelveNex.SMC.Managers
             #region GetAllRunningProccessesRequestMessage
             else if (MessageType == typeof(GetAllRunningProcessesRequestMessage))
             {
-                GetAllRunningProcessesRequestMessage requestMessage = ReportsRequest as GetAllRunningProcessesRequestMessage;
             }
             #endregion GetAllRunningProccessesRequestMessage
             #region GetAllAgentsRequestMessage

@@ -353,8 +353,7 @@ namespace BelveNex.SMC.Managers
         {
 			List<AutomationObjectInfoConstruct> TempList = new List<AutomationObjectInfoConstruct>();
 			foreach (AutomationObjectInfoConstruct tempObject in ConstructsToMove.Values) { TempList.Add(tempObject); }
-			bool TempResult = MoveLocalConstructs(TempList, NewParentID, WaitForResponse);
-			return TempResult;
+			return MoveLocalConstructs(TempList, NewParentID, WaitForResponse);
 		}
 
 		public bool MoveLocalConstructs(List<AutomationObjectInfoConstruct> ConstructsToMove, string NewParentID, bool WaitForResponse)

@@ -65,7 +65,6 @@ namespace BelveNex.SMC.Managers
 			                }
 			            }
 			            aRepoMessage.Contents = Constructs;
-			            Response = aRepoMessage;
 			        }
 			    }
                 m_ReportMessages.Remove(CorrespondingMessageID);
@@ -365,11 +364,6 @@ namespace BelveNex.SMC.Managers
                 GetAllRunningWorkflowsRequestMessage aRunningWorkflowsMessage = new GetAllRunningWorkflowsRequestMessage();
                 this.RecordSentMessage(aRunningWorkflowsMessage);
                 m_ManagementProxy.GetAllRunningWorkflowsRequestAsync(aRunningWorkflowsMessage, m_SessionID);
-
-                GetAllRunningTasksRequestMessage aRunningTasksMessage = new GetAllRunningTasksRequestMessage();
-
-                GetAllRunningProcessesRequestMessage processRequestMessage = new GetAllRunningProcessesRequestMessage();
-
             }
         }
         /// <summary>

@@ -350,9 +350,7 @@ namespace BelveNex.SMC.Managers
             {
                 // Throws if there is no current connection or no log list was stored for its ID;
                 // callers must only ask once the connection is set up.
-                List<string> returnValue = m_ConnectionLogEvents[m_CurrentConnection.ID];
-
-                return returnValue;
+                return m_ConnectionLogEvents[m_CurrentConnection.ID];
             }
         }
 
