@@ -654,9 +654,7 @@ namespace BelveNex.SMC.Managers
             {
                 ValidateIncomingMessage(Response);
 
-                if (Response.ResponseResult)
-                    ;
-                else
+                if (!Response.ResponseResult)
                 {
                     var errTitle = OperationManagerResources.R.CommonGeneralErrorWindowTitle;
                     string errorMsg = Response.ResponseErrorText;
@@ -764,9 +762,7 @@ namespace BelveNex.SMC.Managers
                 try
                 {
                     ValidateIncomingMessage(Response);
-                    if (Response.ResponseResult)
-                        ;
-                    else
+                    if (!Response.ResponseResult)
                     {
                         var errTitle = OperationManagerResources.R.CommonGeneralErrorWindowTitle;
                         string errorMsg = Response.ResponseErrorText;

@@ -407,11 +407,9 @@ namespace BelveNex.SMC.Managers
 
                     this.RecordSentMessage(rm);
                     m_ManagementProxy.ModifyServerPropertiesRequestAsync(rm, m_SessionID);
-                    // Because && binds tighter than ||, the second half reduces to a type check,
-                    // so the loop waits until a ServerProperties construct arrives. There is no
+                    // The loop waits until a ServerProperties construct arrives. There is no
                     // timeout.
-                    while (m_CurrentConnection.Connected && ((CurrentConstruct == null) || (CurrentConstruct.Type != ConstructType.ServerProperties) &&
-                            (!(CurrentConstruct.Type == ConstructType.ServerProperties)))) System.Threading.Thread.Sleep(10);
+                    while (m_CurrentConnection.Connected && ((CurrentConstruct == null) || (CurrentConstruct.Type != ConstructType.ServerProperties))) System.Threading.Thread.Sleep(10);
                     break;
                 case ConstructType.WorkflowProperties:
                     // This cast is a direct cast, so a prototype of another type throws an
@@ -425,8 +423,7 @@ namespace BelveNex.SMC.Managers
 
                     this.RecordSentMessage(rmSetProperties);
                     m_ManagementProxy.ModifyWorkflowPropertiesRequestAsync(rmSetProperties, m_SessionID);
-                    while (m_CurrentConnection.Connected && ((CurrentConstruct == null) || (CurrentConstruct.Type != ConstructType.WorkflowProperties) &&
-                        !(CurrentConstruct.Type == ConstructType.WorkflowProperties))) System.Threading.Thread.Sleep(10);
+                    while (m_CurrentConnection.Connected && ((CurrentConstruct == null) || (CurrentConstruct.Type != ConstructType.WorkflowProperties))) System.Threading.Thread.Sleep(10);
 
                     break;
                 case ConstructType.WorkflowItemProperties:
@@ -440,8 +437,7 @@ namespace BelveNex.SMC.Managers
 
                     this.RecordSentMessage(rmSetItemProperties);
                     m_ManagementProxy.ModifyWorkflowItemPropertiesRequestAsync(rmSetItemProperties, m_SessionID);
-                    while (m_CurrentConnection.Connected && ((CurrentConstruct == null) || (CurrentConstruct.Type != ConstructType.WorkflowItemProperties) &&
-                        !(CurrentConstruct.Type == ConstructType.WorkflowItemProperties))) System.Threading.Thread.Sleep(10);
+                    while (m_CurrentConnection.Connected && ((CurrentConstruct == null) || (CurrentConstruct.Type != ConstructType.WorkflowItemProperties))) System.Threading.Thread.Sleep(10);
                     break;
                 case ConstructType.AgentProperties:
                     AgentPropertiesConstruct agConstruct = (AgentPropertiesConstruct)thePrototype;
