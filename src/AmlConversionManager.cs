@@ -16,17 +16,14 @@ using tmpl = BelveNex.Tasks;
 
 using tsr = BelveNex.Tasks.Serializers;
 
-using tst = BelveNex.Triggers.Stock;
 using tstb = BelveNex.Triggers.Stock.Binders;
 
-using tem = BelveNex.Triggers.Email;
 using temb = BelveNex.Triggers.Email.Binders;
 
 using aec = BelveNex.Constructs.v11;
 
 using aei = BelveNex.Importing;
 
-using at = BelveNex;
 using au = BelveNex.Utilities.v11;
 using aua = BelveNex.Utilities.UI.Attributes;
 
@@ -873,18 +870,13 @@ namespace BelveNex.SMC.Managers
                     {
                         // Failure, no .atl file was found.
                     }
-                    // The extraction folder is removed only when a listing was found. With no
-                    // listing nothing is imported and the folder is left in place.
+                    // The extraction folder is removed whether or not a listing was found.
                     Directory.Delete(ExtractedBackupFolder, true);
                 }
                 else
                 {
                     // Failure to unpack AMA file
                 }
-            }
-
-            private static void ProcessAmaFile_Part2()
-            {
             }
 
             private static string QuoteArgument(string value)

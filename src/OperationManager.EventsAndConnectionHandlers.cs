@@ -163,7 +163,7 @@ namespace BelveNex.SMC.Managers
 
         public event SystemPermissionsRefreshedDelegate SystemPermissionsRefreshed;
         /// <summary>
-        /// SystemPermissionsChangedDelegate is declared here, but no event in this file uses it.
+        /// No event uses SystemPermissionsChangedDelegate.
         /// </summary>
         public delegate void SystemPermissionsChangedDelegate();
         public delegate void SystemPermissionsRefreshedDelegate();

@@ -13,7 +13,7 @@ using Status = BelveNex.Constructs.v11.WorkFlowItemExecutionStatus;
 
 namespace BelveNex.SMC.Tests
 {
-    /// <summary>Running, execution control, the running-instance grid and the server pushes (jobs sections 7 and 8).</summary>
+    /// <summary>Running, execution control, the running-instance grid and the server pushes.</summary>
     public class ExecutionTests
     {
         private const string DailyReport = "{5EED0000-0000-4000-8000-000000000013}";

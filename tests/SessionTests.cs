@@ -16,7 +16,7 @@ using Xunit;
 
 namespace BelveNex.SMC.Tests
 {
-    /// <summary>Set-up, preferences, connections, login, closing, licences and browsing (jobs.md sections 1-3).</summary>
+    /// <summary>Set-up, preferences, connections, login, closing, licences and browsing.</summary>
     public class SessionTests : IDisposable
     {
         /// <summary>
