@@ -19,7 +19,6 @@ namespace BelveNex.SMC.Tests
         private const string DailyReport = "{5EED0000-0000-4000-8000-000000000013}";
         private const string CopyFiles = "{5EED0000-0000-4000-8000-000000000021}", SendReport = "{5EED0000-0000-4000-8000-000000000022}";
         private const string Agent01 = "{5EED0000-0000-4000-8000-000000000051}";
-        private const string AgentGroupsRoot = "{65B26C46-C286-45d8-88AE-2E16774F0DAB}";
 
         #region Helpers
 
@@ -347,7 +346,7 @@ namespace BelveNex.SMC.Tests
                 string error = null;
                 manager.ListContentsReloaded += (id, rename, type) => { if (type == ListType.Agents) lock (reloaded) reloaded.Add(id); };
                 manager.AgentEventReceived += (type, id, text) => error = type + " " + id + " " + text;
-                manager.CreateNewAgentGroup(AgentGroupsRoot);
+                manager.CreateNewAgentGroup(BpaStore.AgentGroupsRootID);
                 StandIn.Until(() => { lock (reloaded) return reloaded.Any(id => id != ""); }, "the reload after the group was added");
                 Assert.Contains(manager.AgentGroups, g => g.ID == reloaded.Single());
 

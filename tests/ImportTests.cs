@@ -15,9 +15,6 @@ namespace BelveNex.SMC.Tests
     /// <summary>Legacy-file conversion through AmlConversionManager's two public calls, and the import of a converted file.</summary>
     public class ImportTests : IDisposable
     {
-        private const string TaskRoot = "{E893A7FD-2758-4315-9181-93F8728332E5}";
-        private const string WorkflowRoot = "{589D12C2-1282-4466-B7E3-FE547509AF31}";
-        private const string TriggerRoot = "{5B00CA35-3EFB-41ea-95C0-D8B50B9BFA9F}";
         private const string Maintenance = "{5EED0000-0000-4000-8000-000000000003}";
         private const string Hello = "<AMTASK ID=\"{C0000000-0000-0000-0000-000000000001}\" Name=\"Hello\" Notes=\"demo\" OnLogged=\"3\" MaxTaskInstances=\"2\">" +
             "<TRIGGERS><AMSCHEDULETRIGGER ID=\"{D0000000-0000-0000-0000-000000000001}\" ACTIVE=\"false\" /></TRIGGERS><AMSHOWMESSAGE TEXT=\"Hi\" /></AMTASK>";
@@ -54,17 +51,17 @@ namespace BelveNex.SMC.Tests
             Assert.Equal(AML3ConversionResult.Success, Import(Write("hello.aml", Hello), out package));
 
             TaskConstruct task = package.Tasks.Single();
-            Assert.Equal(new[] { "{C0000000-0000-0000-0000-000000000001}", "Hello", "demo", TaskRoot }, new[] { task.ID, task.Name, task.Notes, task.ParentID });
+            Assert.Equal(new[] { "{C0000000-0000-0000-0000-000000000001}", "Hello", "demo", BpaStore.TaskRootID }, new[] { task.ID, task.Name, task.Notes, task.ParentID });
             Assert.Same(task.TaskProperties, package.TaskProperties.Single());
             Assert.Equal(new object[] { 3, 2 }, new object[] { task.TaskProperties.OnLogged, task.TaskProperties.MaxTaskInstances });
             Assert.Contains("AMSHOWMESSAGE", task.AML);
 
             TriggerConstruct trigger = package.Triggers.Single();
             Assert.IsType<ScheduleTriggerConstruct>(trigger);
-            Assert.Equal(new object[] { "{D0000000-0000-0000-0000-000000000001}", "Hello", TriggerRoot, false }, new object[] { trigger.ID, trigger.Name, trigger.ParentID, trigger.Enabled });
+            Assert.Equal(new object[] { "{D0000000-0000-0000-0000-000000000001}", "Hello", BpaStore.TriggerRootID, false }, new object[] { trigger.ID, trigger.Name, trigger.ParentID, trigger.Enabled });
 
             WorkFlowConstruct flow = package.WorkFlows.Single();
-            Assert.Equal(new[] { "Hello", WorkflowRoot, task.ID, trigger.ID }, new[] { flow.Name, flow.ParentID, flow.Items.Single().ConstructID, flow.Triggers.Single().ConstructID });
+            Assert.Equal(new[] { "Hello", BpaStore.WorkflowRootID, task.ID, trigger.ID }, new[] { flow.Name, flow.ParentID, flow.Items.Single().ConstructID, flow.Triggers.Single().ConstructID });
             WorkFlowLinkConstruct link = flow.Links.Single();
             Assert.Equal(new[] { flow.Triggers[0].ID, flow.Items[0].ID }, new[] { link.SourceID, link.DestinationID });
         }
@@ -82,11 +79,11 @@ namespace BelveNex.SMC.Tests
             Assert.Equal(AML3ConversionResult.Success, Import(listing, out package));
 
             FolderConstruct folder = package.Folders.Single();
-            Assert.Equal(new[] { "{A0000000-0000-0000-0000-000000000001}", "Imported", TaskRoot }, new[] { folder.ID, folder.Name, folder.ParentID });
+            Assert.Equal(new[] { "{A0000000-0000-0000-0000-000000000001}", "Imported", BpaStore.TaskRootID }, new[] { folder.ID, folder.Name, folder.ParentID });
             Assert.Equal(new[] { "Greet", "Plain" }, package.Tasks.Select(t => t.Name));
             TaskConstruct greet = package.Tasks[0], plain = package.Tasks[1];
             Assert.Equal(new object[] { "{B0000000-0000-0000-0000-000000000001}", folder.ID, "d", false }, new object[] { greet.ID, greet.ParentID, greet.Notes, greet.Enabled });
-            Assert.Equal(new[] { "{B0000000-0000-0000-0000-000000000002}", TaskRoot }, new[] { plain.ID, plain.ParentID });
+            Assert.Equal(new[] { "{B0000000-0000-0000-0000-000000000002}", BpaStore.TaskRootID }, new[] { plain.ID, plain.ParentID });
             Assert.Contains("AMSHOWMESSAGE", greet.AML);
             Assert.Null(plain.AML);
 
