@@ -407,8 +407,8 @@ namespace BelveNex.SMC.Managers
 
                     this.RecordSentMessage(rm);
                     m_ManagementProxy.ModifyServerPropertiesRequestAsync(rm, m_SessionID);
-                    // The loop waits until a ServerProperties construct arrives. There is no
-                    // timeout.
+                    // The loop waits until a ServerProperties construct arrives or the connection
+                    // closes. There is no timeout.
                     while (m_CurrentConnection.Connected && ((CurrentConstruct == null) || (CurrentConstruct.Type != ConstructType.ServerProperties))) System.Threading.Thread.Sleep(10);
                     break;
                 case ConstructType.WorkflowProperties:
